@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.GraphicsInterface;
 
 #pragma warning disable 1591
 
-namespace Autodesk.ZenlaTro.PnP3dObjects
+namespace Autodesk.ProcessPower.PnP3dObjects
 {
 #pragma warning disable 1591
 
