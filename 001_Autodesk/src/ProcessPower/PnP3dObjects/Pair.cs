@@ -75,7 +75,7 @@ namespace Autodesk.ProcessPower.PnP3dObjects
         {
             get
             {
-                return Pair_IsUnresolved_Get(GetImpObj());
+                return Pair_IsDrawingOnly_Get(GetImpObj());
             }
         }
 

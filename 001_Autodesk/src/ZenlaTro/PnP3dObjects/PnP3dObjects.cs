@@ -997,7 +997,7 @@ namespace Autodesk.ProcessPower.PnP3dObjects
 	/// <summary>
 	/// Wrapper class for sphere symbol
 	/// </summary>
-	[Wrapper("AcPpDb3dIsoArrowSymbol")]
+	[Wrapper("AcPpDb3dIsoSphereSymbol")]
 	public class IsoSphereSymbol : IsoSymbol
 	{
 #pragma warning disable 1591
@@ -1152,19 +1152,12 @@ namespace Autodesk.ProcessPower.PnP3dObjects
 		/// Port name
 		///</summary>
 		///<value><c>string</c>.</value>
-		public unsafe String PortName { get { GetImpObj();
-		// The native call takes no object pointer, so the returned name does not depend on which
-		// IsoRefDim instance is asked; the GetImpObj call before it only computes a pointer that
-		// is then discarded.
-		return new string(PnP3dObjectsMgdUnsafeMethods.acppPnP3dIsoRefDimGetSourcePortName()); } }
+		public unsafe String PortName { get { return new string(PnP3dObjectsMgdUnsafeMethods.acppPnP3dIsoRefDimGetSourcePortName(GetImpObj())); } }
 		/// <summary>
 		/// Reference port name
 		///</summary>
 		///<value><c>string</c>.</value>
-		public unsafe String ReferencePortName { get { GetImpObj();
-		// As with PortName, the native call receives no object pointer, so the result is the same
-		// for every instance.
-		return new string(PnP3dObjectsMgdUnsafeMethods.acppPnP3dIsoRefDimGetTargetPortName()); } }
+		public unsafe String ReferencePortName { get { return new string(PnP3dObjectsMgdUnsafeMethods.acppPnP3dIsoRefDimGetTargetPortName(GetImpObj())); } }
 
 #pragma warning disable 1591
 
@@ -1191,7 +1184,7 @@ namespace Autodesk.ProcessPower.PnP3dObjects
 	///<remarks>
 	/// <para>A good example of a Block SubPart is a BoltSet.</para>
 	///</remarks>
-	[Wrapper("AcPpDb3dBlockSubPart")]
+	[Wrapper("AcPpDb3dBoltSetSubPart")]
 	public class BoltSetSubPart : SubPart
 	{
 #pragma warning disable 1591
