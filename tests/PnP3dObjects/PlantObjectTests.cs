@@ -1,0 +1,133 @@
+using System;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Runtime;
+using Autodesk.ProcessPower.AcPp3dObjectsUtils;
+using Autodesk.ProcessPower.P3dMigrate;
+using Autodesk.ProcessPower.PnP3dObjects;
+using Xunit;
+using static Tests.PnP3dObjects.NativeObjects;
+
+namespace Tests.PnP3dObjects
+{
+    public unsafe class PlantObjectTests
+    {
+        [Fact]
+        public void ContentManagerIsGivenOnlyWhileAnAdapterIsRegistered()
+        {
+            Assert.Throws<UnregisteredContentAdapterException>(() => ContentManager.GetContentManager());
+            void* adapter = NativeMethods.@new(8);
+            ContentManager.ContentManager_Wrapper_RegisterContentAdapter(adapter);
+            try
+            {
+                ContentManager first = ContentManager.GetContentManager();
+                first.Dispose();
+                Assert.NotEqual(IntPtr.Zero, ContentManager.GetContentManager().UnmanagedObject);
+            }
+            finally
+            {
+                ContentManager.ContentManager_Wrapper_RegisterContentAdapter(null);
+                NativeMethods.delete(adapter, 8);
+            }
+            Assert.Throws<UnregisteredContentAdapterException>(() => ContentManager.GetContentManager());
+        }
+
+        [Fact]
+        public void CenterOfGravityKeepsStatusAndWeight()
+        {
+            var db = new Database(true, true);
+            var cog = Wrap<CenterOfGravity>("AcPpDb3dCenterOfGravity", CenterOfGravity.CenterOfGravity_Wrapper_Create(Native(db), 812.5), false);
+            Assert.Equal(CenterOfGravityType.Unknown, cog.Status);
+            cog.Status = CenterOfGravityType.UserDefined;
+            Assert.Equal((CenterOfGravityType.UserDefined, 812.5), (cog.Status, cog.Weight));
+        }
+
+        [Fact]
+        public void IsoSymbolsAndSubPartsKeepTheirGeometry()
+        {
+            var db = new Database(true, true);
+            var arrowObj = PnP3dObjectsMgdUnsafeMethods.acppPnP3dPartCreate<AcPpDb3dIsoArrowSymbol>(Native(db), 1);
+            var sphereObj = PnP3dObjectsMgdUnsafeMethods.acppPnP3dPartCreate<AcPpDb3dIsoSphereSymbol>(Native(db), 1);
+            var startObj = PnP3dObjectsMgdUnsafeMethods.acppPnP3dPartCreate<AcPpDb3dIsoStartPointSymbol>(Native(db), 1);
+            var arrow = Wrap<IsoArrowSymbol>("AcPpDb3dIsoArrowSymbol", arrowObj, false);
+            arrow.Length = 3.5;
+            arrow.ReverseDirection();
+            Wrap<IsoSphereSymbol>("AcPpDb3dIsoSphereSymbol", sphereObj, false).Radius = 1.25;
+            Wrap<IsoStartPointSymbol>("AcPpDb3dIsoStartPointSymbol", startObj, false).Radius = 0.75;
+            Assert.Equal((3.5, true, 1.25, 0.75), (arrowObj->m_length, arrowObj->m_reversed, sphereObj->m_radius, startObj->m_radius));
+
+            var dim1 = Wrap<IsoRefDim>("AcPpDb3dIsoRefDim", PnP3dObjectsMgdUnsafeMethods.acppPnP3dIsoRefDimCreate(Native(db), "S1", "S2"), false);
+            var dim2 = Wrap<IsoRefDim>("AcPpDb3dIsoRefDim", PnP3dObjectsMgdUnsafeMethods.acppPnP3dIsoRefDimCreate(Native(db), "N1", "N2"), false);
+            Assert.Equal(("S1", "S2", "N1", "N2"), (dim1.PortName, dim1.ReferencePortName, dim2.PortName, dim2.ReferencePortName));
+
+            var boltSet = Wrap<BoltSetSubPart>("AcPpDb3dBoltSetSubPart", NativeMethods.@new<AcPpDb3dBoltSetSubPart>(), false);
+            var weld = Wrap<WeldSubPart>("AcPpDb3dWeldSubPart", NativeMethods.@new<AcPpDb3dWeldSubPart>(), false);
+            boltSet.Length = 120;
+            boltSet.Offset = 4;
+            weld.Width = 6;
+            Assert.Equal((120.0, 4.0, 6.0), (boltSet.Length, boltSet.Offset, weld.Width));
+        }
+
+        [Fact]
+        public void PlantXDataOfAnObjectOpens()
+        {
+            var db = new Database(true, true);
+            AcPpDb3dPart* part = (AcPpDb3dPart*)NewPipe(db);
+            ObjectId id = Runtime.AcDbObjectIdToObjectId(&part->m_objectId);
+            AcPpDb3dXData* native = NativeMethods.@new<AcPpDb3dXData>();
+            using (var xdata = Wrap<Db3dXData>("AcPpDb3dXData", native, true))
+            {
+                Assert.True(xdata.Open(id));
+                Assert.Equal((part->m_objectId.Id, (int)OpenMode.ForRead, true), (native->m_objectId.Id, native->m_openMode, native->m_isOpen));
+                Assert.True(xdata.Open(id, OpenMode.ForWrite));
+                Assert.Equal((int)OpenMode.ForWrite, native->m_openMode);
+
+                Assert.False(xdata.Open(ObjectId.Null));
+                Assert.False(native->m_isOpen);
+            }
+        }
+
+        [Fact]
+        public void MigratingADrawingBringsOnlyItsPlantObjectsUpToDate()
+        {
+            Database dwg = new Database(true, true), other = new Database(true, true);
+            var old = (AcPpDb3dPart*)NewPipe(dwg, 0);
+            NewPipe(dwg);
+            var otherOld = (AcPpDb3dPart*)NewPipe(other, 0);
+
+            Assert.True(Migrate3DUtils.Migrate3DDwg(dwg));
+            Assert.Equal((PnP3dObjectsMgdUnsafeMethods.acppPnP3dCurrentVersion, 0), (old->m_version, otherOld->m_version));
+            Assert.False(Migrate3DUtils.Migrate3DDwg(dwg));
+            Assert.False(Migrate3DUtils.Migrate3DDwg(new Database(true, true)));
+        }
+
+        [Theory]
+        [InlineData("AcPp3dPort")]
+        [InlineData("AcPp3dPair")]
+        [InlineData("AcPp3dConnection")]
+        [InlineData("AcPp3dConnectionIterator")]
+        [InlineData("AcPpDb3dXData")]
+        public void DisposingAnOwningWrapperFreesItsNativeObjectOnce(string nativeClass)
+        {
+            void* owned = NewNative(nativeClass), borrowed = NewNative(nativeClass);
+            DisposableWrapper owner = Wrap<DisposableWrapper>(nativeClass, owned, true);
+            owner.Dispose();
+            owner.Dispose();
+            Assert.False(NativeMethods.IsLive(owned));
+
+            Wrap<DisposableWrapper>(nativeClass, borrowed, false).Dispose();
+            Assert.True(NativeMethods.IsLive(borrowed));
+        }
+
+        static void* NewNative(string nativeClass)
+        {
+            switch (nativeClass)
+            {
+                case "AcPp3dPort": return PnP3dObjectsMgdUnsafeMethods.acppPnP3dPortCreate("P1", "FL");
+                case "AcPp3dPair": return Pair.Pair_Wrapper_Create(1, false, false);
+                case "AcPp3dConnection": return Connection.Connection_Wrapper_Create(false, false);
+                case "AcPp3dConnectionIterator": return ConnectionIterator.ConnectionIterator_Wrapper_Create(PnP3dObjectsMgdUnsafeMethods.acppPnP3dConnectionManagerCreate());
+                default: return NativeMethods.@new<AcPpDb3dXData>();
+            }
+        }
+    }
+}
