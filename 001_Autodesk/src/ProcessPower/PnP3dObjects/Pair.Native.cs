@@ -3,7 +3,6 @@
 namespace Autodesk.ProcessPower.PnP3dObjects
 {
     using System;
-    using System.Runtime.InteropServices;
 
     public partial class Pair
     {
