@@ -18,11 +18,6 @@ namespace Autodesk.ProcessPower.ProjectManager
     {
         #region Properties
 
-        public DataLinksManager DataLinksManager
-        {
-            get;
-            private set;
-        }
 
         #endregion
 
@@ -633,7 +628,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                         FireAuditEvent(ae);
                         continue;
                     }
-                    ae.State = succeeded ? PnPAuditState.Completed : PnPAuditState.Failed;
+                    ae.State = succeeded ? PnPAuditState.NoErrors : PnPAuditState.Failed;
                     FireAuditEvent(ae);
                 }
             }

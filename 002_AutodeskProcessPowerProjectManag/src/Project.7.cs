@@ -1016,7 +1016,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                     string Value = string.Empty;
                     // The localized string takes precedence. The DISPLAYNAME column is used only
                     // when no localized text is found.
-                    m_OwnerPlantProject.GetStringTableReader().FindLocalizedString(AppStringTableReader.StringTableType.eProject, Name, out Value);
+                    m_OwnerPlantProject.GetStringTableReader().FindLocalizedString(AppStringTableReader.StringTableType.eProject, Name, ref Value);
                     ProjectCategory cat = new ProjectCategory(Name,
                                                              String.IsNullOrEmpty(Value) ? (string)row[DISPLAYNAME] : Value);
                     catList.Add(cat);

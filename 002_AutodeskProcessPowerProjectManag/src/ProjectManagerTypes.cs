@@ -267,7 +267,8 @@ namespace Autodesk.ProcessPower.ProjectManager
     {
         Update = 0,
         New = 1,
-        Delete = 2
+        Delete = 2,
+        None = 3
     }
 
     public enum ProjectDataViewScope

@@ -392,7 +392,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                             }
                         }
 
-                        if (trigger.Target == PnPTargetObject.RelatedObjects)
+                        if (trigger.Target == PnPTargetObject.Related)
                         {
                             // A filtered call aimed at another target kind skips the
                             // related-object work for this trigger.

@@ -5,11 +5,11 @@ using System.Collections.Generic;
 using System.Collections.Specialized ;
 using System.ComponentModel;
 
-using Autodesk.ZenlaTro.Common;
-using Autodesk.ZenlaTro.DataLinks;
-using Autodesk.ZenlaTro.DataObjects;
+using Autodesk.ProcessPower.Common;
+using Autodesk.ProcessPower.DataLinks;
+using Autodesk.ProcessPower.DataObjects;
 
-namespace Autodesk.ZenlaTro.ProjectManager
+namespace Autodesk.ProcessPower.ProjectManager
 {
 	public abstract partial class Project : XmlDocument
 	{
