@@ -21,7 +21,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 
 
 using Autodesk.ProcessPower.Common;
-using Autodesk.ProcessPower.ApplicationServices;
 using Autodesk.ProcessPower.TransactionManager;
 using Autodesk.ProcessPower.OEX;
 using Autodesk.ProcessPower.DataLinks.ProjectPlants;
