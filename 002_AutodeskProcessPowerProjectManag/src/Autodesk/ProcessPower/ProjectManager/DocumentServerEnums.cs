@@ -23,12 +23,4 @@ namespace Autodesk.ProcessPower.ProjectManager
         CheckedOutByMe = 1,
         CheckedOutByOther = 2
     }
-
-    /// <summary>Which setting files Project.CollectChangedSettingFiles looks at.</summary>
-    public enum CollectChangedSettingFilesSetting
-    {
-        Unknown = 0,
-        SyncUp = 1,
-        SyncDown = 2
-    }
 }

@@ -18,6 +18,7 @@ namespace Autodesk.ProcessPower.ProjectManager
     /// </summary>
     public enum CollectChangedSettingFilesSetting
     {
+        Unknown,
         SyncUp,
         SyncDown
     }
