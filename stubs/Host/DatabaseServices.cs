@@ -177,6 +177,27 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void DisableUndoRecording(bool disable) { m_undoRecording = !disable; }
         public bool RetainOriginalThumbnailBitmap { get; set; }
         public TransactionManager TransactionManager { get { return new TransactionManager(this); } }
+        public System.Drawing.Bitmap ThumbnailBitmap { get; set; }
+
+        BlockTable m_blockTable;
+        public ObjectId BlockTableId
+        {
+            get
+            {
+                if (m_blockTable == null)
+                {
+                    m_blockTable = new BlockTable();
+                    m_blockTable.AddTo(this);
+                }
+                return m_blockTable.ObjectId;
+            }
+        }
+
+        /// <summary>Reads a drawing exchange file; the stand-in's exchange format is its own drawing file.</summary>
+        public void DxfIn(string fileName, string logFilename) { ReadDwgFile(fileName, FileShare.Read, true, null); }
+
+        /// <summary>The stand-in reads a drawing file whole, so nothing stays open.</summary>
+        public void CloseInput(bool closeFile) { }
 
         public void ReadDwgFile(string fileName, FileShare mode, bool allowCPConversion, string password)
         {

@@ -86,6 +86,7 @@ namespace Autodesk.AutoCAD.Runtime
         FileNotFound,
         InvalidInput,
         KeyNotFound,
+        DwgNeedsRecovery,
     }
 
     public class Exception : System.Exception

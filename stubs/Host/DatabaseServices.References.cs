@@ -1,0 +1,72 @@
+// Stand-in for the CAD host's block table and the definitions of external references, underlays and raster
+// images (Autodesk.AutoCAD.DatabaseServices): plain records kept in memory with their drawing. Only the
+// members the libraries call.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Autodesk.AutoCAD.DatabaseServices
+{
+    /// <summary>The blocks of a drawing (layouts, plain blocks and external references).</summary>
+    public class BlockTable : DBObject, IEnumerable<ObjectId>
+    {
+        readonly List<BlockTableRecord> m_records = new List<BlockTableRecord>();
+
+        public ObjectId Add(BlockTableRecord record)
+        {
+            record.AddTo(Database);
+            m_records.Add(record);
+            return record.ObjectId;
+        }
+
+        public IEnumerator<ObjectId> GetEnumerator()
+        {
+            foreach (BlockTableRecord r in m_records)
+                yield return r.ObjectId;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class BlockTableRecord : DBObject
+    {
+        public string Name { get; set; }
+        public bool IsAnonymous { get; set; }
+        public bool IsLayout { get; set; }
+        public bool IsFromExternalReference { get; set; }
+        public bool IsFromOverlayReference { get; set; }
+        public bool IsUnloaded { get; set; }
+        public string PathName { get; set; }
+    }
+
+    public abstract class UnderlayDefinition : DBObject
+    {
+        public string ActiveFileName { get; set; }
+
+        /// <summary>The key of the named-objects dictionary that holds the definitions of a kind.</summary>
+        public static string GetDictionaryKey(Type type)
+        {
+            if (type == typeof(DwfDefinition)) return "ACAD_DWFDEFINITIONS";
+            if (type == typeof(PdfDefinition)) return "ACAD_PDFDEFINITIONS";
+            if (type == typeof(DgnDefinition)) return "ACAD_DGNDEFINITIONS";
+            throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput, type.FullName);
+        }
+    }
+
+    public class DwfDefinition : UnderlayDefinition { }
+    public class PdfDefinition : UnderlayDefinition { }
+    public class DgnDefinition : UnderlayDefinition { }
+
+    public class RasterImageDef : DBObject
+    {
+        public string ActiveFileName { get; set; }
+        public bool IsEmbedded { get; set; }
+
+        /// <summary>The drawing's image dictionary (ACAD_IMAGE_DICT of the named objects), or Null.</summary>
+        public static ObjectId GetImageDictionary(Database db)
+        {
+            var nod = (DBDictionary)DBObject.Find(db.NamedObjectsDictionaryId);
+            return nod.Contains("ACAD_IMAGE_DICT") ? nod.GetAt("ACAD_IMAGE_DICT") : ObjectId.Null;
+        }
+    }
+}
