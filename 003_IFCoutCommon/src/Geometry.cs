@@ -86,12 +86,6 @@ namespace IFCoutCommon
     {
         public PointXYZ StartPt;
         public PointXYZ EndPt;
-
-        /// <summary>A unit vector perpendicular to the line.</summary>
-        public VectorXYZ Perp
-        {
-            get { return new VectorXYZ(EndPt.x - StartPt.x, EndPt.y - StartPt.y, EndPt.z - StartPt.z).Perpendicular(); }
-        }
     }
 
     public class CECircle : CECurve

@@ -474,12 +474,11 @@ namespace IFCoutCommon
             {
                 PointXYZ pt0 = new PointXYZ(le.StartPt.x, le.StartPt.y, le.StartPt.z);
                 PointXYZ pt1 = new PointXYZ(le.EndPt.x, le.EndPt.y, le.EndPt.z);
-                VectorXYZ vec = le.Perp;
                 IfcCartesianPoint spt = null;
                 GetPointFromList(ref spt, new PointXYZ(pt0.x, pt0.y, pt0.z));
-                IfcDirection direc = new IfcDirection(_db, vec.x, vec.y, vec.z);
-                IfcVector vec0 = new IfcVector(direc, pt0.DistanceTo(pt1));
-                IfcLine ifcLine = new IfcLine(spt, vec0);
+                IfcCartesianPoint ept = null;
+                GetPointFromList(ref ept, new PointXYZ(pt1.x, pt1.y, pt1.z));
+                IfcPolyline ifcLine = new IfcPolyline(spt, ept);
                 shaprep = ShapeRepresentationType.BoundingBox;
                 AddShape(ifcLine, "Curve3D");
             }
@@ -647,7 +646,7 @@ namespace IFCoutCommon
                 VectorXYZ vy = new VectorXYZ(cec.MinorAxis.x, cec.MinorAxis.y, cec.MinorAxis.z);
                 IfcCartesianPoint pt0 = null;
                 GetPointFromList(ref pt0, new PointXYZ(cec.Center.x, cec.Center.y, cec.Center.z));
-                IfcAxis2Placement3D ax3d = new IfcAxis2Placement3D(pt0, new IfcDirection(_db, vx.x, vx.y, vx.z), new IfcDirection(_db, vy.x, vy.y, vy.z));
+                IfcAxis2Placement3D ax3d = new IfcAxis2Placement3D(pt0, new IfcDirection(_db, vx.y * vy.z - vx.z * vy.y, vx.z * vy.x - vx.x * vy.z, vx.x * vy.y - vx.y * vy.x), new IfcDirection(_db, vx.x, vx.y, vx.z));
                 c1 = new IfcEllipse(ax3d, cec.MajorRadius, cec.MinorRadius);
             }
         }

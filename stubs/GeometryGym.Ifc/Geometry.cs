@@ -83,30 +83,6 @@ namespace GeometryGym.Ifc
         internal override string Arguments() { return Step.Refs(_points); }
     }
 
-    public class IfcVector : IfcGeometricRepresentationItem
-    {
-        private readonly IfcDirection _orientation;
-        private readonly double _magnitude;
-        public IfcVector(IfcDirection orientation, double magnitude) : base(orientation._db)
-        {
-            _orientation = orientation;
-            _magnitude = magnitude;
-        }
-        internal override string Arguments() { return Step.Ref(_orientation) + "," + Step.Real(_magnitude); }
-    }
-
-    public class IfcLine : IfcCurve
-    {
-        private readonly IfcCartesianPoint _point;
-        private readonly IfcVector _direction;
-        public IfcLine(IfcCartesianPoint point, IfcVector direction) : base(point._db)
-        {
-            _point = point;
-            _direction = direction;
-        }
-        internal override string Arguments() { return Step.Ref(_point) + "," + Step.Ref(_direction); }
-    }
-
     public abstract class IfcConic : IfcCurve
     {
         protected IfcConic(IfcAxis2Placement3D position) : base(position._db) { Position = position; }
