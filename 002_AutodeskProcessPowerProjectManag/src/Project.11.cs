@@ -13,11 +13,9 @@ using Microsoft.Win32;
 using Autodesk.AutoCAD.Interop;
 
 
-using CategoryFilter = Autodesk.ProcessPower.DataObjects.CategoryFilter;
 using Autodesk.ProcessPower.PnPObjectManager;
 using Autodesk.ProcessPower.DataObjects;
 using Autodesk.ProcessPower.DataLinks;
-using Autodesk.ProcessPower.DataObjects.XmlSerialize;
 using Autodesk.ProcessPower.Common;
 using Autodesk.ProcessPower.PnPUtilities;
 

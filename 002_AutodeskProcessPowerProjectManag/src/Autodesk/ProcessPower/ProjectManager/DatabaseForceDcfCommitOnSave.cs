@@ -1,0 +1,30 @@
+using System;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.ProcessPower.DataLinks;
+
+namespace Autodesk.ProcessPower.ProjectManager
+{
+    /// <summary>
+    /// While it lives, a save of the drawing writes its complete data copy (the data links
+    /// manager's "database to force save complete"); disposing restores the previous drawing.
+    /// </summary>
+    internal sealed class DatabaseForceDcfCommitOnSave : IDisposable
+    {
+        private Database m_previous;
+        private bool m_disposed;
+
+        public DatabaseForceDcfCommitOnSave(Database db)
+        {
+            m_previous = DataLinksManager.DatabaseToForceSaveComplete;
+            DataLinksManager.SetDatabaseToForceSaveComplete(db);
+        }
+
+        public void Dispose()
+        {
+            if (m_disposed)
+                return;
+            m_disposed = true;
+            DataLinksManager.SetDatabaseToForceSaveComplete(m_previous);
+        }
+    }
+}
