@@ -1473,7 +1473,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         {
             // The server decides where Project.xml lands. The link file is written next to it, and
             // the save then records the server in the XML.
-            PlantProject plantProject = srv.DownloadProject(docprj, localworkspace);
+            PlantProject plantProject = srv.DownloadProject(docprj, localworkspace, bShallow);
             string basepath = Path.GetDirectoryName(plantProject.FileName);
             srv.Serialize(Path.Combine(basepath, DocumentServerSlnk));
             plantProject.Save();

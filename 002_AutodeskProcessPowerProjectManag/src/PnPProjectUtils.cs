@@ -1354,7 +1354,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 
                 oDLMgr = prj.DataLinksManager;
 
-                if (null == oDLMgr) return false;
+                if (null == oDLMgr) { db.DisableUndoRecording(bUndoEnabled); return false; }
 
                 string projectDirectory = System.IO.Path.GetDirectoryName(prj.ProjectXmlFile);
                 string projectRelativeFile = FileHelper.RelativePathTo(projectDirectory, sFile);
@@ -1552,7 +1552,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 
                 while (true)
                 {
-                    PromptStringOptions pso = new PromptStringOptions(string.Format("\nFilename:", null));
+                    PromptStringOptions pso = new PromptStringOptions("\nFilename:");
                     PromptResult pr = oEditor.GetString(pso);
                     if (PromptStatus.OK != pr.Status)
                     {

@@ -73,9 +73,31 @@ namespace Autodesk.ProcessPower.Common
         {
             if (m_customization == null)
                 m_customization = Read(m_customizationFile);
-            if (m_translation == null)
-                m_translation = Read(m_translationFile);
-            foreach (XmlDocument doc in new XmlDocument[] { m_customization, m_translation })
+            return Find(new XmlDocument[] { m_customization, Translation }, type, key, subKey, ref value);
+        }
+
+        /// <summary>
+        /// Like FindLocalizedString, but only in the shipped translation file, not in the
+        /// project's customizations.
+        /// </summary>
+        public bool FindGlobalString(StringTableType type, string key, ref string value)
+        {
+            return Find(new XmlDocument[] { Translation }, type, key, null, ref value);
+        }
+
+        private XmlDocument Translation
+        {
+            get
+            {
+                if (m_translation == null)
+                    m_translation = Read(m_translationFile);
+                return m_translation;
+            }
+        }
+
+        private bool Find(XmlDocument[] docs, StringTableType type, string key, string subKey, ref string value)
+        {
+            foreach (XmlDocument doc in docs)
             {
                 XmlElement found = null;
                 foreach (XmlElement e in Entries(doc, type, key, subKey))

@@ -21,9 +21,10 @@ namespace Autodesk.ProcessPower.ProjectManager
         public string Path { get; set; }
     }
 
-    /// <summary>One stored version of a server file.</summary>
+    /// <summary>One stored version of a server file; a cloaked version is hidden from this user.</summary>
     public class DocVersion
     {
+        public bool IsCloaked { get; set; }
     }
 
     /// <summary>A project as a document server knows it; Id is its id on the server.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Autodesk.ProcessPower.DataLinks;
 
 namespace Autodesk.ProcessPower.ProjectManager
 {
@@ -11,6 +12,12 @@ namespace Autodesk.ProcessPower.ProjectManager
             Project = prj;
             Message = message;
             Exception = e;
+        }
+
+        /// <summary>An error reported by the part's DataLinksManager.</summary>
+        public ProjectErrorOccurredEventArgs(Project prj, ErrorOccurredEventArgs e)
+            : this(prj, e.Message, e.Error)
+        {
         }
 
         public Project Project { get; private set; }
