@@ -220,7 +220,7 @@ namespace Autodesk.ProcessPower.DataLinks
 		public void AddDrawing(Database db, String fileName, bool bReadWrite)
 		{
 			PnPSyncConflicts conflicts = null;
-			AddDrawing(db, fileName, false, true, ref conflicts);
+			AddDrawing(db, fileName, bReadWrite, true, ref conflicts);
 		}
 		public void AddDrawing(Database db, String fileName)
 		{
@@ -482,9 +482,9 @@ namespace Autodesk.ProcessPower.DataLinks
 			return collection;
 		}
 
-        unsafe static public ValueType GetDwgSaveTimestampGuidFromDrawing(Database db)
+        unsafe static public Guid? GetDwgSaveTimestampGuidFromDrawing(Database db)
         {
-            // A null database returns null; the non-null result is boxed as a ValueType.
+            // A null database returns null.
             if (null == db) return null;
 
             IntPtr db_ptr = db.UnmanagedObject;
@@ -492,7 +492,7 @@ namespace Autodesk.ProcessPower.DataLinks
 
             return mgd_GetDwgSaveTimestampGUIDFromDrawing(p_db);
         }
-        unsafe public ValueType GetDwgSaveTimestampGuidFromCache(int dwgId)
+        unsafe public Guid? GetDwgSaveTimestampGuidFromCache(int dwgId)
         {
 			return mgd_GetDwgSaveTimestampGUIDFromCache(CheckDisposed(), dwgId);
         }

@@ -175,6 +175,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId NamedObjectsDictionaryId { get { return m_nod.ObjectId; } }
         public bool UndoRecording { get { return m_undoRecording; } }
         public void DisableUndoRecording(bool disable) { m_undoRecording = !disable; }
+        /// <summary>True while the host undoes in this drawing (the host sets it).</summary>
+        public bool IsUndoing { get; set; }
         public bool RetainOriginalThumbnailBitmap { get; set; }
         public TransactionManager TransactionManager { get { return new TransactionManager(this); } }
         public System.Drawing.Bitmap ThumbnailBitmap { get; set; }
