@@ -14,10 +14,17 @@ namespace IFCoutCommon
     {
         private readonly List<Tuple<Plant3DPartData, string, bool, object[]>> _parts = new List<Tuple<Plant3DPartData, string, bool, object[]>>();
         private string _file = "";
+        private ReleaseVersion _release = ReleaseVersion.IFC4X3;
 
         public void SetFilePath(string s)
         {
             _file = s;
+        }
+
+        /// <summary>The IFC schema to write (IFC4X3 unless set).</summary>
+        public void SetRelease(ReleaseVersion release)
+        {
+            _release = release;
         }
 
         /// <summary>
@@ -36,16 +43,17 @@ namespace IFCoutCommon
         {
             Generator generator = new Generator();
             generator.SetFilePath(_file);
-            return generator.Write(_parts);
+            return generator.Write(_parts, _release);
         }
 
         private class Generator : IFCGenerator
         {
-            internal int Write(List<Tuple<Plant3DPartData, string, bool, object[]>> parts)
+            internal int Write(List<Tuple<Plant3DPartData, string, bool, object[]>> parts, ReleaseVersion release)
             {
                 SetFree(true);
                 SetNumOFEntities(parts.Count);
                 m_bShowColor = true;
+                Set(0, release, sFile, m_bShowColor);
                 _db = new DatabaseIfc(_ReleaseVersion);
                 _project = new IfcProject(_db, "Project");
                 IfcLocalPlacement placement = new IfcLocalPlacement(new IfcAxis2Placement3D(new IfcCartesianPoint(_db, 0, 0, 0)));

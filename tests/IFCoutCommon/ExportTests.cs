@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GeometryGym.Ifc;
 using IFCoutCommon;
 using Xunit;
 using static Tests.IFCoutCommon.IfcFile;
@@ -116,7 +117,8 @@ namespace Tests.IFCoutCommon
             mesh._AllPoints.Add(new List<PointXYZ> { P(10, 0, 0), P(10, 10, 0), P(0, 10, 5), P(0, 0, 5) });
             IFCExport export = new IFCExport();
             export.AddPart(new Plant3DPartData(), null, false, mesh);
-            IfcFile file = new IfcFile(export);
+            export.SetRelease(ReleaseVersion.IFC4);
+            IfcFile file = new IfcFile(export, "IFC4");
 
             List<string> faces = List(file.Args(file.Args(file.Items("Brep").Single())[0])[0]);
             List<List<string>> loops = faces.Select(f => List(file.Args(file.Args(List(file.Args(f)[0])[0])[0])[0])).ToList();
@@ -199,13 +201,14 @@ namespace Tests.IFCoutCommon
         [InlineData(null, false)]
         [InlineData("PLATE", false)]
         [InlineData("CAD", true)]
-        public void FreeEditionGivesPropertiesToTheFirstTenthOfTwentyPartsOnly(string tag, bool acad)
+        public void FreeEditionStopsPropertiesAfterATenthOfTheParts(string tag, bool acad)
         {
             IFCExport export = new IFCExport();
             for (int i = 0; i < 20; i++)
                 export.AddPart(Part("LAYER", "0"), tag, acad);
             IfcFile file = new IfcFile(export);
 
+            // 20 parts give a limit of 2: parts 0 to 2 get their set, the rest none.
             List<int> elements = file.All("IFCBUILDINGELEMENTPROXY");
             Assert.Equal(new[] { 0, 1, 2 }, file.All("IFCRELDEFINESBYPROPERTIES").Select(r => elements.IndexOf(Id(List(file.Args(r)[4]).Single()))));
         }

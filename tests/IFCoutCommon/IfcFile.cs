@@ -16,7 +16,7 @@ namespace Tests.IFCoutCommon
         private readonly Dictionary<int, string> _types = new Dictionary<int, string>();
         private readonly Dictionary<int, List<string>> _args = new Dictionary<int, List<string>>();
 
-        internal IfcFile(IFCExport export)
+        internal IfcFile(IFCExport export, string schema = "IFC4X3")
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ifc");
             export.SetFilePath(path);
@@ -24,7 +24,7 @@ namespace Tests.IFCoutCommon
             Text = File.ReadAllText(path);
             File.Delete(path);
             Assert.StartsWith("ISO-10303-21;\nHEADER;", Text);
-            Assert.Contains("FILE_SCHEMA(('IFC4X3'));\nENDSEC;\nDATA;\n", Text);
+            Assert.Contains("FILE_SCHEMA(('" + schema + "'));\nENDSEC;\nDATA;\n", Text);
             Assert.EndsWith("ENDSEC;\nEND-ISO-10303-21;\n", Text);
             foreach (string line in Text.Split('\n').Where(l => l.StartsWith("#")))
             {
