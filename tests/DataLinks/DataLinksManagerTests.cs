@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.DataLinks
 {
-	public class DataLinksManagerTests : IDisposable
+	public partial class DataLinksManagerTests : IDisposable
 	{
 		readonly string m_dir = Path.Combine(Path.GetTempPath(), "dltest" + Guid.NewGuid().ToString("N"));
 		readonly DataLinksManager m_dlm;
@@ -157,6 +157,10 @@ namespace Tests.DataLinks
 			Assert.True(m_dlm.HasLinksInDwg(row, m_dwgId));
 			Assert.True(m_dlm.GetClassesWithContent(null, false)["Pump"]);
 			Assert.False(m_dlm.GetClassesWithContent(null, false)["Equipment"]);
+			PnPQueryResults joined = new PnPQuery(m_dlm.GetPnPDatabase(), new PnPQueryDefinition(S("PnPID", "Dwg Name"),
+				DataLinksManager.JoinWithDrawingInfo(new PnPTableQuerySpecification("Pump")))).Execute();
+			Assert.True(joined.Next());
+			Assert.Equal(new object[] { row, "a.dwg" }, new[] { joined.CurrentRow["PnPID"], joined.CurrentRow["Dwg Name"] });
 			Assert.Throws<DLException>(() => m_dlm.CreateLink(oid, "Pump"));
 			m_dlm.Unlink(oid, true);
 			Assert.Equal(-1, m_dlm.FindAcPpRowId(oid));

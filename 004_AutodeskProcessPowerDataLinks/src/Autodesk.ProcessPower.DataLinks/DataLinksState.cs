@@ -412,6 +412,7 @@ namespace Autodesk.ProcessPower.DataLinks
 		/// <summary>Merges the drawing's data copy into the cache; true if rows changed.</summary>
 		internal bool MergeBlob(Database db, int dwgId, bool bAsNew, ref PnPSyncConflicts conflicts)
 		{
+			if (conflicts == null) conflicts = new PnPSyncConflicts();
 			using (PnPDatabase copy = OpenBlob(db))
 				return copy != null && MergeRows(copy, dwgId, bAsNew, ref conflicts);
 		}
