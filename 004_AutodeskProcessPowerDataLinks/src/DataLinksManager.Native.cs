@@ -304,8 +304,9 @@ namespace Autodesk.ProcessPower.DataLinks
 		{
 			DataLinksState state = State(m);
 			DataLinksState.Enlistment e;
+			// A drawing that is not tracked is left as it is.
 			if (!state.Enlisted.TryGetValue(new IntPtr(p), out e))
-				return DLStatus.DrawingNotEnlisted;
+				return DLStatus.Ok;
 			state.Enlisted.Remove(new IntPtr(p));
 			state.RaiseDrawing(DrawingAction.Unenlisted, e.DwgId);
 			return DLStatus.Ok;
