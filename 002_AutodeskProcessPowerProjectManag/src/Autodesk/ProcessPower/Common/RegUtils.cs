@@ -42,9 +42,12 @@ namespace Autodesk.ProcessPower.Common
             return Path.Combine(AssemblyFolder, fileName);
         }
 
+        /// <summary>
+        /// Where the assembly was loaded from (its code base, not a shadow copy of it).
+        /// </summary>
         private static string AssemblyFolder
         {
-            get { return Path.GetDirectoryName(typeof(RegUtils).Assembly.Location); }
+            get { return Path.GetDirectoryName(new Uri(typeof(RegUtils).Assembly.CodeBase).LocalPath); }
         }
     }
 }
