@@ -290,6 +290,12 @@ namespace Autodesk.ProcessPower.DataLinks
 		static unsafe void mgd_SetEnableCaching(AcPpDataLinksManagerImp* m, bool value) { State(m).EnableCaching = value; }
 		static unsafe AcDbDatabase* mgd_GetDatabaseToForceSaveComplete() { return s_forceSaveComplete; }
 
+		/// <summary>Names the drawing whose next save writes its complete data copy (null for none).</summary>
+		unsafe static public void SetDatabaseToForceSaveComplete(Database db)
+		{
+			s_forceSaveComplete = db == null ? null : (AcDbDatabase*)db.UnmanagedObject.ToPointer();
+		}
+
 		static unsafe DrawingBlobMergeConflictResolver mgd_GetConflictResolver(AcPpDataLinksManagerImp* m) { return State(m).ConflictResolver; }
 		static unsafe void mgd_SetConflictResolver(AcPpDataLinksManagerImp* m, DrawingBlobMergeConflictResolver resolver) { State(m).ConflictResolver = resolver; }
 		#endregion

@@ -97,6 +97,22 @@ namespace Autodesk.ProcessPower.DataLinks
 		public int Status { get; private set; }
 	}
 
+	/// <summary>The data of a DLM_DUPLICATED_TAG conflict: the row whose tag another row of the registry holds.</summary>
+	public class TagConflictData
+	{
+		public TagConflictData(string tableName, string tagValue, int rowId)
+		{
+			TableName = tableName;
+			TagValue = tagValue;
+			RowId = rowId;
+		}
+
+		public string TableName { get; private set; }
+		public string TagValue { get; private set; }
+		public int RowId { get; private set; }
+		public int Status { get; set; }
+	}
+
 	public class AuditionEventArgs : EventArgs
 	{
 		public AuditionEventArgs(int dwgId, int rowId, string message, bool bFixed)
