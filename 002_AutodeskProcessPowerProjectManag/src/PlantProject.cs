@@ -522,6 +522,8 @@ namespace Autodesk.ProcessPower.ProjectManager
                 _plantProject.Name = strProjName;
                 _plantProject.Description = strProjDesc;
                 _plantProject.FileName = Path.Combine(strProjDir, PROJECTXML);
+                // The new project reads its localized strings as a fully loaded one does.
+                _plantProject.InitializeStringReader(null, _plantProject.FileName);
                 _plantProject.Version = PnPProjectMigrationHelper.VERSION_CURRENT;
                 _plantProject.VersionMinor = PnPProjectMigrationHelper.MINOR_VERSION_CURRENT;
 

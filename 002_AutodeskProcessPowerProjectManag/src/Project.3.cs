@@ -1276,7 +1276,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 			}
 			else
 			{
-				return SetReportErrorStateString(enumReportError.ToString(), bValue);
+				return SetReportErrorStateString(char.ToLowerInvariant(enumReportError.ToString()[1]) + enumReportError.ToString().Substring(2), bValue);
 			}
 		}
 	}

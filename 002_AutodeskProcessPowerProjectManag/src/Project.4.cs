@@ -217,7 +217,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                 return false;
             }
 
-            return GetReportErrorStateString(enumReportError.ToString());
+            return GetReportErrorStateString(char.ToLowerInvariant(enumReportError.ToString()[1]) + enumReportError.ToString().Substring(2));
         }
 
         public bool GetReportErrorStateString(string name)
@@ -585,7 +585,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                         setting = CreateElement("GeneralSettings");
                         root.AppendChild(setting);
                     }
-                    if (setting != null && setting.HasAttribute("annotationOffsetDistance"))
+                    if (setting != null)
                     {
                         setting.SetAttribute("annotationOffsetDistance", value.ToString());
                     }

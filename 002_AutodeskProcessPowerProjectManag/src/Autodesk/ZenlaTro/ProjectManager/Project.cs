@@ -208,10 +208,10 @@ namespace Autodesk.ProcessPower.ProjectManager
             if (!String.IsNullOrEmpty(dh.Author))
                 row[WH_COL_AUTHOR] = dh.Author;
 
-            if (dh.StartDate.ToUniversalTime() != DateTime.MinValue)
+            if (dh.StartDate != DateTime.MinValue)
                 row[WH_COL_STARTDATE] = dh.StartDate.ToUniversalTime().Ticks.ToString();
 
-            if (dh.EndDate.ToUniversalTime() != DateTime.MinValue)
+            if (dh.EndDate != DateTime.MinValue)
                 row[WH_COL_ENDDATE] = dh.EndDate.ToUniversalTime().Ticks.ToString();
 
             if (!String.IsNullOrEmpty(dh.Status))
