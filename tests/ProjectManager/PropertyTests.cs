@@ -101,6 +101,7 @@ namespace Tests.ProjectManager
                 Assert.True(part.RemoveProjectCategory(new ProjectCategory("Site", "")));
                 Assert.False(part.ProjectCategoryExists("Site"));
                 Assert.False(part.IsProjectPropertyExist(new ProjectProperty("Site", "Area")));
+                Assert.False(part.RemoveProjectProperty(new ProjectProperty("Site", "Area")));
             }
             finally { q.Close(); }
         }
@@ -190,6 +191,14 @@ namespace Tests.ProjectManager
                 Assert.True(part.GetDrawingAutogenPropertyValue(guid, "Line", out last, out inc));
                 Assert.Equal(110, last);
 
+                Assert.True(part.AddProjectDrawingAutogenMetadata(new AutogenProperty { Key = "Line", Description = "line" }));
+                Assert.True(part.UpdateProjectDrawingAutogenMetadata(new AutogenProperty { Key = "Line", Description = "line number" }));
+                Assert.False(part.UpdateProjectDrawingAutogenMetadata(new AutogenProperty { Key = "NoSuchKey" }));
+                Assert.True(part.HasDefinedDrawingAutogenProperties);
+                Assert.Equal("line number", part.GetProjectDrawingAutogenMetadata().Single().Description);
+                Assert.True(part.GetAutogenPropertyKeys(false, out keys));
+                Assert.Equal(new[] { "Line" }, keys.Cast<string>());
+
                 Assert.True(part.RemoveProjectAutogenProperty("Seq"));
                 Assert.False(part.GetProjectAutogenNextValue("Seq", out next));
                 part.RemoveDrawingAutogenProperties(guid);
@@ -210,6 +219,9 @@ namespace Tests.ProjectManager
                 part.AddDrawingHistoryStatus("Approved");
                 Assert.Equal("Approved", part.DrawingHistoryStatuses.Last().Name);
                 Assert.False(part.IsDrawingHistoryStatusInUse("Approved"));
+                // Older project files record the status of each drawing in the part's XML.
+                part.DocumentElement.SelectSingleNode("PnPDrawingFiles").InnerXml = "<File><DrawingHistory status=\"Approved\" /></File>";
+                Assert.True(part.IsDrawingHistoryStatusInUse("Approved"));
 
                 string guid = AddDrawing(part, dir, "Area1");
                 DateTime start = new DateTime(2024, 3, 1, 8, 0, 0, DateTimeKind.Local);
@@ -274,6 +286,8 @@ namespace Tests.ProjectManager
                 Assert.Contains("Drawing title", part.GetAllColumnDisplayNames("PnPDrawings").Cast<string>());
                 Assert.Equal("Drawing title", part.GetUniqueColumnDisplayName("PnPDrawings", "Title"));
                 Assert.Equal("NoSuchColumn", part.GetUniqueColumnDisplayName("NoSuchTable", "NoSuchColumn"));
+                part.AddDrawingProperty(new DrawingProperty("General", "Area", "Plant area", ""));
+                Assert.Equal("Plant area", part.GetColumnDisplayName(drawings, "Area"));
 
                 p.GetStringTableReader().SetLocalizedString(AppStringTableReader.StringTableType.PROJECT, "PnPDrawings", null, "Drawings");
                 Assert.Equal("Drawings", part.GetClassDisplayName("PnPDrawings"));
@@ -337,9 +351,9 @@ namespace Tests.ProjectManager
                 Assert.True(part.SetReportErrorStateString("{0D0C5B4E-1111-4C5E-9A11-22AA33BB44CC}", true));
                 Assert.True(part.GetReportErrorStateString("{0D0C5B4E-1111-4C5E-9A11-22AA33BB44CC}"));
 
-                Assert.True(part.GetValidationState(ValidationState.eReport) || true);
                 Assert.True(part.SetValidationState(ValidationState.eLoadProject, true));
                 Assert.True(part.GetValidationState(ValidationState.eLoadProject));
+                Assert.True(part.GetValidationState(ValidationState.eReport));
                 Assert.True(part.SetValidationState(ValidationState.eReport, false));
                 Assert.False(part.GetValidationState(ValidationState.eReport));
                 Assert.False(part.SetValidationState((ValidationState)3, true));

@@ -39,7 +39,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 File.WriteAllText(file, string.Format(
                     "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Project><ProjectName/><ProjectDescription/>" +
-                    "<ProjectVersion>{0}</ProjectVersion><ProjectVersionMinor>{1}</ProjectVersionMinor><ProjectFiles/><ProjectDirectories/></Project>",
+                    "<ProjectVersion>{0}</ProjectVersion><ProjectVersionMinor>{1}</ProjectVersionMinor><ProjectFiles/><ProjectDirectories/><DrawingAutogen/></Project>",
                     PnPProjectUtils.PRJ_VERSION_CURRENT, PnPProjectUtils.PRJ_MINOR_VERSION_CURRENT));
             }
 
