@@ -453,6 +453,7 @@ namespace Autodesk.ProcessPower.DataLinks
 					dst = table.NewRow();
 					CopyValues(src, dst);
 					table.Rows.Insert(dst, bAsNew ? 0 : src.RowId);
+					CheckMergedTags(dst, conflicts);
 					changed = true;
 				}
 				else if (!SameValues(src, dst))
@@ -468,6 +469,7 @@ namespace Autodesk.ProcessPower.DataLinks
 						}
 					}
 					CopyValues(src, dst);
+					CheckMergedTags(dst, conflicts);
 					changed = true;
 				}
 				ids[src.RowId] = dst.RowId;
@@ -496,6 +498,25 @@ namespace Autodesk.ProcessPower.DataLinks
 				foreach (DataLinksManager mgr in Managers())
 					mgr.OnBlobMerging(new DrawingBlobMergeEventArgs(dwgId, conflicts));
 			return changed;
+		}
+
+		/// <summary>
+		/// A merged row whose tag another row of a tag registry holds gets the tag with a "?" suffix, and a
+		/// DLM_DUPLICATED_TAG conflict keeps the tag it came with, so that the project may give it that tag instead.
+		/// </summary>
+		void CheckMergedTags(PnPRow dst, PnPSyncConflicts conflicts)
+		{
+			List<DataLinksManager> managers = Managers();
+			if (managers.Count == 0) return;
+			DataLinksManager mgr = managers[0];
+			foreach (string registry in mgr.TagRegistryNames)
+				foreach (KeyValuePair<string, string> e in mgr.GetTagEnlistedColumns(registry))
+				{
+					string tag = dst.Table.IsKindOf(e.Key) ? dst[e.Value] as string : null;
+					if (string.IsNullOrEmpty(tag) || mgr.GetCandidateTag(registry, e.Key, e.Value, dst.RowId, tag) == tag) continue;
+					dst[e.Value] = tag + "?";
+					conflicts.Add(new PnPSyncConflict(DataLinksManager.DLM_DUPLICATED_TAG, new TagConflictData(dst.Table.Name, tag, dst.RowId), null));
+				}
 		}
 
 		static void CopyValues(PnPRow src, PnPRow dst)

@@ -39,7 +39,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 File.WriteAllText(file, string.Format(
                     "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Project><ProjectName/><ProjectDescription/>" +
-                    "<ProjectVersion>{0}</ProjectVersion><ProjectVersionMinor>{1}</ProjectVersionMinor><ProjectFiles/><ProjectDirectories/></Project>",
+                    "<ProjectVersion>{0}</ProjectVersion><ProjectVersionMinor>{1}</ProjectVersionMinor><ProjectFiles/><ProjectDirectories/><ReportQueryFiles/></Project>",
                     PnPProjectUtils.PRJ_VERSION_CURRENT, PnPProjectUtils.PRJ_MINOR_VERSION_CURRENT));
             }
 
@@ -72,17 +72,19 @@ namespace Autodesk.ProcessPower.ProjectManager
         }
 
         /// <summary>
-        /// The tag registry of the data cache in which the column is enlisted, or null.
+        /// The tag registry of the data cache in which the column is enlisted (for the table or
+        /// a class it derives from), or null.
         /// </summary>
         public override string GetTagRegistryName(string tabname, string colname)
         {
             if (DataLinksManager == null)
                 return null;
+            PnPTable table = DataLinksManager.GetPnPDatabase().Tables[tabname];
             foreach (string registry in DataLinksManager.TagRegistryNames)
             {
                 foreach (KeyValuePair<string, string> column in DataLinksManager.GetTagEnlistedColumns(registry))
                 {
-                    if (string.Equals(column.Key, tabname, StringComparison.OrdinalIgnoreCase)
+                    if (table != null && table.IsKindOf(column.Key)
                         && string.Equals(column.Value, colname, StringComparison.OrdinalIgnoreCase))
                         return registry;
                 }
@@ -91,17 +93,19 @@ namespace Autodesk.ProcessPower.ProjectManager
         }
 
         /// <summary>
-        /// The column of the table that is enlisted in a tag registry, or null.
+        /// The column of the table (or of a class it derives from) that is enlisted in a tag
+        /// registry, or null.
         /// </summary>
         public override string TagColumnNameForTable(string tabname)
         {
             if (DataLinksManager == null)
                 return null;
+            PnPTable table = DataLinksManager.GetPnPDatabase().Tables[tabname];
             foreach (string registry in DataLinksManager.TagRegistryNames)
             {
                 foreach (KeyValuePair<string, string> column in DataLinksManager.GetTagEnlistedColumns(registry))
                 {
-                    if (string.Equals(column.Key, tabname, StringComparison.OrdinalIgnoreCase))
+                    if (table != null && table.IsKindOf(column.Key))
                         return column.Value;
                 }
             }

@@ -92,16 +92,24 @@ namespace Autodesk.ProcessPower.ProjectManager
             PnPPicklistItem item = new PnPPicklistItem(value, description);
             if (Type == Project.PicklistSymbol)
                 item.Symbol = description;
-            if (!bLocalOnly && Project != null)
-            {
-                item.RowId = Project.AddPickListValue(Name, value, description);
-                if (item.RowId < 0)
-                    return null;
-                if (Type == Project.PicklistSymbol)
-                    SetSymbolCase(value, description);
-            }
+            if (!bLocalOnly && Project != null && !Write(item))
+                return null;
             m_items.Add(item);
             return item;
+        }
+
+        /// <summary>
+        /// Writes a value to the project (for a symbol pick list also the rule's case for it);
+        /// false when the project refuses it.
+        /// </summary>
+        internal bool Write(PnPPicklistItem item)
+        {
+            item.RowId = Project.AddPickListValue(Name, item.Value, item.Description);
+            if (item.RowId < 0)
+                return false;
+            if (Type == Project.PicklistSymbol)
+                SetSymbolCase(item.Value, item.Symbol);
+            return true;
         }
 
         public bool Remove(string value)
@@ -198,21 +206,26 @@ namespace Autodesk.ProcessPower.ProjectManager
 
         /// <summary>
         /// Adds a pick list; unless bLocalOnly, it is also written to the project (with its
-        /// values).
+        /// values). A symbol pick list, named "Class.Column", is written with its rule.
         /// </summary>
         public void Add(PnPPicklist picklist, bool bLocalOnly)
         {
             if (!bLocalOnly)
             {
-                int rowId = m_project.AddPicklist(picklist.Name, picklist.DisplayName, picklist.Type);
+                int dot = picklist.Name.LastIndexOf('.');
+                int rowId = picklist.Type != Project.PicklistSymbol ? m_project.AddPicklist(picklist.Name, picklist.DisplayName, picklist.Type)
+                    : dot < 0 ? -1 : m_project.AddSymbolSelectPicklist(picklist.Name.Substring(0, dot), picklist.Name.Substring(dot + 1), null);
                 if (rowId < 0)
                     return;
                 picklist.RowId = rowId;
-                foreach (PnPPicklistItem item in picklist)
-                    item.RowId = m_project.AddPickListValue(picklist.Name, item.Value, item.Description);
             }
             picklist.Project = m_project;
             m_lists.Add(picklist);
+            // The values are written once the list is in the collection, where the project
+            // looks it up.
+            if (!bLocalOnly)
+                foreach (PnPPicklistItem item in picklist)
+                    picklist.Write(item);
         }
 
         public bool Remove(string name)
