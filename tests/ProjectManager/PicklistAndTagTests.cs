@@ -226,6 +226,9 @@ namespace Tests.ProjectManager
                 Assert.True(part.AddReport("Pump list", report, true));
                 Assert.False(part.AddReport("PUMP LIST", report, false));
                 Assert.True(part.AddReport("Other", Path.Combine(dir, "Other.xml"), false));
+                // a report whose file is missing is looked for in the host's folder
+                Assert.EndsWith("Other.xml", part.GetReportResolvedPathName("Other"));
+                Assert.NotEqual(Path.Combine(dir, "Other.xml"), part.GetReportResolvedPathName("Other"));
                 Assert.True(part.EraseReport("other"));
                 Assert.False(part.EraseReport("other"));
                 p.Save();
