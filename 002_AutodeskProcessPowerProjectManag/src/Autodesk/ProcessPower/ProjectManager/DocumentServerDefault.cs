@@ -72,7 +72,12 @@ namespace Autodesk.ProcessPower.ProjectManager
         public DocProject GetDocProject(PlantProject prj) { return null; }
         public DocProject GetDocProject(string path) { return null; }
         public long GetProjectSize(DocProject prj) { return 0; }
-        public Tuple<string, string> GetProjectVersion(PlantProject plantProj) { return new Tuple<string, string>(plantProj.Version, plantProj.VersionMinor); }
+        /// <summary>The local project is the only copy, so the server's version and the local one are the same.</summary>
+        public Tuple<string, string> GetProjectVersion(PlantProject plantProj)
+        {
+            string version = string.Format("{0}.{1}", plantProj.Version, plantProj.VersionMinor);
+            return new Tuple<string, string>(version, version);
+        }
         public bool ProjectCheckedOutByMe(PlantProject prj) { return true; }
         public CheckOutByStatus ProjectCheckedOutByType(PlantProject prj) { return CheckOutByStatus.CheckedOutByMe; }
         public bool IsLocalPlantProjectOutOfSync(PlantProject prj) { return false; }
