@@ -111,6 +111,10 @@ namespace Tests.ProjectManager
                 Project part = loaded.ProjectParts["Misc"];
                 PnPProjectFile dwg = part.ProjectFiles.Single();
                 Assert.Equal(Path.Combine(second, "Dwg", "Area1.dwg"), part.GetLocalResolvedFilePath(dwg));
+                Assert.Equal(new[] { dwg.ResolvedFilePath, part.ProjectXmlFile }, part.CollectProjectFilesForDocUpload());
+                // A conflict in the local workspace keeps the server's values.
+                Assert.False(part.LocalWorkspaceConflictResolver.TakeDrawingValues(
+                    new PnPSyncConflict(PnPSyncConflict.SYNC_ROW_CHANGED_ON_BOTH_SIDES, null, null)));
 
                 File.Delete(dwg.ResolvedFilePath);
                 Assert.False(part.IsFileExistInWorkspace(dwg));
