@@ -39,7 +39,10 @@ namespace Autodesk.ProcessPower.ProjectManager
       /// </summary>
       public override void Add(PnPMap item)
       {
-         if (AddSettingToProjectXml(item.Name, item.XmlFileName))
+         // A collection read back from XML has no project: the item is only kept in memory.
+         if (m_project == null)
+            base.Add(item);
+         else if (AddSettingToProjectXml(item.Name, item.XmlFileName))
          {
             base.Add(item);
 

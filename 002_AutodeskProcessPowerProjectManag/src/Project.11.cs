@@ -635,11 +635,14 @@ namespace Autodesk.ProcessPower.ProjectManager
             // The package holds the cache as one XML part; the read side finds it through the
             // relationship ID, never by this path, so the two must stay in step with
             // DataCacheRelationshipID and DataCacheRelationshipType.
-            partUri = PackUriHelper.CreatePartUri(new Uri("content\\data.xml", UriKind.Relative));
+            partUri = PackUriHelper.CreatePartUri(new Uri("content/data.xml", UriKind.Relative));
             // FileMode.Create overwrites any existing package at this path, so the previous cache
             // contents are lost even if writing the data then fails.
             using (Package ppPkg = Package.Open(dcf, FileMode.Create))
             {
+                // Reading the (still empty) package relationships before any part exists lets
+                // Mono's Package add the first relationship below instead of failing to parse it.
+                ppPkg.GetRelationships();
                 // Add a part for the compressed data cache
                 PackagePart ppPart = ppPkg.CreatePart(partUri, "text/xml", CompressionOption.Normal);
                 using (MemoryStream xmlMemStm = new MemoryStream())

@@ -83,6 +83,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             m_sReportQueriesDirectory = null;
             m_sImportExportSettingsDirectory = null;
             m_sToolPaletteDirectory = null;
+            m_substPalettesFile = null;
         }
         #endregion
 

@@ -333,11 +333,11 @@ namespace Autodesk.ProcessPower.ProjectManager
                 // Only a write lock reports WriteMode. A read lock, or any other lock type,
                 // reports ReadOnlyMode.
                 LockType t = this.LockType;
-                if (m_prjLock.LockType == LockType.PROJECT_READ_LOCK)
+                if (t == LockType.PROJECT_READ_LOCK)
                 {
                     return PnPDatabaseMode.ReadOnlyMode;
                 }
-                else if (m_prjLock.LockType == LockType.PROJECT_WRITE_LOCK)
+                else if (t == LockType.PROJECT_WRITE_LOCK)
                 {
                     return PnPDatabaseMode.WriteMode;
                 }
@@ -346,13 +346,14 @@ namespace Autodesk.ProcessPower.ProjectManager
             set
             {
                 bool retVar = false;
-                // A mode other than these two leaves retVar false, so the setter throws. A failed
-                // upgrade or downgrade throws the same exception.
+                // Exclusive read-write takes the write lock, as WriteMode does. Any other mode
+                // leaves retVar false, so the setter throws; so does a failed upgrade or downgrade.
                 switch (value)
                 {
                     case PnPDatabaseMode.ReadOnlyMode:
                         retVar = DowngradeLock();
                         break;
+                    case PnPDatabaseMode.eOpenExlusiveReadWrite:
                     case PnPDatabaseMode.WriteMode:
                         retVar = UpgradeLock();
                         break;
