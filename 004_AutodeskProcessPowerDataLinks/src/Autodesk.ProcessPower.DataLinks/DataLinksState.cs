@@ -69,7 +69,8 @@ namespace Autodesk.ProcessPower.DataLinks
 				new PnPColumn(DwgNameColumn, typeof(string), 255), new PnPColumn(GuidColumn, typeof(string), 255),
 				new PnPColumn(ParentColumn, typeof(string), 255), new PnPColumn(TypeColumn, typeof(string), 32),
 				new PnPColumn("Title", typeof(string), 255), new PnPColumn("Path", typeof(string), 1024),
-				new PnPColumn("PnPSaveTimestampGuid", typeof(string), 40));
+				new PnPColumn("PnPSaveTimestampGuid", typeof(string), 40),
+				new PnPColumn("PnPRelativePath", typeof(string), 1024), new PnPColumn("PnPUnc", typeof(string), 1024));
 			MakeTable(Db, LinksTable,
 				new PnPColumn("RowId", typeof(int), -1), new PnPColumn("DwgId", typeof(int), -1), new PnPColumn("ObjectKey", typeof(long), -1));
 			MakeTable(Db, "PnPTagRegistries", new PnPColumn("Name", typeof(string), 255));
