@@ -1020,6 +1020,15 @@ namespace Autodesk.ProcessPower.DataLinks
 			return DLStatus.Ok;
 		}
 
+		/// <summary>The host saves an enlisted drawing: its data copy is written into it, which meets a request for a complete copy.</summary>
+		internal static unsafe void DrawingSaving(DataLinksState state, Database db, int dwgId)
+		{
+			state.WriteBlob(db, dwgId);
+			if (s_forceSaveComplete == (AcDbDatabase*)db.UnmanagedObject.ToPointer())
+				s_forceSaveComplete = null;
+			state.RaiseDrawing(DrawingAction.Saved, dwgId);
+		}
+
 		/// <summary>Merges the drawing's data copy into the project database and writes the result back into the drawing.</summary>
 		public unsafe void UpdateDrawing(Database db, string dwgName, ref PnPSyncConflicts conflicts)
 		{

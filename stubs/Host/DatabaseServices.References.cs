@@ -1,6 +1,6 @@
 // Stand-in for the CAD host's block table and the definitions of external references, underlays and raster
-// images (Autodesk.AutoCAD.DatabaseServices): plain records kept in memory with their drawing. Only the
-// members the libraries call.
+// images (Autodesk.AutoCAD.DatabaseServices): plain records kept in memory with their drawing (the block table is
+// saved in the drawing's file). Only the members the libraries call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,6 +26,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        internal override void Write(System.IO.BinaryWriter w)
+        {
+            w.Write(m_records.Count);
+            foreach (BlockTableRecord r in m_records)
+                r.Write(w);
+        }
+
+        internal override void Read(System.IO.BinaryReader r, Database db)
+        {
+            for (int n = r.ReadInt32(); n > 0; n--)
+            {
+                var record = new BlockTableRecord();
+                record.Read(r, db);
+                Add(record);
+            }
+        }
     }
 
     public class BlockTableRecord : DBObject
@@ -37,6 +54,25 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsFromOverlayReference { get; set; }
         public bool IsUnloaded { get; set; }
         public string PathName { get; set; }
+
+        internal override void Write(System.IO.BinaryWriter w)
+        {
+            w.Write(Name ?? "");
+            w.Write(PathName ?? "");
+            w.Write((IsAnonymous ? 1 : 0) | (IsLayout ? 2 : 0) | (IsFromExternalReference ? 4 : 0) | (IsFromOverlayReference ? 8 : 0) | (IsUnloaded ? 16 : 0));
+        }
+
+        internal override void Read(System.IO.BinaryReader r, Database db)
+        {
+            Name = r.ReadString();
+            PathName = r.ReadString();
+            int flags = r.ReadInt32();
+            IsAnonymous = (flags & 1) != 0;
+            IsLayout = (flags & 2) != 0;
+            IsFromExternalReference = (flags & 4) != 0;
+            IsFromOverlayReference = (flags & 8) != 0;
+            IsUnloaded = (flags & 16) != 0;
+        }
     }
 
     public abstract class UnderlayDefinition : DBObject

@@ -213,20 +213,38 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 m_nod = new DBDictionary();
                 m_nod.AddTo(this);
                 m_nod.Read(r, this);
+                m_blockTable = null;
+                if (r.BaseStream.Position < r.BaseStream.Length)
+                    ((BlockTable)DBObject.Find(BlockTableId)).Read(r, this);
             }
             Filename = fileName;
         }
 
+        /// <summary>Raised when a save of the drawing begins, before its file is written.</summary>
+        public event DatabaseIOEventHandler BeginSave;
+
         public void SaveAs(string fileName, DwgVersion version)
         {
+            if (BeginSave != null)
+                BeginSave(this, new DatabaseIOEventArgs(fileName));
             using (var w = new BinaryWriter(File.Create(fileName)))
             {
                 w.Write(FileTag);
                 w.Write(FingerprintGuid);
                 m_nod.Write(w);
+                if (m_blockTable != null)
+                    m_blockTable.Write(w);
             }
             Filename = fileName;
         }
+    }
+
+    public delegate void DatabaseIOEventHandler(object sender, DatabaseIOEventArgs e);
+
+    public class DatabaseIOEventArgs : EventArgs
+    {
+        public DatabaseIOEventArgs(string fileName) { FileName = fileName; }
+        public string FileName { get; private set; }
     }
 
     public class Transaction : IDisposable

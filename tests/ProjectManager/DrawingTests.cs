@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Interop;
+using Autodesk.ProcessPower.DataLinks;
 using Autodesk.ProcessPower.DataObjects;
 using Autodesk.ProcessPower.DataObjects.Synchronization;
 using Autodesk.ProcessPower.PlantInstance;
@@ -182,6 +184,12 @@ namespace Tests.ProjectManager
                 Assert.False(PnPProjectUtils.DoesDrawingBelongToOtherProject(other.ProjectParts["Misc"], file, out owner));
                 Assert.Equal(DwgProject.eDwgNoMatch, PnPProjectUtils.DoesProjectContainDrawing(m_part, file, Read(file).FingerprintGuid));
                 Assert.Equal("Misc", PnPProjectUtils.GetProjectPartTypeFromDrawingFile(file));
+
+                PlantApplication.SetCurrentProject(m_plant, true);
+                Application.DocumentManager.Open(file, false);
+                string part;
+                Assert.Equal(DwgProject.eDwgInOtherProject, PnPProjectUtils.DoesCurrentDwgBelongtoCurrentProject(out part, out owner));
+                Assert.Equal(other.FileName, owner);
             }
             finally { other.Close(); }
         }
@@ -191,18 +199,166 @@ namespace Tests.ProjectManager
         {
             string file = NewDrawing(Path.Combine(m_dir, "Sync.dwg"));
             string guid = Add(m_part, file);
-            PnPSyncConflicts conflicts = null;
-            using (Database db = Read(file))
-            {
-                m_part.UpdatePnPDrawing(db, file, ref conflicts);
-                db.SaveAs(file, DwgVersion.Current);
-            }
             Assert.NotEqual("", m_part.GetDwgLastWriteTime(guid));
             Assert.False(m_part.IsDrawingOutOfSync(file, null));
 
+            // The project's copy of the drawing's data changes; its file stays as it was.
+            PnPSyncConflicts conflicts = null;
             using (Database db = Read(file))
                 m_part.UpdatePnPDrawing(db, file, ref conflicts);
             Assert.True(m_part.IsDrawingOutOfSync(file, null));
+            using (Database db = Read(file))
+                Assert.True(m_part.IsDrawingOutOfSync(file, db));
+        }
+
+        static void Xref(Database db, string path)
+        {
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+                ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite)).Add(
+                    new BlockTableRecord { Name = Path.GetFileNameWithoutExtension(path), IsFromExternalReference = true, PathName = path });
+        }
+
+        static void Hint(Database db, string partType)
+        {
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+                new PnPDrawingHintInfo(tr, db) { FileType = partType, Version = PnPProjectUtils.DWG_VERSION_CURRENT };
+        }
+
+        [Fact]
+        public void Xrefs_OfOtherPartsOrProjectsAreIllegalAndRelatedFilesAreListed()
+        {
+            string plain = NewDrawing(Path.Combine(m_dir, "Plain.dwg"));
+            string pid = NewDrawing(Path.Combine(m_dir, "Pid.dwg"), db => Hint(db, "PnId"));
+            string foreign = NewDrawing(Path.Combine(m_dir, "Foreign.dwg"), db => Hint(db, "Misc"));
+            string sheet = NewDrawing(Path.Combine(m_dir, "Sheet.dwg"), db => { Xref(db, "Plain.dwg"); Xref(db, "Foreign.dwg"); });
+
+            Assert.True(m_part.AllXrefsAreLegal(NewDrawing(Path.Combine(m_dir, "P.dwg"), db => Xref(db, "Plain.dwg")), false));
+            Assert.False(m_part.AllXrefsAreLegal(NewDrawing(Path.Combine(m_dir, "X.dwg"), db => Xref(db, pid)), true));
+            Assert.False(m_part.AllXrefsAreLegal(sheet, false));
+            Assert.True(m_part.AllXrefsAreLegal(sheet, true));
+            bool exists = false, illegal = false;
+            Assert.Equal("", m_part.AddPnPDrawingFile(sheet, null, null, true, ref exists, ref illegal));
+            Assert.True(illegal);
+            Assert.Empty(m_part.ProjectFiles);
+
+            string guid = m_part.AddPnPDrawingFile(sheet, null, "Sheet", false, ref exists, ref illegal);
+            PnPProjectDrawing dwg = m_part.GetDwgFile(guid);
+            Assert.Equal(new[] { plain, foreign }, m_part.SelectExternalReferencedFiles(dwg).Select(t => t.Item1));
+
+            // The Misc part relates the misc items among the drawing's xrefs.
+            int id = m_part.DataLinksManager.CreateItem("MISC", "Plain.dwg");
+            var item = (PnPProjectMiscItem)m_part.GetProjectItem(id);
+            item.AbsoluteFileName = plain;
+            Assert.True(m_part.UpdateProjectItem(item, true));
+            Assert.Equal(new[] { Tuple.Create(id, "XREF") }, m_part.SelectRelatedProjectFiles(dwg).Select(t => Tuple.Create(t.Item1.Id, t.Item2)));
+            Assert.Equal(new[] { foreign }, m_part.SelectExternalReferencedFiles(dwg).Select(t => t.Item1));
+            Assert.Equal(DwgProject.eOk, PnPProjectUtils.DoesMiscProjectContainDrawing(m_part, plain));
+        }
+
+        [Fact]
+        public void OpenDocument_BelongsToTheCurrentProjectAndItsPart()
+        {
+            string file = NewDrawing(Path.Combine(m_dir, "Open.dwg"));
+            string guid = Add(m_part, file);
+            PlantApplication.SetCurrentProject(m_plant, true);
+            Document doc = Application.DocumentManager.Open(file, false);
+
+            Assert.Same(m_part, PnPProjectUtils.GetProjectPartForCurrentDocument());
+            string part, other;
+            Assert.Equal(DwgProject.eOk, PnPProjectUtils.DoesCurrentDwgBelongtoCurrentProject(out part, out other));
+            Assert.Equal("Misc", part);
+            Assert.Equal(DwgProject.eOk, PnPProjectUtils.DoesProjectContainDrawing(m_part, file, guid));
+            bool isOpen;
+            Assert.Same(doc.Database, PnPProjectUtils.GetDatabase(file, out isOpen));
+            Assert.True(isOpen);
+            Assert.Equal(PnPProjectUtils.DWG_VERSION_CURRENT, PnPProjectUtils.GetDwgVersion(file));
+            Assert.True(PnPProjectUtils.DoesDrawingHaveVersion(file));
+            Assert.False(PnPProjectUtils.DoesDrawingHaveVersion(NewDrawing(Path.Combine(m_dir, "New.dwg"))));
+            Document found;
+            Assert.False(PnPProjectUtils.IsDrawingReadOnly(file, out found));
+            Assert.Same(doc, found);
+
+            // Renaming leaves the old path in the drawing's hint until UpdatePPHint writes it through the open document.
+            string renamed = Path.Combine(m_dir, "Renamed.dwg");
+            PnPProjectDrawing dwg = m_part.GetDwgFile(guid);
+            dwg.AbsoluteFileName = renamed;
+            Assert.True(PnPProjectUtils.UpdatePPHint(m_part, dwg));
+            Assert.Equal("_.qsave\n", doc.QueuedCommands.Single());
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+                Assert.Equal(renamed, new PnPDrawingHintInfo(tr, doc.Database).FilePath);
+        }
+
+        [Fact]
+        public void NewProjectDrawingCommand_PromptsMakesAndAddsTheDrawing_AndRemoveDrawingTakesItOut()
+        {
+            PlantApplication.SetCurrentProject(m_plant, true);
+            Document active = Application.DocumentManager.Open(NewDrawing(Path.Combine(m_dir, "Active.dwg")), false);
+            TextReader input = Console.In;
+            Console.SetIn(new StringReader("Sheet2.dwg\n"));
+            try
+            {
+                Assert.True(PnPProjectUtils.cchNewProjectDwgRun("Misc"));
+            }
+            finally { Console.SetIn(input); }
+
+            string file = Path.Combine(m_part.ProjectDwgDirectory, "Sheet2.dwg");
+            PnPProjectDrawing dwg = m_part.GetDwgByName("Sheet2");
+            Assert.Equal(file, dwg.AbsoluteFileName);
+            Assert.Equal("Misc", PnPProjectUtils.GetProjectPartTypeFromDrawingFile(file));
+            Assert.Same(active, Application.DocumentManager.MdiActiveDocument);
+            Assert.Equal("_.REFRESHPMESW\n", active.QueuedCommands.Single());
+
+            Assert.True(PnPProjectUtils.RemoveDrawing(file));
+            Assert.Null(m_part.GetDwgByName("Sheet2"));
+            Assert.False(PnPProjectUtils.RemoveDrawing(file));
+        }
+
+        [Fact]
+        public void SymbolAndStyleDrawing_IsReadAndReloadedWhenItsFileChanges()
+        {
+            string file = NewDrawing(Path.Combine(m_dir, "Styles.dwg"));
+            m_part.SymbolAndStyleCacheFile = file;
+            Database first = m_part.SymbolAndStyleDwg;
+            Assert.Equal(file, first.Filename);
+            Assert.Same(first, m_part.SymbolAndStyleDwg);
+
+            File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddMinutes(1));
+            Assert.NotSame(first, m_part.SymbolAndStyleDwg);
+        }
+        [Fact]
+        public void RowsWithBlankTags_AreTaggedWhenTheDrawingIsAddedAgain()
+        {
+            DataLinksManager dlm = m_part.DataLinksManager;
+            PnPDatabase pdb = dlm.GetPnPDatabase();
+            PnPTable pump = new PnPTable("Pump", pdb.Tables[PnPDatabase.PnPBase], false);
+            pump.Columns.Add(new PnPColumn("Tag", typeof(string), 255));
+            pump.Columns.Add(new PnPColumn("Number", typeof(string), 255));
+            pdb.Tables.Add(pump);
+            pump.SetTableAttribute("TagFormatName", "PumpTag", null);
+            pdb.AcceptSchemaChanges();
+            dlm.CreateTagRegistry("PnPTagRegistry");
+            dlm.EnlistColumnInTagRegistry("PnPTagRegistry", "Pump", "Tag");
+            Assert.True(m_part.SetTagFormat("PumpTag", "P-[Number]", "Pump", true));
+
+            string file = NewDrawing(Path.Combine(m_dir, "Pumps.dwg"));
+            string guid = Add(m_part, file);
+            using (Database db = Read(file))
+            {
+                ObjectId oid;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                    oid = ((DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite)).SetAt("pump", new Xrecord());
+                dlm.CreateLinkSetProperties(oid, "Pump", new StringCollection { "Number" }, new StringCollection { "7" });
+                PnPSyncConflicts conflicts = null;
+                m_part.UpdatePnPDrawing(db, file, ref conflicts);
+                db.SaveAs(file, DwgVersion.Current);
+            }
+
+            // Updating reads the drawing in again under a new GUID; its rows come in from its data copy.
+            PnPProjectFile updated = m_part.UpdateDrawing(m_part.GetDwgFile(guid));
+            Assert.NotEqual(guid, updated.Guid);
+            Assert.Null(m_part.GetDwgFile(guid));
+            int row = dlm.SelectAcPpRowIds(updated.Id, "Pump").Cast<int>().Single();
+            Assert.Equal("P-7", dlm.GetProperties(row, new StringCollection { "Tag" }, true)[0]);
         }
     }
 }

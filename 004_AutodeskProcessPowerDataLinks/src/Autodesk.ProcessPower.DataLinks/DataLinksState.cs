@@ -163,9 +163,20 @@ namespace Autodesk.ProcessPower.DataLinks
 		internal void Enlist(Database db, int dwgId, string fileName, bool bReadWrite)
 		{
 			Enlisted[db.UnmanagedObject] = new Enlistment { DwgId = dwgId, ReadWrite = bReadWrite, FileName = fileName };
+			db.BeginSave -= OnBeginSave;
+			db.BeginSave += OnBeginSave;
 			if (fileName != null)
 				DrawingRow(dwgId)["Path"] = fileName;
 			RaiseDrawing(DrawingAction.Enlisted, dwgId);
+		}
+
+		/// <summary>The host saves a drawing: an enlisted read-write one gets its data copy written into it.</summary>
+		void OnBeginSave(object sender, DatabaseIOEventArgs e)
+		{
+			Database db = (Database)sender;
+			Enlistment en;
+			if (Db.IsOpen && Enlisted.TryGetValue(db.UnmanagedObject, out en) && en.ReadWrite)
+				DataLinksManager.DrawingSaving(this, db, en.DwgId);
 		}
 
 		internal bool IsEnlisted(int dwgId)

@@ -6,7 +6,8 @@ namespace Autodesk.ProcessPower.ProjectManager
 {
     /// <summary>
     /// While it lives, a save of the drawing writes its complete data copy (the data links
-    /// manager's "database to force save complete"); disposing restores the previous drawing.
+    /// manager's "database to force save complete"); disposing restores the previous drawing
+    /// if that was another one.
     /// </summary>
     internal sealed class DatabaseForceDcfCommitOnSave : IDisposable
     {
@@ -16,6 +17,9 @@ namespace Autodesk.ProcessPower.ProjectManager
         public DatabaseForceDcfCommitOnSave(Database db)
         {
             m_previous = DataLinksManager.DatabaseToForceSaveComplete;
+            // A request for this same drawing is met by its save, so it is not restored.
+            if (m_previous == db)
+                m_previous = null;
             DataLinksManager.SetDatabaseToForceSaveComplete(db);
         }
 
