@@ -29,7 +29,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 return false;
             }
-            return true;
+            return UpdateExternalAcquisitionValues(DataLinksManager.GetDrawingId(db), tblNames);
         }
 
         public virtual bool UpdateExternalAcquisitionValues(int dwgId, string tblName,

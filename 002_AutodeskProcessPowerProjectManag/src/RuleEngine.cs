@@ -643,7 +643,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                     PnPRow tgtRow = RuleManager.CacheDatabase.GetRow(e.Relationship.RowId2);
                     if (srcRow != null && tgtRow != null)
                     {
-                        UpdateAcquisitionValue(srcRow, tgtRow);
+                        UpdateAcquisitionValue(tgtRow, srcRow);
                     }
                 }
                 return;

@@ -214,7 +214,9 @@ namespace Autodesk.ProcessPower.ProjectManager
     }
 
     /// <summary>
-    /// The value of a column of the related row that caused the run.
+    /// The value of a column of the related row that caused the run. Without one (a source value
+    /// changed), of the first row related to the context's row, through the acquisition rule's
+    /// relationship type, of the class its Related trigger names, that has a value there.
     /// </summary>
     public class PnPRelatedTableColumn : PnPTableColumn
     {
@@ -229,7 +231,23 @@ namespace Autodesk.ProcessPower.ProjectManager
 
         public override object Evaluate(PnPProjectExecutionContext context)
         {
-            return ReadColumn(context.SourceRow, ColumnName);
+            if (context.SourceRow != null || context.Row == null || context.Database == null)
+                return ReadColumn(context.SourceRow, ColumnName);
+
+            PnPPropertyAcquisitionRule rule = context.Rule as PnPPropertyAcquisitionRule;
+            PnPTrigger trigger = rule == null || context.ProjectObject == null ? null : context.ProjectObject.Triggers.Find(t =>
+                t.Target == PnPTargetObject.Related && String.Compare(t.RuleName, rule.Name, StringComparison.OrdinalIgnoreCase) == 0);
+            foreach (PnPRelationship rel in context.Database.SelectRowRelationships(context.Row.RowId))
+            {
+                if (rule != null && !String.IsNullOrEmpty(rule.RelationshipType) &&
+                    String.Compare(rel.RelationshipType, rule.RelationshipType, StringComparison.OrdinalIgnoreCase) != 0)
+                    continue;
+                PnPRow other = context.Database.GetRow(rel[0] == context.Row.RowId ? rel[1] : rel[0]);
+                object value = other != null && (trigger == null || other.Table.IsKindOf(trigger.TableName)) ? ReadColumn(other, ColumnName) : null;
+                if (value != null)
+                    return value;
+            }
+            return null;
         }
     }
 
