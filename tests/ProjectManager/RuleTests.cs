@@ -65,15 +65,22 @@ namespace Tests.ProjectManager
             return c;
         }
 
-        int NewRow(string cls, string column = "Service", string value = null)
+        /// <summary>A row of the class linked to a new object of the drawing, with the given column, value pairs.</summary>
+        int NewRow(string cls, params string[] columnValues)
         {
+            StringCollection names = new StringCollection(), values = new StringCollection();
+            for (int i = 0; i < columnValues.Length; i += 2)
+            {
+                names.Add(columnValues[i]);
+                values.Add(columnValues[i + 1]);
+            }
             ObjectId oid;
             using (Transaction tr = m_doc.Database.TransactionManager.StartTransaction())
             {
                 DBDictionary nod = (DBDictionary)tr.GetObject(m_doc.Database.NamedObjectsDictionaryId, OpenMode.ForWrite);
                 oid = nod.SetAt(Guid.NewGuid().ToString(), new Xrecord());
             }
-            return value == null ? m_dlm.CreateLink(oid, cls) : m_dlm.CreateLinkSetProperties(oid, cls, S(column), S(value));
+            return m_dlm.CreateLinkSetProperties(oid, cls, names, values);
         }
 
         string Value(int rowId, string column)
@@ -94,20 +101,38 @@ namespace Tests.ProjectManager
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void RelationshipCreated_EitherEndUpdatesTheRelatedRow(bool sourceFirst)
+        [InlineData(true, "Flow", "Water")]
+        [InlineData(false, "Flow", "Water")]
+        [InlineData(true, "Other", "")]
+        public void RelationshipCreated_EitherEndUpdatesTheRowRelatedThroughTheRulesType(bool sourceFirst, string type, string expected)
         {
-            m_part.SetAcquisitionSource(P("Pump", "Service"), P("Line", "Service"), null, null);
+            m_part.SetAcquisitionSource(P("Pump", "Service"), P("Line", "Service"), null, new PnPAcquisitionRelationship("Flow"));
             int line = NewRow("Line", "Service", "Water");
             int pump = NewRow("Pump");
             Assert.Equal("", Value(pump, "Service"));
             if (sourceFirst)
-                m_dlm.Relate(line, pump);
+                m_dlm.Relate(type, "From", line, "To", pump);
             else
-                m_dlm.Relate(pump, line);
-            Assert.Equal("Water", Value(pump, "Service"));
+                m_dlm.Relate(type, "From", pump, "To", line);
+            Assert.Equal(expected, Value(pump, "Service"));
             Assert.Equal("Water", Value(line, "Service"));
+        }
+
+        [Fact]
+        public void AcquisitionOfTheMostDerivedClass_WinsOverItsBaseClass_AlsoAfterLoading()
+        {
+            m_part.SetAcquisitionSource(P("Asset", "NominalSize"), P("Asset", "Size"), null, null);
+            m_part.SetAcquisitionSource(P("Pump", "NominalSize"), P("Pump", "Service"), null, null);
+            Assert.Equal("Water", Value(NewRow("Pump", "Service", "Water", "Size", "DN50"), "NominalSize"));
+            m_plant.Save();
+            m_plant.Close();
+
+            m_plant = PlantProject.LoadProject(Path.Combine(m_dir, "Project.xml"), true, "", "");
+            m_part = m_plant.ProjectParts["Misc"];
+            m_dlm = m_part.DataLinksManager;
+            m_dlm.AddDrawing(m_doc.Database, Path.Combine(m_dir, "b.dwg"), true);
+            Assert.Equal("Water", Value(NewRow("Pump", "Service", "Water", "Size", "DN50"), "NominalSize"));
+            Assert.Equal("DN50", Value(NewRow("Line", "Size", "DN50"), "NominalSize"));
         }
 
         [Theory]

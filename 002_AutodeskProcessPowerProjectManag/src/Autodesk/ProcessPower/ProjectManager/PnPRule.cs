@@ -118,6 +118,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             PnPRow row = context.Row;
             if (row == null || Operator == null || !row.Table.AllColumns.Contains(ColumnName))
                 return;
+            if (context.SourceRow != null && !String.IsNullOrEmpty(RelationshipType) && !IsRelatedThroughType(context))
+                return;
 
             Project project = context.ProjectObject;
             if (project != null && project.AcquisitionManager.GetAcquisitionStatus(row, ColumnName) == AcquisitionStatus.Overridden)
@@ -142,6 +144,20 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 context.ModifiedColumns.Pop();
             }
+        }
+
+        /// <summary>
+        /// True when the row and the source row are related through the rule's relationship type.
+        /// </summary>
+        private bool IsRelatedThroughType(PnPProjectExecutionContext context)
+        {
+            int source = context.SourceRow.RowId;
+            foreach (PnPRelationship rel in context.Database.SelectRowRelationships(context.Row.RowId))
+            {
+                if ((rel[0] == source || rel[1] == source) && String.Compare(rel.RelationshipType, RelationshipType, StringComparison.OrdinalIgnoreCase) == 0)
+                    return true;
+            }
+            return false;
         }
     }
 

@@ -43,7 +43,6 @@ namespace Autodesk.ProcessPower.ProjectManager
         {
             m_engine.Terminate();
             SortTriggers();
-            m_engine.BuildAcquitistionPropertyHierarchy();
             return m_engine.Initialize();
         }
 
@@ -78,27 +77,29 @@ namespace Autodesk.ProcessPower.ProjectManager
         /// <summary>
         /// Orders the triggers so that rules of more derived classes come first (the engine
         /// stops at the first class that decides); equal depths keep their order. Without a
-        /// cache database the order is kept.
+        /// cache database the order is kept. The engine's acquisition hierarchy, which follows
+        /// this order, is then rebuilt (triggers are loaded after the rules).
         /// </summary>
         public void SortTriggers()
         {
             PnPDatabase db = CacheDatabase;
-            if (db == null || Triggers.Count < 2)
-                return;
-
-            List<KeyValuePair<int, PnPTrigger>> keyed = new List<KeyValuePair<int, PnPTrigger>>();
-            foreach (PnPTrigger t in Triggers)
+            if (db != null && Triggers.Count > 1)
             {
-                string cls = t.TableName;
-                if (Rules.Contains(t.RuleName) && Rules[t.RuleName] is PnPClassRule)
-                    cls = ((PnPClassRule)Rules[t.RuleName]).Classname;
-                keyed.Add(new KeyValuePair<int, PnPTrigger>(ClassDepth(db, cls), t));
-            }
+                List<KeyValuePair<int, PnPTrigger>> keyed = new List<KeyValuePair<int, PnPTrigger>>();
+                foreach (PnPTrigger t in Triggers)
+                {
+                    string cls = t.TableName;
+                    if (Rules.Contains(t.RuleName) && Rules[t.RuleName] is PnPClassRule)
+                        cls = ((PnPClassRule)Rules[t.RuleName]).Classname;
+                    keyed.Add(new KeyValuePair<int, PnPTrigger>(ClassDepth(db, cls), t));
+                }
 
-            // OrderByDescending is a stable sort.
-            List<PnPTrigger> sorted = keyed.OrderByDescending(k => k.Key).Select(k => k.Value).ToList();
-            Triggers.Clear();
-            Triggers.AddRange(sorted);
+                // OrderByDescending is a stable sort.
+                List<PnPTrigger> sorted = keyed.OrderByDescending(k => k.Key).Select(k => k.Value).ToList();
+                Triggers.Clear();
+                Triggers.AddRange(sorted);
+            }
+            m_engine.BuildAcquitistionPropertyHierarchy();
         }
 
         private static int ClassDepth(PnPDatabase db, string className)
