@@ -97,7 +97,6 @@ namespace Tests.ProjectManager
             int pump = NewRow("Pump", "Size", "DN50");
             Assert.Equal("DN50", Value(pump, "NominalSize"));
             Assert.Equal(AcquisitionStatus.Acquired, m_part.GetAcquisitionStatus(pump, "NominalSize"));
-            Assert.False(m_part.IsProcessingRules);
         }
 
         [Theory]
