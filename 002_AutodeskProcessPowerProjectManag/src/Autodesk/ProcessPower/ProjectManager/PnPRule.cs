@@ -118,6 +118,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             PnPRow row = context.Row;
             if (row == null || Operator == null || !row.Table.AllColumns.Contains(ColumnName))
                 return;
+            if (context.SourceRow != null && !String.IsNullOrEmpty(RelationshipType) && !IsRelatedThroughType(context))
+                return;
 
             Project project = context.ProjectObject;
             if (project != null && project.AcquisitionManager.GetAcquisitionStatus(row, ColumnName) == AcquisitionStatus.Overridden)
@@ -142,6 +144,20 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 context.ModifiedColumns.Pop();
             }
+        }
+
+        /// <summary>
+        /// True when the row and the source row are related through the rule's relationship type.
+        /// </summary>
+        private bool IsRelatedThroughType(PnPProjectExecutionContext context)
+        {
+            int source = context.SourceRow.RowId;
+            foreach (PnPRelationship rel in context.Database.SelectRowRelationships(context.Row.RowId))
+            {
+                if ((rel[0] == source || rel[1] == source) && String.Compare(rel.RelationshipType, RelationshipType, StringComparison.OrdinalIgnoreCase) == 0)
+                    return true;
+            }
+            return false;
         }
     }
 
@@ -214,7 +230,9 @@ namespace Autodesk.ProcessPower.ProjectManager
     }
 
     /// <summary>
-    /// The value of a column of the related row that caused the run.
+    /// The value of a column of the related row that caused the run. Without one (a source value
+    /// changed), of the first row related to the context's row, through the acquisition rule's
+    /// relationship type, of the class its Related trigger names, that has a value there.
     /// </summary>
     public class PnPRelatedTableColumn : PnPTableColumn
     {
@@ -229,7 +247,23 @@ namespace Autodesk.ProcessPower.ProjectManager
 
         public override object Evaluate(PnPProjectExecutionContext context)
         {
-            return ReadColumn(context.SourceRow, ColumnName);
+            if (context.SourceRow != null || context.Row == null || context.Database == null)
+                return ReadColumn(context.SourceRow, ColumnName);
+
+            PnPPropertyAcquisitionRule rule = context.Rule as PnPPropertyAcquisitionRule;
+            PnPTrigger trigger = rule == null || context.ProjectObject == null ? null : context.ProjectObject.Triggers.Find(t =>
+                t.Target == PnPTargetObject.Related && String.Compare(t.RuleName, rule.Name, StringComparison.OrdinalIgnoreCase) == 0);
+            foreach (PnPRelationship rel in context.Database.SelectRowRelationships(context.Row.RowId))
+            {
+                if (rule != null && !String.IsNullOrEmpty(rule.RelationshipType) &&
+                    String.Compare(rel.RelationshipType, rule.RelationshipType, StringComparison.OrdinalIgnoreCase) != 0)
+                    continue;
+                PnPRow other = context.Database.GetRow(rel[0] == context.Row.RowId ? rel[1] : rel[0]);
+                object value = other != null && (trigger == null || other.Table.IsKindOf(trigger.TableName)) ? ReadColumn(other, ColumnName) : null;
+                if (value != null)
+                    return value;
+            }
+            return null;
         }
     }
 
