@@ -390,6 +390,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 			}
 			if (ids.Count > 0)
 				db.AcceptChanges(ids);
+			m_projvars = null;
 		}
 
 		/// <summary>

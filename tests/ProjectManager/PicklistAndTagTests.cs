@@ -200,7 +200,8 @@ namespace Tests.ProjectManager
                 Assert.Equal("mm", value);
 
                 part.SetProjectVariables(new Dictionary<string, string> { { "Unit", "in" }, { "ProjArea", "A1" }, { "ProjSite", "S1" } });
-                Assert.Equal("in", part.GetProjectVariables("Unit")["Unit"]);
+                Assert.True(part.GetProjectVariable("Unit", out value));
+                Assert.Equal("in", value);
                 Dictionary<string, string> found = part.GetProjectVariables("Proj%");
                 Assert.Equal(new[] { "ProjArea", "ProjSite" }, found.Keys.OrderBy(k => k));
                 Assert.Equal("S1", found["ProjSite"]);
