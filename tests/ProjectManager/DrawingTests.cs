@@ -102,6 +102,14 @@ namespace Tests.ProjectManager
             Assert.Equal(dwg.Id, m_part.ProjectFiles.Single().Id);
             Assert.Equal(dwg.Id, m_part.ProjectItems.Single().Id);
 
+            // A copy carries the same fingerprint, so it gets a new GUID of the project's own (lower case).
+            string copy = Path.Combine(m_dir, "Copy.dwg");
+            File.Copy(file, copy);
+            string copyGuid = Add(m_part, copy);
+            Assert.NotEqual(guid, copyGuid);
+            Assert.Equal("Copy.dwg", m_part.GetProjectItem(new Guid(copyGuid)).Name);
+            Assert.True(m_part.RemovePnPDrawingFile(copyGuid));
+
             string renamed = Path.Combine(m_dir, "Area2.dwg");
             Assert.True(m_part.RenameFile(guid, renamed));
             Assert.True(File.Exists(renamed));

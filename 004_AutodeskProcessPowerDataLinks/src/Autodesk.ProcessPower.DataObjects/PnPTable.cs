@@ -352,7 +352,9 @@ namespace Autodesk.ProcessPower.DataObjects
 				return "INTEGER";
 			if (t == typeof(double) || t == typeof(float) || t == typeof(decimal))
 				return "REAL";
-			return t == typeof(byte[]) ? "BLOB" : "TEXT";
+			// Text compares without case: the project code stores GUIDs in upper case (the drawing's fingerprint)
+			// and in lower case (Guid.ToString("B")) and finds both through the same filters.
+			return t == typeof(byte[]) ? "BLOB" : "TEXT COLLATE NOCASE";
 		}
 	}
 
