@@ -53,9 +53,7 @@ namespace Autodesk.ProcessPower.DataLinks
 		{
 			if (File.Exists(dcf))
 				File.Delete(dcf);
-			PnPDatabase db = PnPDatabase.Create(dcf);
-			db.SetSetting("DataSource", link == null ? null : link.DataSource);
-			return NewManager(dcf, db, true);
+			return NewManager(dcf, PnPDatabase.Create(dcf), true);
 		}
 
 		/// <summary>Opens the manager of an existing cache file; the credentials are for server databases only.</summary>
@@ -82,10 +80,8 @@ namespace Autodesk.ProcessPower.DataLinks
 		}
 
 		/// <summary>Closes the cache database and releases the manager.</summary>
-		public unsafe void Close()
+		public void Close()
 		{
-			if (m_imp != null)
-				State(m_imp).Db.Close();
 			Recycle();
 		}
 
@@ -192,9 +188,9 @@ namespace Autodesk.ProcessPower.DataLinks
 				s_forceSaveComplete = (AcDbDatabase*)db.UnmanagedObject.ToPointer();
 		}
 
-		public unsafe void RemoveDrawing(string dwgGuid)
+		public void RemoveDrawing(string dwgGuid)
 		{
-			DLException.ThrowError(mgd_RemoveDrawing(CheckDisposed(), GetDrawingId(dwgGuid)));
+			RemoveDrawing(GetDrawingId(dwgGuid));
 		}
 
 		/// <summary>The row id of the drawing with that GUID, -1 if none.</summary>
@@ -857,7 +853,7 @@ namespace Autodesk.ProcessPower.DataLinks
 		public unsafe List<KeyValuePair<string, string>> GetTagEnlistedColumns(string registry)
 		{
 			List<KeyValuePair<string, string>> cols = new List<KeyValuePair<string, string>>();
-			foreach (PnPRow row in State(CheckDisposed()).Db.Tables["PnPTagEnlistedColumns"].SelectWhere("RegistryName=@p0 COLLATE NOCASE", null, registry))
+			foreach (PnPRow row in State(CheckDisposed()).Db.Tables["PnPTagEnlistedColumns"].SelectWhere("RegistryName=@p0", null, registry))
 				cols.Add(new KeyValuePair<string, string>(row["TableName"] as string, row["ColumnName"] as string));
 			return cols;
 		}
@@ -1013,10 +1009,7 @@ namespace Autodesk.ProcessPower.DataLinks
 				return DLStatus.InvalidDrawing;
 			if (bCommit)
 				state.Db.AcceptChanges(state.DrawingRowIds(dwgId));
-			state.WriteBlob(Drawing(p), dwgId);
-			if (s_forceSaveComplete == p)
-				s_forceSaveComplete = null;
-			state.RaiseDrawing(DrawingAction.Saved, dwgId);
+			DrawingSaving(state, Drawing(p), dwgId);
 			return DLStatus.Ok;
 		}
 
@@ -1050,7 +1043,7 @@ namespace Autodesk.ProcessPower.DataLinks
 			DataLinksState state = State(m);
 			foreach (string name in dwgNames)
 			{
-				List<PnPRow> rows = state.Db.Tables[DrawingsTable].SelectWhere("[Dwg Name]=@p0 COLLATE NOCASE AND PnPType='DWG'", null, Path.GetFileName(name));
+				List<PnPRow> rows = state.Db.Tables[DrawingsTable].SelectWhere("[Dwg Name]=@p0 AND PnPType='DWG'", null, Path.GetFileName(name));
 				if (rows.Count == 0) continue;
 				int dwgId = rows[0].RowId, before = conflicts == null ? 0 : conflicts.Count;
 				try

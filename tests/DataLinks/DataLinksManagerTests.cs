@@ -58,7 +58,7 @@ namespace Tests.DataLinks
 		int NewPump(string tag, out PpObjectId oid)
 		{
 			int row = m_dlm.CreateLinkSetProperties(NewObject(m_db), "Pump", S("Tag"), S(tag));
-			oid = m_dlm.FindAcPpObjectIds(row)[0];
+			oid = new List<PpObjectId>(m_dlm.FindAcPpObjectIds(row))[0];
 			return row;
 		}
 

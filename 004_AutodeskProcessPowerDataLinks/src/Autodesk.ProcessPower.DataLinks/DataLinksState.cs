@@ -17,13 +17,12 @@ namespace Autodesk.ProcessPower.DataLinks
 		internal const string DrawingsTable = "PnPDrawings", LinksTable = "PnPDataLinks";
 		internal const string DwgNameColumn = "Dwg Name", GuidColumn = "PnPDrawingGuid", ParentColumn = "PnPParentGuid", TypeColumn = "PnPType";
 		internal const string DwgType = "DWG";
-		internal static readonly string[] SystemTables = { LinksTable, DrawingsTable, "PnPTagRegistries", "PnPTagEnlistedColumns", "PnPTagRegistry", "PnPRelationships" };
+		internal static readonly string[] SystemTables = { LinksTable, DrawingsTable, "PnPTagRegistries", "PnPTagEnlistedColumns", "PnPRelationships" };
 
 		internal class Enlistment
 		{
 			public int DwgId;
 			public bool ReadWrite;
-			public string FileName;
 		}
 
 		internal DataLinksState(string name, PnPDatabase db)
@@ -91,7 +90,7 @@ namespace Autodesk.ProcessPower.DataLinks
 		internal PnPRow ItemByGuid(string guid)
 		{
 			if (string.IsNullOrEmpty(guid)) return null;
-			List<PnPRow> rows = Db.Tables[DrawingsTable].SelectWhere(PnPDatabase.ToSQLIdentifier(GuidColumn) + "=@p0 COLLATE NOCASE", null, guid);
+			List<PnPRow> rows = Db.Tables[DrawingsTable].SelectWhere(PnPDatabase.ToSQLIdentifier(GuidColumn) + "=@p0", null, guid);
 			return rows.Count == 0 ? null : rows[0];
 		}
 
@@ -107,7 +106,7 @@ namespace Autodesk.ProcessPower.DataLinks
 			string col = PnPDatabase.ToSQLIdentifier(ParentColumn);
 			if (string.IsNullOrEmpty(parentGuid))
 				return Db.Tables[DrawingsTable].SelectWhere(col + " IS NULL OR " + col + "=''", null);
-			return Db.Tables[DrawingsTable].SelectWhere(col + "=@p0 COLLATE NOCASE", null, parentGuid);
+			return Db.Tables[DrawingsTable].SelectWhere(col + "=@p0", null, parentGuid);
 		}
 
 		internal PnPRow FindChild(string parentGuid, string name, string type)
@@ -162,7 +161,7 @@ namespace Autodesk.ProcessPower.DataLinks
 
 		internal void Enlist(Database db, int dwgId, string fileName, bool bReadWrite)
 		{
-			Enlisted[db.UnmanagedObject] = new Enlistment { DwgId = dwgId, ReadWrite = bReadWrite, FileName = fileName };
+			Enlisted[db.UnmanagedObject] = new Enlistment { DwgId = dwgId, ReadWrite = bReadWrite };
 			db.BeginSave -= OnBeginSave;
 			db.BeginSave += OnBeginSave;
 			if (fileName != null)

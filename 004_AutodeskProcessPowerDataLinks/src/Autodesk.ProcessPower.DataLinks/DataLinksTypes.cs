@@ -15,7 +15,6 @@ namespace Autodesk.ProcessPower.DataLinks
 		ReadOnlyException,
 		FileNotFound,
 		InvalidDrawing,
-		DrawingNotEnlisted,
 		InvalidRowId,
 		InvalidClassName,
 		InvalidItem,
@@ -54,12 +53,9 @@ namespace Autodesk.ProcessPower.DataLinks
 	public enum DataLinkAction
 	{
 		RowCreated,
-		RowModified,
 		RowDeleting,
 		RelationshipCreated,
 		RelationshipDeleted,
-		LinkCreated,
-		LinkRemoved,
 		AcquisitionRuleValueChanged,
 	}
 

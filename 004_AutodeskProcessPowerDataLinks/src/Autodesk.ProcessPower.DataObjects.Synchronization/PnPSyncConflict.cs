@@ -18,9 +18,9 @@ namespace Autodesk.ProcessPower.DataObjects.Synchronization
 			Error = error;
 		}
 
-		public int Status { get; set; }
-		public object Data { get; set; }
-		public Exception Error { get; set; }
+		public int Status { get; private set; }
+		public object Data { get; private set; }
+		public Exception Error { get; private set; }
 	}
 
 	public class PnPSyncConflicts : IEnumerable<PnPSyncConflict>

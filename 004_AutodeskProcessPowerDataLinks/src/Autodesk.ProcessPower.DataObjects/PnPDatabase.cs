@@ -13,7 +13,7 @@ namespace Autodesk.ProcessPower.DataObjects
 {
 	public enum PnPDatabaseMode { ReadOnlyMode, WriteMode, eOpenExlusiveReadWrite }
 
-	public enum PnPCompletionStatus { Success, Error, ProjectErrorConsolidatedDisconnect }
+	public enum PnPCompletionStatus { Error, ProjectErrorConsolidatedDisconnect }
 
 	/// <summary>
 	/// The engine behind a database: a local SQLite file or an in-memory copy.
@@ -54,7 +54,6 @@ namespace Autodesk.ProcessPower.DataObjects
 			Exec("CREATE TABLE IF NOT EXISTS [PnP$Rows] (PnPID INTEGER PRIMARY KEY AUTOINCREMENT, [PnP$Class] TEXT, [PnP$State] INTEGER)");
 			Exec("CREATE TABLE IF NOT EXISTS [PnP$Original] (PnPID INTEGER, ColumnName TEXT COLLATE NOCASE, Value)");
 			Exec("CREATE TABLE IF NOT EXISTS [PnP$SchemaChanges] (Seq INTEGER PRIMARY KEY AUTOINCREMENT, TableName TEXT, ColumnName TEXT)");
-			Exec("CREATE TABLE IF NOT EXISTS [PnP$Settings] (Name TEXT PRIMARY KEY, Value TEXT)");
 			RelationshipTypes = new PnPRelationshipTypes(this);
 			m_tables = new PnPTables(this);
 			m_tables.Load();
@@ -75,18 +74,15 @@ namespace Autodesk.ProcessPower.DataObjects
 		public static PnPDatabase Open(string path) { return new PnPDatabase(path, false); }
 
 		/// <summary>
-		/// Opens an in-memory database filled from the XML that WriteXml wrote; path names where it came from.
+		/// Opens an in-memory database filled from the XML that WriteXml wrote (path is where it came from).
 		/// </summary>
 		public static PnPDatabase Open(string path, Stream xml)
 		{
 			PnPDatabase db = new PnPDatabase(null, true);
-			db.SourcePath = path;
 			db.ReadXml(xml);
 			return db;
 		}
 
-		public string FileName { get { return m_path; } }
-		public string SourcePath { get; private set; }
 		public PnPTables Tables { get { return m_tables; } }
 		public PnPRelationshipTypes RelationshipTypes { get; private set; }
 		public PnPDbEngine DBEngine { get; private set; }
@@ -549,18 +545,6 @@ namespace Autodesk.ProcessPower.DataObjects
 			AcceptChanges(ids);
 			AcceptSchemaChanges();
 			return ids;
-		}
-		#endregion
-
-		#region Settings
-		internal string GetSetting(string name)
-		{
-			return Scalar("SELECT Value FROM [PnP$Settings] WHERE Name=@p0", name) as string;
-		}
-
-		internal void SetSetting(string name, string value)
-		{
-			Exec("INSERT OR REPLACE INTO [PnP$Settings] (Name, Value) VALUES (@p0,@p1)", name, value);
 		}
 		#endregion
 

@@ -1,4 +1,4 @@
-// Where a project's database lives: for a local project a SQLite file. A cache file (.dcf) records the link it was made with.
+// Where a project's database lives: for a local project a SQLite file.
 using System.IO;
 using System.Xml;
 
@@ -6,10 +6,6 @@ namespace Autodesk.ProcessPower.DataObjects
 {
 	public class PnPDatabaseLink
 	{
-		public PnPDatabaseLink() { }
-
-		public PnPDatabaseLink(string dataSource) { DataSource = dataSource; }
-
 		/// <summary>The database file; empty means the cache file itself.</summary>
 		public string DataSource { get; set; }
 
@@ -22,13 +18,6 @@ namespace Autodesk.ProcessPower.DataObjects
 			e.SetAttribute("DataSource", DataSource ?? "");
 			doc.AppendChild(e);
 			doc.Save(fileName);
-		}
-
-		public static PnPDatabaseLink FromXmlFile(string fileName)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.Load(fileName);
-			return new PnPDatabaseLink(doc.DocumentElement.GetAttribute("DataSource"));
 		}
 	}
 }

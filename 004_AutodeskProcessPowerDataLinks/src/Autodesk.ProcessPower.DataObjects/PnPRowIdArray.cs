@@ -12,7 +12,6 @@ namespace Autodesk.ProcessPower.DataObjects
 		public PnPRowIdArray() { }
 
 		public void AddLast(int rowId) { m_ids.Add(rowId); }
-		public bool Remove(int rowId) { return m_ids.Remove(rowId); }
 		public bool Contains(int rowId) { return m_ids.Contains(rowId); }
 		public int Count { get { return m_ids.Count; } }
 		public int this[int index] { get { return m_ids[index]; } }
@@ -32,14 +31,12 @@ namespace Autodesk.ProcessPower.DataObjects
 
 		public int DwgId { get; private set; }
 		public long ObjectKey { get; private set; }
-		public bool IsNull { get { return DwgId <= 0 || ObjectKey == 0; } }
 
 		public bool Equals(PpObjectId other) { return DwgId == other.DwgId && ObjectKey == other.ObjectKey; }
 		public override bool Equals(object obj) { return obj is PpObjectId && Equals((PpObjectId)obj); }
 		public override int GetHashCode() { return DwgId * 397 ^ ObjectKey.GetHashCode(); }
 		public static bool operator ==(PpObjectId a, PpObjectId b) { return a.Equals(b); }
 		public static bool operator !=(PpObjectId a, PpObjectId b) { return !a.Equals(b); }
-		public override string ToString() { return "(" + DwgId + ":" + ObjectKey + ")"; }
 	}
 
 	public class PpObjectIdArray : IEnumerable<PpObjectId>
@@ -47,9 +44,6 @@ namespace Autodesk.ProcessPower.DataObjects
 		readonly List<PpObjectId> m_ids = new List<PpObjectId>();
 
 		public void Add(PpObjectId id) { m_ids.Add(id); }
-		public bool Contains(PpObjectId id) { return m_ids.Contains(id); }
-		public int Count { get { return m_ids.Count; } }
-		public PpObjectId this[int index] { get { return m_ids[index]; } }
 
 		public IEnumerator<PpObjectId> GetEnumerator() { return m_ids.GetEnumerator(); }
 		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

@@ -39,8 +39,6 @@ namespace Autodesk.ProcessPower.DataObjects
 
 		public bool Contains(string name) { return this[name] != null; }
 
-		public int Count { get { return m_tables.Count; } }
-
 		/// <summary>Creates the table (with the columns given so far) in the database.</summary>
 		public void Add(PnPTable table)
 		{
@@ -491,8 +489,6 @@ namespace Autodesk.ProcessPower.DataObjects
 		public PnPRow Find(int rowId) { return m_table.LoadRow(rowId); }
 
 		public PnPRow Find(int rowId, StringCollection columns) { return Find(rowId); }
-
-		public int Count { get { return m_table.Select().Length; } }
 
 		public IEnumerator<PnPRow> GetEnumerator() { return ((IEnumerable<PnPRow>)m_table.Select()).GetEnumerator(); }
 		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
