@@ -17,7 +17,7 @@ namespace Autodesk.ProcessPower.DataLinks
 		internal const string DrawingsTable = "PnPDrawings", LinksTable = "PnPDataLinks";
 		internal const string DwgNameColumn = "Dwg Name", GuidColumn = "PnPDrawingGuid", ParentColumn = "PnPParentGuid", TypeColumn = "PnPType";
 		internal const string DwgType = "DWG";
-		internal static readonly string[] SystemTables = { LinksTable, DrawingsTable, "PnPTagRegistries", "PnPTagEnlistedColumns", "PnPRelationships" };
+		internal static readonly string[] SystemTables = { LinksTable, DrawingsTable, "PnPTagRegistries", "PnPTagEnlistedColumns", PnPRelationship.TableName };
 
 		internal class Enlistment
 		{
@@ -446,7 +446,7 @@ namespace Autodesk.ProcessPower.DataLinks
 				string cls = (string)r[1];
 				if (src == null || PnPDatabase.CompareIdentifiers(cls, DrawingsTable) == 0) continue;
 				if (PnPDatabase.CompareIdentifiers(cls, LinksTable) == 0) { links.Add(src); continue; }
-				if (PnPDatabase.CompareIdentifiers(cls, "PnPRelationships") == 0) { rels.Add(src); continue; }
+				if (PnPDatabase.CompareIdentifiers(cls, PnPRelationship.TableName) == 0) { rels.Add(src); continue; }
 				PnPTable table = Db.Tables[cls];
 				if (table == null)
 				{

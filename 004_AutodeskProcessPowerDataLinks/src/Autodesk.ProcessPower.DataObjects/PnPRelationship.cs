@@ -20,10 +20,10 @@ namespace Autodesk.ProcessPower.DataObjects
 			Role2 = row["Role2"] as string;
 			RowId1 = Convert.ToInt32(row["RowId1"]);
 			RowId2 = Convert.ToInt32(row["RowId2"]);
-			Guid = row["RelationshipGuid"] as string;
+			m_guid = row["RelationshipGuid"] as string;
 		}
 
-		readonly string Guid;
+		readonly string m_guid;
 
 		public int RelationshipId { get; private set; }
 		public string RelationshipType { get; private set; }
@@ -32,7 +32,7 @@ namespace Autodesk.ProcessPower.DataObjects
 		public int RowId1 { get; private set; }
 		public int RowId2 { get; private set; }
 
-		public Guid RelationshipGuid { get { return new Guid(Guid); } }
+		public Guid RelationshipGuid { get { return new Guid(m_guid); } }
 
 		/// <summary>The row id of end 0 or end 1.</summary>
 		public int this[int end] { get { return end == 0 ? RowId1 : RowId2; } }
@@ -64,7 +64,7 @@ namespace Autodesk.ProcessPower.DataObjects
 			row["RowId1"] = rowId1;
 			row["Role2"] = role2;
 			row["RowId2"] = rowId2;
-			row["RelationshipGuid"] = System.Guid.NewGuid().ToString("B").ToUpperInvariant();
+			row["RelationshipGuid"] = Guid.NewGuid().ToString("B").ToUpperInvariant();
 			table.Rows.Add(row);
 			return new PnPRelationship(row);
 		}
