@@ -12,17 +12,12 @@ namespace Autodesk.ProcessPower.PnP3dObjects
         internal static unsafe AcPp3dConnection* Connection_Wrapper_Create(bool external, bool drawingOnly)
         {
             AcPp3dConnection* connection = NativeMethods.@new<AcPp3dConnection>();
-            Connection_Wrapper_Ctor(connection);
-            connection->m_pImp->m_external = external;
-            connection->m_pImp->m_drawingOnly = drawingOnly;
-            return connection;
-        }
-
-        internal static unsafe void Connection_Wrapper_Ctor(AcPp3dConnection* connection)
-        {
             connection->m_pImp = NativeMethods.@new<AcPp3dConnectionImp>();
             Pair.Pair_Wrapper_Ctor(&connection->m_pImp->m_pair1);
             Pair.Pair_Wrapper_Ctor(&connection->m_pImp->m_pair2);
+            connection->m_pImp->m_external = external;
+            connection->m_pImp->m_drawingOnly = drawingOnly;
+            return connection;
         }
 
         private static unsafe void Connection_Wrapper_Dtor(AcPp3dConnection* connection)

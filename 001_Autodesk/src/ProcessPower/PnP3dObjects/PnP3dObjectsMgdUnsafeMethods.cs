@@ -201,8 +201,7 @@ namespace Autodesk.ProcessPower.PnP3dObjects
         /// </summary>
         internal static void acppPnP3dConnectionManagerAddConnection(AcPpDb3dConnectionManager* store, AcPp3dConnection* connection)
         {
-            AcPp3dConnection* copy = NativeMethods.@new<AcPp3dConnection>();
-            Connection.Connection_Wrapper_Ctor(copy);
+            AcPp3dConnection* copy = Connection.Connection_Wrapper_Create(false, false);
             Connection.Connection_Wrapper_Assign(copy, connection);
             acppPnP3dConnectionManagerConnections(store).Add((IntPtr)copy);
         }
