@@ -186,13 +186,10 @@ namespace Autodesk.ProcessPower.PnP3dObjects
 
     /// <summary>The plant XData of one object, as opened; the rest of the 88 bytes is unused.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 88)]
-    internal unsafe struct AcPpDb3dXData
+    internal struct AcPpDb3dXData
     {
         internal AcDbObjectId m_objectId;
-        internal AcPpDb3dPart* m_pObject;
-        internal AcDbDatabase* m_pDatabase;
         internal int m_openMode;
-        internal int m_version;
         internal bool m_isOpen;
     }
 }

@@ -22,10 +22,7 @@ namespace Autodesk.ProcessPower.PnP3dObjects
             if (part == null)
                 return false;
             xdata->m_objectId = part->m_objectId;
-            xdata->m_pObject = part;
-            xdata->m_pDatabase = part->m_pDatabase;
             xdata->m_openMode = mode;
-            xdata->m_version = part->m_version;
             xdata->m_isOpen = true;
             return true;
         }
