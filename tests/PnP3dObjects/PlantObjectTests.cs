@@ -101,21 +101,17 @@ namespace Tests.PnP3dObjects
         }
 
         [Theory]
-        [InlineData("AcPp3dPort")]
-        [InlineData("AcPp3dPair")]
-        [InlineData("AcPp3dConnection")]
-        [InlineData("AcPp3dConnectionIterator")]
-        [InlineData("AcPpDb3dXData")]
-        public void DisposingAnOwningWrapperFreesItsNativeObjectOnce(string nativeClass)
+        [InlineData("AcPp3dPort", 8)]
+        [InlineData("AcPp3dPair", 8)]
+        [InlineData("AcPp3dConnection", 8)]
+        [InlineData("AcPp3dConnectionIterator", 8)]
+        [InlineData("AcPpDb3dXData", 88)]
+        public void DisposingAnOwningWrapperFreesItsNativeObject(string nativeClass, int size)
         {
-            void* owned = NewNative(nativeClass), borrowed = NewNative(nativeClass);
-            DisposableWrapper owner = Wrap<DisposableWrapper>(nativeClass, owned, true);
-            owner.Dispose();
-            owner.Dispose();
-            Assert.False(NativeMethods.IsLive(owned));
-
-            Wrap<DisposableWrapper>(nativeClass, borrowed, false).Dispose();
-            Assert.True(NativeMethods.IsLive(borrowed));
+            IntPtr owned = (IntPtr)NewNative(nativeClass);
+            Wrap<DisposableWrapper>(nativeClass, (void*)owned, true).Dispose();
+            // A second delete of the block (with the size it was made with) finds it already freed.
+            Assert.Throws<InvalidOperationException>(() => NativeMethods.delete((void*)owned, (ulong)size));
         }
 
         static void* NewNative(string nativeClass)

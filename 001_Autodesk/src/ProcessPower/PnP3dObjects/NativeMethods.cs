@@ -49,15 +49,6 @@ namespace Autodesk.ProcessPower.PnP3dObjects
         }
 
         /// <summary>
-        /// True while the block is allocated and not yet deleted.
-        /// </summary>
-        internal static bool IsLive(void* p)
-        {
-            lock (s_blocks)
-                return s_blocks.ContainsKey((IntPtr)p);
-        }
-
-        /// <summary>
         /// A zero-terminated copy of the string on the native heap (null for null).
         /// </summary>
         internal static char* wcsdup(string s)
