@@ -10,7 +10,6 @@ namespace Autodesk.AutoCAD.GraphicsInterface
 
     public abstract class Drawable : DisposableWrapper
     {
-        protected Drawable() { }
         protected Drawable(IntPtr unmanagedPointer, bool autoDelete) : base(unmanagedPointer, autoDelete) { }
 
         protected virtual int SubSetAttributes(DrawableTraits traits) { return 0; }
