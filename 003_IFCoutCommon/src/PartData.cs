@@ -65,17 +65,10 @@ namespace IFCoutCommon
     }
 
     /// <summary>"ADVS"-mode helper: keeps the release, output file and colour setting it is made with.</summary>
-    internal class IfcUtils_ADVS
+    internal class IfcUtils_ADVS : IfcUtils
     {
-        internal readonly ReleaseVersion Release;
-        internal readonly string File;
-        internal readonly bool ShowColor;
-
-        internal IfcUtils_ADVS(ReleaseVersion release, string file, bool showColor)
+        internal IfcUtils_ADVS(ReleaseVersion release, string file, bool showColor) : base(release, file, showColor)
         {
-            Release = release;
-            File = file;
-            ShowColor = showColor;
         }
     }
 }
