@@ -3,8 +3,8 @@ using System;
 namespace IFCoutCommon
 {
     /// <summary>
-    /// A point in model space (millimetres). Equal coordinates give equal points and equal hash codes, which lets
-    /// the generator share one IfcCartesianPoint per position.
+    /// A point in model space (millimetres). Equal coordinates give equal hash codes, which lets the generator share
+    /// one IfcCartesianPoint per position.
     /// </summary>
     public class PointXYZ
     {
@@ -25,14 +25,9 @@ namespace IFCoutCommon
         {
             return Math.Sqrt((pt.x - x) * (pt.x - x) + (pt.y - y) * (pt.y - y) + (pt.z - z) * (pt.z - z));
         }
-        public override bool Equals(object obj)
-        {
-            PointXYZ pt = obj as PointXYZ;
-            return pt != null && pt.x == x && pt.y == y && pt.z == z;
-        }
         public override int GetHashCode()
         {
-            // Adding 0.0 turns -0.0 into 0.0, which Equals treats as the same coordinate.
+            // Adding 0.0 turns -0.0 into 0.0, so both give the hash of the same coordinate.
             unchecked
             {
                 return (((x + 0.0).GetHashCode() * 397) ^ (y + 0.0).GetHashCode()) * 397 ^ (z + 0.0).GetHashCode();
