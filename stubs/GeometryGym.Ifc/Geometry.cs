@@ -142,12 +142,10 @@ namespace GeometryGym.Ifc
         private readonly List<double> _knots;
         private readonly IfcKnotType _knotType;
         public IfcBSplineCurveWithKnots(int degree, IEnumerable<IfcCartesianPoint> controlPoints, IEnumerable<int> knotMultiplicities, IEnumerable<double> knots, IfcKnotType knotType)
-            : this(degree, controlPoints.ToList(), knotMultiplicities, knots, knotType) { }
-        private IfcBSplineCurveWithKnots(int degree, List<IfcCartesianPoint> controlPoints, IEnumerable<int> knotMultiplicities, IEnumerable<double> knots, IfcKnotType knotType)
-            : base(controlPoints[0]._db)
+            : base(controlPoints.First()._db)
         {
             _degree = degree;
-            _points = controlPoints;
+            _points = controlPoints.ToList();
             _multiplicities = knotMultiplicities.ToList();
             _knots = knots.ToList();
             _knotType = knotType;
@@ -234,12 +232,7 @@ namespace GeometryGym.Ifc
         internal override string Arguments() { return Step.Ref(_point); }
     }
 
-    public abstract class IfcLoop : IfcRepresentationItem
-    {
-        protected IfcLoop(DatabaseIfc db) : base(db) { }
-    }
-
-    public class IfcPolyLoop : IfcLoop
+    public class IfcPolyLoop : IfcRepresentationItem
     {
         private readonly List<IfcCartesianPoint> _polygon;
         public IfcPolyLoop(List<IfcCartesianPoint> polygon) : base(polygon[0]._db) { _polygon = new List<IfcCartesianPoint>(polygon); }
@@ -248,9 +241,9 @@ namespace GeometryGym.Ifc
 
     public class IfcFaceOuterBound : IfcRepresentationItem
     {
-        private readonly IfcLoop _bound;
+        private readonly IfcPolyLoop _bound;
         private readonly bool _orientation;
-        public IfcFaceOuterBound(IfcLoop bound, bool orientation) : base(bound._db)
+        public IfcFaceOuterBound(IfcPolyLoop bound, bool orientation) : base(bound._db)
         {
             _bound = bound;
             _orientation = orientation;

@@ -101,13 +101,8 @@ namespace GeometryGym.Ifc
         internal override string Arguments() { return Step.Text(Name) + ",$," + (_value == null ? "$" : "IFCLABEL(" + Step.Text(_value) + ")") + ",$"; }
     }
 
-    public abstract class IfcPropertySetDefinition : IfcRoot
-    {
-        protected IfcPropertySetDefinition(DatabaseIfc db) : base(db) { }
-    }
-
     /// <summary>Named properties; names are unique in a set, so a property replaces an earlier one of the same name.</summary>
-    public class IfcPropertySet : IfcPropertySetDefinition
+    public class IfcPropertySet : IfcRoot
     {
         private readonly List<IfcProperty> _properties = new List<IfcProperty>();
         public IfcPropertySet(DatabaseIfc db, string name) : base(db) { Name = name; }
@@ -131,8 +126,8 @@ namespace GeometryGym.Ifc
     public class IfcRelDefinesByProperties : IfcRoot
     {
         private readonly IfcObjectDefinition _object;
-        private readonly IfcPropertySetDefinition _definition;
-        public IfcRelDefinesByProperties(IfcObjectDefinition relatedObject, IfcPropertySetDefinition definition) : base(relatedObject._db)
+        private readonly IfcPropertySet _definition;
+        public IfcRelDefinesByProperties(IfcObjectDefinition relatedObject, IfcPropertySet definition) : base(relatedObject._db)
         {
             _object = relatedObject;
             _definition = definition;
