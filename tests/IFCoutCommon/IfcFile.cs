@@ -12,7 +12,6 @@ namespace Tests.IFCoutCommon
     /// <summary>Writes an export to a temporary file and reads its entity lines back; checks the file's structure.</summary>
     internal class IfcFile
     {
-        internal readonly string Text;
         private readonly Dictionary<int, string> _types = new Dictionary<int, string>();
         private readonly Dictionary<int, List<string>> _args = new Dictionary<int, List<string>>();
 
@@ -21,19 +20,19 @@ namespace Tests.IFCoutCommon
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ifc");
             export.SetFilePath(path);
             export.Write();
-            Text = File.ReadAllText(path);
+            string text = File.ReadAllText(path);
             File.Delete(path);
-            Assert.StartsWith("ISO-10303-21;\nHEADER;", Text);
-            Assert.Contains("FILE_SCHEMA(('" + schema + "'));\nENDSEC;\nDATA;\n", Text);
-            Assert.EndsWith("ENDSEC;\nEND-ISO-10303-21;\n", Text);
-            foreach (string line in Text.Split('\n').Where(l => l.StartsWith("#")))
+            Assert.StartsWith("ISO-10303-21;\nHEADER;", text);
+            Assert.Contains("FILE_SCHEMA(('" + schema + "'));\nENDSEC;\nDATA;\n", text);
+            Assert.EndsWith("ENDSEC;\nEND-ISO-10303-21;\n", text);
+            foreach (string line in text.Split('\n').Where(l => l.StartsWith("#")))
             {
                 Match m = Regex.Match(line, @"^#(\d+)=([A-Z0-9]+)\((.*)\);$");
                 Assert.True(m.Success, line);
                 _types.Add(int.Parse(m.Groups[1].Value), m.Groups[2].Value);
                 _args.Add(int.Parse(m.Groups[1].Value), Split(m.Groups[3].Value));
             }
-            foreach (Match r in Regex.Matches(Regex.Replace(Text, "'([^']|'')*'", ""), @"#(\d+)(?!\d|=)"))
+            foreach (Match r in Regex.Matches(Regex.Replace(text, "'([^']|'')*'", ""), @"#(\d+)(?!\d|=)"))
                 Assert.True(_types.ContainsKey(int.Parse(r.Groups[1].Value)), "undefined " + r.Value);
         }
 
