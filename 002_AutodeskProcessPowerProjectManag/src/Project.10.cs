@@ -18,7 +18,6 @@ namespace Autodesk.ProcessPower.ProjectManager
     {
         #region Properties
 
-
         #endregion
 
         #region Shared methods

@@ -12,7 +12,6 @@ namespace Autodesk.ProcessPower.ProjectManager
     internal sealed class DatabaseForceDcfCommitOnSave : IDisposable
     {
         private Database m_previous;
-        private bool m_disposed;
 
         public DatabaseForceDcfCommitOnSave(Database db)
         {
@@ -25,9 +24,6 @@ namespace Autodesk.ProcessPower.ProjectManager
 
         public void Dispose()
         {
-            if (m_disposed)
-                return;
-            m_disposed = true;
             DataLinksManager.SetDatabaseToForceSaveComplete(m_previous);
         }
     }

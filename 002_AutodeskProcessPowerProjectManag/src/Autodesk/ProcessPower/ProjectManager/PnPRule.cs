@@ -33,7 +33,6 @@ namespace Autodesk.ProcessPower.ProjectManager
     /// A named rule of the project (serialised in ProjectRules/ArrayOfPnPRule).
     /// </summary>
     [XmlInclude(typeof(PnPClassRule))]
-    [XmlInclude(typeof(PnPPropertyAcquisitionRule))]
     public class PnPRule : ICloneable
     {
         public PnPRule()
