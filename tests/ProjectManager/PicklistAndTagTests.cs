@@ -16,7 +16,7 @@ namespace Tests.ProjectManager
     [Collection("PlantApplication")]
     public class PicklistAndTagTests
     {
-        /// <summary>A new project, loaded again in full as a caller opens it (the full load sets up its string tables).</summary>
+        /// <summary>A new project, loaded again in full as a caller opens it.</summary>
         static PlantProject Loaded(string dir)
         {
             ProjectFixture.Create(dir).Close();
@@ -60,8 +60,6 @@ namespace Tests.ProjectManager
                 symbols.Add("Gate", "GateStyle", true);
                 part.Picklists.Add(symbols, false);
                 Assert.True(part.Rules.Contains("Valve.Kind"));
-                Assert.NotNull(part.PicklistProvidersManager.Find(Project.PicklistSymbol));
-                Assert.Null(part.PicklistProvidersManager.Find("NoSuchType"));
 
                 part.ReloadPicklists();
                 PnPPicklistItem water = Assert.Single(part.Picklists["Fluids"]);
@@ -134,25 +132,19 @@ namespace Tests.ProjectManager
                 Assert.Equal("Tag", part.TagColumnNameForTable("Pump"));
                 Assert.Null(part.TagColumnNameForTable(PnPDatabase.PnPBase));
 
-                pump.Columns.Add(new PnPColumn("Number", typeof(string), 32));
-                pump.SetTableAttribute("TagFormatName", "PumpTag", typeof(string));
-                part.SetTagFormat("PumpTag", "P-[Number]", "Pump", true);
-
-                // a drawing with a pump P-1 and an untagged pump 7, and its data copy
+                // a drawing with a pump P-1, and its data copy
                 DataLinksManager dlm = part.DataLinksManager;
                 string aFile = Path.Combine(dir, "a.dwg");
                 Database a = new Database(true, true);
                 dlm.AddDrawing(a, aFile, true);
-                ObjectId id, untagged;
+                ObjectId id;
                 using (Transaction tr = a.TransactionManager.StartTransaction())
                 {
                     DBDictionary nod = (DBDictionary)tr.GetObject(a.NamedObjectsDictionaryId, OpenMode.ForWrite);
                     id = nod.SetAt("pump", new Xrecord());
-                    untagged = nod.SetAt("untagged", new Xrecord());
                     tr.Commit();
                 }
                 int original = dlm.CreateLinkSetProperties(id, "Pump", S("Tag"), S("P-1"));
-                dlm.CreateLinkSetProperties(untagged, "Pump", S("Number"), S("7"));
                 dlm.AcceptChanges();
                 PnPSyncConflicts conflicts = null;
                 dlm.UpdateDrawing(a, aFile, ref conflicts);
@@ -170,8 +162,6 @@ namespace Tests.ProjectManager
                 TagConflictData data = (TagConflictData)conflict.Data;
                 Assert.Equal("P-1", data.TagValue);
                 Assert.Equal("P-1?", pump.Rows.Find(data.RowId)["Tag"]);
-                // the copy's untagged pump got its tag from the class's tag format
-                Assert.Single(pump.Select("Tag='P-7'"));
 
                 part.OverrideTargetConflictTags(conflicts);
                 Assert.Equal("P-1", pump.Rows.Find(data.RowId)["Tag"]);

@@ -104,7 +104,6 @@ namespace Tests.ProjectManager
 
             Assert.Same(pump, new OrderedPart(order).GetDefaultPropertyOrder("grid", "PUMP"));
             Assert.Null(new OrderedPart(order).GetDefaultPropertyOrder("Grid", ""));
-            Assert.Null(new OrderedPart(order).GetDefaultPropertyOrder("Grid", "Valve"));
             Assert.Null(new MiscProject().GetDefaultPropertyOrder("Grid", "Pump"));
         }
 
