@@ -644,9 +644,10 @@ namespace IFCoutCommon
             {
                 VectorXYZ vx = new VectorXYZ(cec.MajorAxis.x, cec.MajorAxis.y, cec.MajorAxis.z);
                 VectorXYZ vy = new VectorXYZ(cec.MinorAxis.x, cec.MinorAxis.y, cec.MinorAxis.z);
+                VectorXYZ vz = vx.CrossProduct(vy);
                 IfcCartesianPoint pt0 = null;
                 GetPointFromList(ref pt0, new PointXYZ(cec.Center.x, cec.Center.y, cec.Center.z));
-                IfcAxis2Placement3D ax3d = new IfcAxis2Placement3D(pt0, new IfcDirection(_db, vx.y * vy.z - vx.z * vy.y, vx.z * vy.x - vx.x * vy.z, vx.x * vy.y - vx.y * vy.x), new IfcDirection(_db, vx.x, vx.y, vx.z));
+                IfcAxis2Placement3D ax3d = new IfcAxis2Placement3D(pt0, new IfcDirection(_db, vz.x, vz.y, vz.z), new IfcDirection(_db, vx.x, vx.y, vx.z));
                 c1 = new IfcEllipse(ax3d, cec.MajorRadius, cec.MinorRadius);
             }
         }
