@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public enum OpenMode { ForRead = 0, ForWrite = 1, ForNotify = 2 }
+    public enum OpenMode { ForRead = 0, ForWrite = 1 }
 
     public enum DwgVersion { Current = 0, AC1032 = 33 }
 
@@ -23,8 +23,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool Equals(ObjectId other) { return m_id == other.m_id; }
         public override bool Equals(object obj) { return obj is ObjectId && Equals((ObjectId)obj); }
         public override int GetHashCode() { return m_id.GetHashCode(); }
-        public static bool operator ==(ObjectId a, ObjectId b) { return a.m_id == b.m_id; }
-        public static bool operator !=(ObjectId a, ObjectId b) { return a.m_id != b.m_id; }
         public override string ToString() { return "(" + m_id.ToInt64() + ")"; }
     }
 
@@ -69,14 +67,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract class Entity : DBObject
     {
-        protected Entity() { }
         protected Entity(IntPtr unmanagedPointer, bool autoDelete) : base(unmanagedPointer, autoDelete) { }
     }
 
     public struct DBDictionaryEntry
     {
-        public DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
-        public string Key { get; }
+        public DBDictionaryEntry(ObjectId value) { Value = value; }
         public ObjectId Value { get; }
     }
 
@@ -101,14 +97,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return value.ObjectId;
         }
 
-        public void Remove(string key) { m_entries.Remove(key); }
-
-        public int Count { get { return m_entries.Count; } }
-
         public IEnumerator<DBDictionaryEntry> GetEnumerator()
         {
             foreach (var e in m_entries)
-                yield return new DBDictionaryEntry(e.Key, e.Value.ObjectId);
+                yield return new DBDictionaryEntry(e.Value.ObjectId);
         }
 
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
@@ -261,7 +253,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public virtual void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
         public virtual void Commit() { }
-        public virtual void Abort() { }
         public void Dispose() { }
     }
 

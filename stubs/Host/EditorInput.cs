@@ -5,7 +5,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 
 namespace Autodesk.AutoCAD.EditorInput
 {
-    public enum PromptStatus { Cancel = -5002, None = 5000, Error = -5001, OK = 5100 }
+    public enum PromptStatus { Cancel = -5002, OK = 5100 }
 
     public class PromptStringOptions
     {

@@ -30,8 +30,6 @@ namespace Autodesk.AutoCAD.Interop
         readonly Document m_document;
         internal AcadDocument(Document document) { m_document = document; Saved = true; }
 
-        public string Name { get { return System.IO.Path.GetFileName(m_document.Name); } }
-        public string FullName { get { return m_document.Name; } }
         public bool Saved { get; private set; }
 
         public void Save() { SaveAs(m_document.Name, null, null); }

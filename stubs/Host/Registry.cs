@@ -7,7 +7,6 @@ namespace Autodesk.AutoCAD.Runtime
     public static class Registry
     {
         public static RegistryKey CurrentUser { get { return new RegistryKey(Microsoft.Win32.Registry.CurrentUser); } }
-        public static RegistryKey LocalMachine { get { return new RegistryKey(Microsoft.Win32.Registry.LocalMachine); } }
     }
 
     public sealed class RegistryKey : IDisposable
@@ -16,12 +15,6 @@ namespace Autodesk.AutoCAD.Runtime
         internal RegistryKey(Microsoft.Win32.RegistryKey key) { m_key = key; }
 
         public RegistryKey CreateSubKey(string subkey) { return new RegistryKey(m_key.CreateSubKey(subkey)); }
-
-        public RegistryKey OpenSubKey(string name)
-        {
-            Microsoft.Win32.RegistryKey key = m_key.OpenSubKey(name);
-            return key == null ? null : new RegistryKey(key);
-        }
 
         /// <summary>A null name reads the key's default value.</summary>
         public object GetValue(string name) { return m_key.GetValue(name); }

@@ -81,8 +81,7 @@ namespace Autodesk.AutoCAD.Runtime
 
     public enum ErrorStatus
     {
-        OK = 0,
-        NullObjectPointer,
+        NullObjectPointer = 1,
         FileNotFound,
         InvalidInput,
         KeyNotFound,
