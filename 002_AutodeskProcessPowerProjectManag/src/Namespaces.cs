@@ -10,10 +10,8 @@ namespace Autodesk.ProcessPower.PnPProjectManager { internal static class Namesp
 namespace Autodesk.ProcessPower.ProjectManager.Errors { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.ProjectManager.Base { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.ProjectManager.Objects { internal static class NamespaceMarker { } }
-namespace Autodesk.ProcessPower.ProjectManager.SymbolPicklists { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.Utils { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.TransactionManager { internal static class NamespaceMarker { } }
-namespace Autodesk.ProcessPower.SyncExtension { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.PnPWebServicesManager { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.PnPUtilities { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.PnPUserObjects { internal static class NamespaceMarker { } }

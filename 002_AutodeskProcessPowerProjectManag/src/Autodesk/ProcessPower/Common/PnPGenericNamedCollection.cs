@@ -64,11 +64,6 @@ namespace Autodesk.ProcessPower.Common
             m_items.Clear();
         }
 
-        public void Clear()
-        {
-            m_items.Clear();
-        }
-
         public IEnumerator<T> GetEnumerator()
         {
             return m_items.GetEnumerator();

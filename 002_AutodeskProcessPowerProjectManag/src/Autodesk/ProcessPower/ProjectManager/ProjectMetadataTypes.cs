@@ -19,8 +19,7 @@ namespace Autodesk.ProcessPower.ProjectManager
     public enum CollectChangedSettingFilesSetting
     {
         Unknown,
-        SyncUp,
-        SyncDown
+        SyncUp
     }
 
     /// <summary>

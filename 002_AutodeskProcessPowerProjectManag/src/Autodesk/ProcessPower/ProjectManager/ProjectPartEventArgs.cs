@@ -40,33 +40,13 @@ namespace Autodesk.ProcessPower.ProjectManager
     /// </summary>
     public class VariableOperationFailedEventArgs : EventArgs
     {
-        public VariableOperationFailedEventArgs(string name, VariableOperationStatus status)
-        {
-            Name = name;
-            Status = status;
-        }
-
-        public string Name { get; private set; }
-        public VariableOperationStatus Status { get; private set; }
     }
 
     /// <summary>
-    /// A property of a data object is read, written or validated; handlers may change Value.
+    /// A property of a data object is read, written or validated.
     /// </summary>
     public class PnPObjectPropertyEventArgs : EventArgs
     {
-        public PnPObjectPropertyEventArgs(PnPObjectPropertyEventType type, int rowId, string propertyName, object value)
-        {
-            EventType = type;
-            RowId = rowId;
-            PropertyName = propertyName;
-            Value = value;
-        }
-
-        public PnPObjectPropertyEventType EventType { get; private set; }
-        public int RowId { get; private set; }
-        public string PropertyName { get; private set; }
-        public object Value { get; set; }
     }
 
     /// <summary>

@@ -6,8 +6,7 @@ namespace Autodesk.ProcessPower.SyncExtension
 {
     public enum PnPSyncDirection
     {
-        Direct,
-        Reverse
+        Direct
     }
 
     public enum PnPSyncConflictResolution
@@ -24,11 +23,9 @@ namespace Autodesk.ProcessPower.SyncExtension
     {
         public PnPSyncDirectFilteredConflictResolver(PnPSyncDirection direction, PnPSyncConflictResolution resolution)
         {
-            Direction = direction;
             Resolution = resolution;
         }
 
-        public PnPSyncDirection Direction { get; private set; }
         public PnPSyncConflictResolution Resolution { get; private set; }
 
         public override bool TakeDrawingValues(PnPSyncConflict conflict)
