@@ -1,7 +1,6 @@
 // Stand-in for the CAD host's COM automation objects (Autodesk.AutoCAD.Interop): the application and its
 // documents, passed on to the ApplicationServices stand-in. Only the members the libraries call.
 using System;
-using System.IO;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 
