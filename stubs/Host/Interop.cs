@@ -1,7 +1,6 @@
 // Stand-in for the CAD host's COM automation objects (Autodesk.AutoCAD.Interop): the application and its
 // documents, passed on to the ApplicationServices stand-in. Only the members the libraries call.
 using System;
-using System.IO;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 
@@ -30,8 +29,6 @@ namespace Autodesk.AutoCAD.Interop
         readonly Document m_document;
         internal AcadDocument(Document document) { m_document = document; Saved = true; }
 
-        public string Name { get { return System.IO.Path.GetFileName(m_document.Name); } }
-        public string FullName { get { return m_document.Name; } }
         public bool Saved { get; private set; }
 
         public void Save() { SaveAs(m_document.Name, null, null); }
