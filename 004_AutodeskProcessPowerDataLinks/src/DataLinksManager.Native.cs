@@ -130,7 +130,7 @@ namespace Autodesk.ProcessPower.DataLinks
 		#endregion
 
 		#region Members the wrapper names
-		/// <summary>The id of an object of an added drawing: the drawing's row id and the object's id value.</summary>
+		/// <summary>The id of an object of an added drawing: the drawing's row id and the object's handle, kept with the drawing.</summary>
 		unsafe PpObjectId MakeAcPpObjectId(ObjectId oid)
 		{
 			Database db;
@@ -139,7 +139,7 @@ namespace Autodesk.ProcessPower.DataLinks
 			int dwgId = GetDrawingId(db);
 			if (dwgId <= 0)
 				DLException.ThrowError(DLStatus.InvalidDrawing);
-			return new PpObjectId(dwgId, oid.OldIdPtr.ToInt64());
+			return new PpObjectId(dwgId, oid.Handle.Value);
 		}
 
 		/// <summary>The open (enlisted) drawing with that id, or null.</summary>
@@ -176,15 +176,17 @@ namespace Autodesk.ProcessPower.DataLinks
 
 		/// <summary>
 		/// Adds a drawing (a row of PnPDrawings keyed by its fingerprint GUID) and enlists it. A drawing added before is
-		/// enlisted again. Rows in the drawing's data copy are merged in: as new rows with bMergeBlobAsNew.
+		/// enlisted again. Rows in the drawing's data copy are merged in: as new rows with bMergeBlobAsNew, when the
+		/// drawing is new to the cache (a drawing added before merges onto its own rows).
 		/// </summary>
 		unsafe public void AddDrawing(Database db, String fileName, bool bReadWrite, bool bMergeBlobAsNew, ref PnPSyncConflicts conflicts)
 		{
 			if (db == null)
 				DLException.ThrowError(DLStatus.NullPointer);
 			DataLinksState state = State(CheckDisposed());
+			bool known = state.FindDrawing(db.FingerprintGuid) > 0;
 			int dwgId = state.AddDrawing(db, fileName, bReadWrite);
-			if (state.MergeBlob(db, dwgId, bMergeBlobAsNew, ref conflicts))
+			if (state.MergeBlob(db, dwgId, bMergeBlobAsNew && !known, ref conflicts))
 				s_forceSaveComplete = (AcDbDatabase*)db.UnmanagedObject.ToPointer();
 		}
 
@@ -917,7 +919,7 @@ namespace Autodesk.ProcessPower.DataLinks
 				try
 				{
 					using (Transaction tr = new OpenCloseTransaction())
-						objectThere = tr.GetObject(new ObjectId(new IntPtr(l.Key.ObjectKey)), OpenMode.ForRead).Database == db;
+						objectThere = tr.GetObject(db.GetObjectId(false, new Handle(l.Key.ObjectKey), 0), OpenMode.ForRead).Database == db;
 				}
 				catch (Autodesk.AutoCAD.Runtime.Exception)
 				{

@@ -31,14 +31,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             w.Write(m_records.Count);
             foreach (BlockTableRecord r in m_records)
+            {
+                w.Write(r.m_handle);
                 r.Write(w);
+            }
         }
 
         internal override void Read(System.IO.BinaryReader r, Database db)
         {
             for (int n = r.ReadInt32(); n > 0; n--)
             {
-                var record = new BlockTableRecord();
+                var record = new BlockTableRecord { m_handle = r.ReadInt64() };
                 record.Read(r, db);
                 Add(record);
             }

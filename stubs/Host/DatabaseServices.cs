@@ -19,6 +19,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId(IntPtr id) { m_id = id; }
         public static readonly ObjectId Null = new ObjectId(IntPtr.Zero);
         public IntPtr OldIdPtr { get { return m_id; } }
+        /// <summary>The object's handle: its identity in its drawing, kept in the drawing's file.</summary>
+        public Handle Handle { get { DBObject obj = DBObject.Find(this); return new Handle(obj == null ? 0 : obj.m_handle); } }
         public bool IsNull { get { return m_id == IntPtr.Zero; } }
         public bool Equals(ObjectId other) { return m_id == other.m_id; }
         public override bool Equals(object obj) { return obj is ObjectId && Equals((ObjectId)obj); }
@@ -26,7 +28,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override string ToString() { return "(" + m_id.ToInt64() + ")"; }
     }
 
-    /// <summary>An object of a drawing; its id is unique in the process.</summary>
+    public struct Handle
+    {
+        public Handle(long value) { Value = value; }
+        public long Value { get; }
+    }
+
+    /// <summary>An object of a drawing; its id is unique in the process, its handle in its drawing.</summary>
     public class DBObject : DisposableWrapper
     {
         static long s_lastId;
@@ -37,6 +45,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId ObjectId { get; private set; }
         public Database Database { get; private set; }
+        internal long m_handle;
 
         internal void AddTo(Database db)
         {
@@ -48,6 +57,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 ObjectId = new ObjectId(new IntPtr(++s_lastId));
                 s_objects[ObjectId] = this;
             }
+            db.AddHandle(this);
         }
 
         internal static DBObject Find(ObjectId id)
@@ -112,6 +122,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 w.Write(e.Key);
                 w.Write(e.Value is DBDictionary ? "D" : "X");
+                w.Write(e.Value.m_handle);
                 e.Value.Write(w);
             }
         }
@@ -122,6 +133,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 string key = r.ReadString();
                 DBObject value = r.ReadString() == "D" ? (DBObject)new DBDictionary() : new Xrecord();
+                value.m_handle = r.ReadInt64();
                 SetAt(key, value);
                 value.Read(r, db);
             }
@@ -149,6 +161,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         const string FileTag = "HOSTDWG1";
         DBDictionary m_nod;
         bool m_undoRecording = true;
+        long m_lastHandle;
+        readonly Dictionary<long, ObjectId> m_handles = new Dictionary<long, ObjectId>();
 
         public Database(bool buildDefaultDrawing, bool noDocument)
             : base(Marshal.AllocHGlobal(IntPtr.Size), true)
@@ -161,6 +175,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database() : this(true, true) { }
 
         protected override void DeleteUnmanagedObject() { Marshal.FreeHGlobal(UnmanagedObject); }
+
+        /// <summary>Gives a new object of the drawing the next handle (one read from the file keeps its own).</summary>
+        internal void AddHandle(DBObject obj)
+        {
+            if (obj.m_handle == 0)
+                obj.m_handle = ++m_lastHandle;
+            m_handles[obj.m_handle] = obj.ObjectId;
+        }
+
+        /// <summary>The object of the drawing with that handle.</summary>
+        public ObjectId GetObjectId(bool createIfNotFound, Handle objHandle, int identifier)
+        {
+            ObjectId id;
+            if (!m_handles.TryGetValue(objHandle.Value, out id))
+                throw new Runtime.Exception(ErrorStatus.KeyNotFound, "Handle " + objHandle.Value);
+            return id;
+        }
 
         public string FingerprintGuid { get; set; }
         public string Filename { get; private set; }
@@ -202,6 +233,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (r.ReadString() != FileTag)
                     throw new Runtime.Exception(ErrorStatus.InvalidInput, fileName);
                 FingerprintGuid = r.ReadString();
+                m_lastHandle = r.ReadInt64();
+                m_handles.Clear();
                 m_nod = new DBDictionary();
                 m_nod.AddTo(this);
                 m_nod.Read(r, this);
@@ -223,6 +256,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 w.Write(FileTag);
                 w.Write(FingerprintGuid);
+                w.Write(m_lastHandle);
                 m_nod.Write(w);
                 if (m_blockTable != null)
                     m_blockTable.Write(w);

@@ -73,6 +73,8 @@ namespace Tests.DataLinks
 			Assert.Equal(oid.ObjectKey, m_dlm.GetDrawingBlobDatabase(reread).Tables["PnPDataLinks"].Select()[0]["ObjectKey"]);
 			Assert.Equal("a", DataLinksManager.GetTitleFromDrawing(reread));
 
+			// The cache takes the open drawing's data again: the file read before is no longer its last copy.
+			m_dlm.UpdateDrawing(m_db, "a.dwg", ref conflicts);
 			m_dlm.SetProperties(row, S("Tag"), S("P-9"));
 			int merging = 0;
 			m_dlm.BlobMerging += (s, e) => merging++;
@@ -124,6 +126,58 @@ namespace Tests.DataLinks
 			m_dlm.AuditLinks();
 			Assert.Equal(row, audits[0].RowId);
 			Assert.False(m_dlm.HasLinks(oid));
+		}
+
+		Database ReadAgain(bool saveFirst)
+		{
+			string file = Path.Combine(m_dir, "a.dwg");
+			if (saveFirst)
+				m_db.SaveAs(file, DwgVersion.Current);
+			Database reread = new Database(false, true);
+			reread.ReadDwgFile(file, FileShare.Read, true, null);
+			return reread;
+		}
+
+		[Fact]
+		public void LinksHoldInADrawingReadAgainFromItsFile()
+		{
+			PpObjectId oid;
+			int row = NewPump("P-1", out oid);
+			Database reread = ReadAgain(true);
+			m_dlm.EnlistDrawing(reread, true);
+			List<AuditionEventArgs> audits = new List<AuditionEventArgs>();
+			m_dlm.AuditionEventOccurred += (s, e) => audits.Add(e);
+			m_dlm.AuditDrawing(reread);
+			Assert.Empty(audits);
+			Assert.Equal(row, m_dlm.FindAcPpRowId(oid));
+		}
+
+		[Fact]
+		public void DrawingAddedAgainMergesOntoItsOwnRows()
+		{
+			PpObjectId oid;
+			NewPump("P-1", out oid);
+			Database reread = ReadAgain(true);
+			PnPSyncConflicts conflicts = null;
+			m_dlm.UpdateDrawing(m_db, "a.dwg", ref conflicts);
+			m_dlm.AddDrawing(reread, Path.Combine(m_dir, "a.dwg"), true);
+			Assert.Equal(m_dwgId, m_dlm.GetDrawingId(reread));
+			Assert.Single(m_dlm.GetPnPDatabase().Tables["Pump"].Select());
+		}
+
+		[Fact]
+		public void UpdatingAnUnchangedDrawingKeepsTheAcceptedValues()
+		{
+			PpObjectId oid;
+			int row = NewPump("L-20", out oid);
+			m_db.SaveAs(Path.Combine(m_dir, "a.dwg"), DwgVersion.Current);
+			m_dlm.UnenlistDrawing(m_db);
+			m_dlm.SetProperties(row, S("Tag"), S("L-21"));
+			m_dlm.AcceptChanges();
+			PnPSyncConflicts conflicts = null;
+			m_dlm.UpdateDrawings(S("a.dwg"), ref conflicts);
+			Assert.Equal("L-21", m_dlm.GetProperties(row, S("Tag"), true)[0]);
+			Assert.Equal("L-21", m_dlm.ReadCacheBlob(ReadAgain(false)).GetRow(row)["Tag"]);
 		}
 
 		[Fact]

@@ -334,7 +334,7 @@ namespace Tests.ProjectManager
             Assert.NotSame(first, m_part.SymbolAndStyleDwg);
         }
         [Fact]
-        public void RowsWithBlankTags_AreTaggedWhenTheDrawingIsAddedAgain()
+        public void RowsWithBlankTags_AreTaggedAndOwnTagsKeptWhenTheDrawingIsAddedAgain()
         {
             DataLinksManager dlm = m_part.DataLinksManager;
             PnPDatabase pdb = dlm.GetPnPDatabase();
@@ -352,21 +352,27 @@ namespace Tests.ProjectManager
             string guid = Add(m_part, file);
             using (Database db = Read(file))
             {
-                ObjectId oid;
+                ObjectId oid, own;
                 using (Transaction tr = db.TransactionManager.StartTransaction())
-                    oid = ((DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite)).SetAt("pump", new Xrecord());
+                {
+                    DBDictionary nod = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite);
+                    oid = nod.SetAt("pump", new Xrecord());
+                    own = nod.SetAt("own", new Xrecord());
+                }
                 dlm.CreateLinkSetProperties(oid, "Pump", new StringCollection { "Number" }, new StringCollection { "7" });
+                dlm.CreateLinkSetProperties(own, "Pump", new StringCollection { "Tag" }, new StringCollection { "MY-OWN" });
                 PnPSyncConflicts conflicts = null;
                 m_part.UpdatePnPDrawing(db, file, ref conflicts);
                 db.SaveAs(file, DwgVersion.Current);
             }
 
-            // Updating reads the drawing in again under a new GUID; its rows come in from its data copy.
+            // Updating reads the drawing in again under a new GUID; its rows come in from its data copy, the old
+            // record's rows go with it.
             PnPProjectFile updated = m_part.UpdateDrawing(m_part.GetDwgFile(guid));
             Assert.NotEqual(guid, updated.Guid);
             Assert.Null(m_part.GetDwgFile(guid));
-            int row = dlm.SelectAcPpRowIds(updated.Id, "Pump").Cast<int>().Single();
-            Assert.Equal("P-7", dlm.GetProperties(row, new StringCollection { "Tag" }, true)[0]);
+            IEnumerable<string> tags = dlm.SelectAcPpRowIds(updated.Id, "Pump").Cast<int>().Select(row => dlm.GetProperties(row, new StringCollection { "Tag" }, true)[0]);
+            Assert.Equal(new[] { "MY-OWN", "P-7" }, tags.OrderBy(t => t));
         }
     }
 }

@@ -185,7 +185,7 @@ namespace Autodesk.ProcessPower.DataLinks
 			return false;
 		}
 
-		/// <summary>Removes the drawing's row and its links (pending), and stops tracking it.</summary>
+		/// <summary>Removes the drawing's row, its links and the rows linked only in it (pending), and stops tracking it.</summary>
 		internal void RemoveDrawing(int dwgId)
 		{
 			PnPRow row = DrawingRow(dwgId);
@@ -193,7 +193,12 @@ namespace Autodesk.ProcessPower.DataLinks
 				throw new DLException(DLStatus.InvalidDrawing);
 			foreach (KeyValuePair<PpObjectId, int> l in new List<KeyValuePair<PpObjectId, int>>(ObjectLinks))
 				if (l.Key.DwgId == dwgId)
+				{
 					RemoveLink(l.Key);
+					PnPRow linked = Db.GetRow(l.Value);
+					if (linked != null && !RowLinks.ContainsKey(l.Value))
+						linked.Delete();
+				}
 			foreach (KeyValuePair<IntPtr, Enlistment> e in new List<KeyValuePair<IntPtr, Enlistment>>(Enlisted))
 				if (e.Value.DwgId == dwgId)
 					Enlisted.Remove(e.Key);
@@ -420,10 +425,16 @@ namespace Autodesk.ProcessPower.DataLinks
 			WriteRecord(db, TimestampKey, System.Text.Encoding.UTF8.GetBytes(stamp));
 		}
 
-		/// <summary>Merges the drawing's data copy into the cache; true if rows changed.</summary>
+		/// <summary>
+		/// Merges the drawing's data copy into the cache, unless the drawing has not been saved since the cache took its
+		/// data (the same save timestamp); true if rows changed.
+		/// </summary>
 		internal bool MergeBlob(Database db, int dwgId, bool bAsNew, ref PnPSyncConflicts conflicts)
 		{
 			if (conflicts == null) conflicts = new PnPSyncConflicts();
+			byte[] stamp = ReadRecord(db, TimestampKey);
+			if (stamp != null && System.Text.Encoding.UTF8.GetString(stamp) == DrawingRow(dwgId)[TimestampColumn] as string)
+				return false;
 			using (PnPDatabase copy = OpenBlob(db))
 				return copy != null && MergeRows(copy, dwgId, bAsNew, ref conflicts);
 		}
