@@ -1374,10 +1374,9 @@ namespace Autodesk.ProcessPower.ProjectManager
                     prj.RebuildBlankTags(iDrawingId);
 
                     bool bNeedSetTitle = false;
-                    // A title is set only when the caller gives none and the drawing has none. In
-                    // that case sTitle is always empty, so the file name without extension becomes
-                    // the title.
-                    if (String.IsNullOrEmpty(sTitle) && String.IsNullOrEmpty(pDwg.Title))
+                    // A drawing without a title takes the given one, or the file name without
+                    // extension when none is given.
+                    if (String.IsNullOrEmpty(pDwg.Title))
                     {
                         bNeedSetTitle = true;
                     }

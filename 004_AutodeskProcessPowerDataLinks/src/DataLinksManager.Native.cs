@@ -395,11 +395,18 @@ namespace Autodesk.ProcessPower.DataLinks
 			return mgd_RemoveItem(m, mgd_GetItemId(m, guid));
 		}
 
+		/// <summary>Removes an item and what lies under it (a drawing under it is removed as a drawing is).</summary>
 		static unsafe DLStatus mgd_RemoveItem(AcPpDataLinksManagerImp* m, int id)
 		{
-			PnPRow row = State(m).DrawingRow(id);
+			DataLinksState state = State(m);
+			PnPRow row = state.DrawingRow(id);
 			if (row == null)
 				return DLStatus.InvalidItem;
+			foreach (PnPRow child in state.Children(row[GuidColumn] as string))
+				if ((child[TypeColumn] as string) == DataLinksState.DwgType)
+					state.RemoveDrawing(child.RowId);
+				else
+					mgd_RemoveItem(m, child.RowId);
 			row.Delete();
 			return DLStatus.Ok;
 		}

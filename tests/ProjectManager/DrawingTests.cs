@@ -60,10 +60,10 @@ namespace Tests.ProjectManager
             return db;
         }
 
-        string Add(Project part, string file, string parent = null)
+        string Add(Project part, string file, string parent = null, string title = null)
         {
             bool exists = false, illegal = false;
-            return part.AddPnPDrawingFile(file, parent, null, ref exists, ref illegal);
+            return part.AddPnPDrawingFile(file, parent, title, ref exists, ref illegal);
         }
 
         [Fact]
@@ -101,12 +101,17 @@ namespace Tests.ProjectManager
             Assert.Equal(dwg.Id, m_part.FindProjectFileByPath(dwg.RelativeFileName).Id);
             Assert.Equal(dwg.Id, m_part.ProjectFiles.Single().Id);
             Assert.Equal(dwg.Id, m_part.ProjectItems.Single().Id);
+            bool exists = false, illegal = false;
+            Assert.Equal(guid, m_part.AddPnPDrawingFile(file, null, null, ref exists, ref illegal));
+            Assert.True(exists);
+            Assert.Single(m_part.GetPnPDrawingFiles());
 
             // A copy carries the same fingerprint, so it gets a new GUID of the project's own (lower case).
             string copy = Path.Combine(m_dir, "Copy.dwg");
             File.Copy(file, copy);
-            string copyGuid = Add(m_part, copy);
+            string copyGuid = Add(m_part, copy, null, "Pump house layout");
             Assert.NotEqual(guid, copyGuid);
+            Assert.Equal("Pump house layout", m_part.GetDwgFile(copyGuid).Title);
             Assert.Equal("Copy.dwg", m_part.GetProjectItem(new Guid(copyGuid)).Name);
             Assert.True(m_part.RemovePnPDrawingFile(copyGuid));
 
@@ -147,6 +152,7 @@ namespace Tests.ProjectManager
             string guid = m_part.CreateFolder(null, folder);
             var inner = new PnPProjectFolder(m_part, null) { Name = "B", RelativeFolderPath = Path.Combine("A", "B") };
             string innerGuid = m_part.CreateFolder(guid, inner);
+            Add(m_part, NewDrawing(Path.Combine(m_dir, "A", "B", "PumpHouse.dwg")), innerGuid);
 
             Assert.Equal(folder.Id, m_part.FindProjectFolderByPath("A").Id);
             Assert.Equal(inner.Id, m_part.GetChildFolder(guid, "b").Id);
@@ -160,6 +166,8 @@ namespace Tests.ProjectManager
 
             m_part.RemoveFolder(guid);
             Assert.Null(m_part.GetFolder(guid));
+            Assert.Null(m_part.GetFolder(innerGuid));
+            Assert.Empty(m_part.GetPnPDrawingFiles());
             Assert.Empty(m_part.ProjectItems);
         }
 

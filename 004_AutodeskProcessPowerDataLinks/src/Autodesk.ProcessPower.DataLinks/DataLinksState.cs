@@ -147,7 +147,6 @@ namespace Autodesk.ProcessPower.DataLinks
 				PnPTable table = Db.Tables[DrawingsTable];
 				PnPRow row = table.NewRow();
 				row[DwgNameColumn] = file == null ? null : Path.GetFileName(file);
-				row["Title"] = file == null ? null : Path.GetFileNameWithoutExtension(file);
 				row["Path"] = file;
 				row[TypeColumn] = DwgType;
 				row[GuidColumn] = db.FingerprintGuid;

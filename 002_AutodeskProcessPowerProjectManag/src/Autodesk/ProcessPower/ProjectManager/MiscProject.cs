@@ -123,8 +123,16 @@ namespace Autodesk.ProcessPower.ProjectManager
                               e.RegistryName, e.Tag, e.TableName, e.ColumnName, e.RowId, e.Status), null));
         }
 
+        /// <summary>
+        /// A file that is already a drawing of this part gives back that drawing's GUID and sets
+        /// bSameFileAlreadyExists; any other is added.
+        /// </summary>
         public override string GetFingerprintGuid(string sFile, string sTitle, ref bool bSameFileAlreadyExists, ref PnPSyncConflicts conflicts)
         {
+            PnPProjectDrawing known = GetDwgFileByName(sFile);
+            bSameFileAlreadyExists = known != null;
+            if (known != null)
+                return known.Guid;
             return GetFingerprintGuid(sFile, sTitle, PartType, ref bSameFileAlreadyExists, ref conflicts);
         }
     }
