@@ -43,7 +43,7 @@ namespace Tests.ProjectManager
             m_dlm = m_part.DataLinksManager;
             PnPDatabase db = m_dlm.GetPnPDatabase();
             PnPTable asset = new PnPTable("Asset", db.Tables[PnPDatabase.PnPBase], true);
-            foreach (string col in new[] { "Service", "Size", "NominalSize", "AcquisitionProperties" })
+            foreach (string col in new[] { "Service", "Size", "NominalSize", "AcquisitionProperties", "GraphicalStyle" })
                 asset.Columns.Add(new PnPColumn(col, typeof(string), 256));
             db.Tables.Add(asset);
             db.Tables.Add(new PnPTable("Pump", asset, false));
@@ -191,6 +191,25 @@ namespace Tests.ProjectManager
             Assert.Equal("Standard", Value(pump, "NominalSize"));
             Assert.True(NoteProcessingRule.SawProcessing);
             Assert.False(m_part.IsProcessingRules);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ARuleAddedToAProjectWithoutRules_RunsOnTheNextRow(bool symbolPicklist)
+        {
+            if (symbolPicklist)
+            {
+                PnPPicklist styles = new PnPPicklist(Project.PicklistSymbol, "Pump.Service", "", false, -1);
+                styles.Add("Water", "WaterPumpSymbol", true);
+                m_part.Picklists.Add(styles, false);
+            }
+            else
+            {
+                m_part.Rules.Add(new PnPClassRule("Pump.Style", "Pump") { Operator = new PnPAssignment(P("Pump", "GraphicalStyle"), new PnPLiteral("WaterPumpSymbol")) });
+                m_part.Triggers.Add(new PnPTrigger("Pump.Style", "Pump", PnPTriggerAction.None, PnPTargetObject.Self));
+            }
+            Assert.Equal("WaterPumpSymbol", Value(NewRow("Pump", "Service", "Water"), "GraphicalStyle"));
         }
 
         [Fact]

@@ -31,6 +31,18 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
         }
 
+        internal RuleManager Manager { get; set; }
+
+        /// <summary>
+        /// The first rule starts the manager's engine, which does not listen while there are none.
+        /// </summary>
+        public new void Add(PnPRule rule)
+        {
+            base.Add(rule);
+            if (Count == 1 && Manager != null)
+                Manager.Initialize();
+        }
+
         private int IndexOf(string name)
         {
             return FindIndex(r => String.Compare(r.Name, name, StringComparison.OrdinalIgnoreCase) == 0);

@@ -19,6 +19,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             : base(project)
         {
             m_engine = new RuleEngine(this);
+            Rules.Manager = this;
         }
 
         public RuleEngine RuleEngine
@@ -41,6 +42,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         /// </summary>
         public override bool Initialize()
         {
+            Rules.Manager = this;
             m_engine.Terminate();
             SortTriggers();
             return m_engine.Initialize();
