@@ -3,8 +3,8 @@ using System;
 namespace IFCoutCommon
 {
     /// <summary>
-    /// A point in model space (millimetres). Equal coordinates give equal hash codes, which lets the generator share
-    /// one IfcCartesianPoint per position.
+    /// A point in model space (millimetres). Equal coordinates give equal hash codes, and the hash mixes all bits of
+    /// each coordinate, so different points rarely share one; the generator shares one IfcCartesianPoint per hash code.
     /// </summary>
     public class PointXYZ
     {
@@ -27,10 +27,17 @@ namespace IFCoutCommon
         }
         public override int GetHashCode()
         {
-            // Adding 0.0 turns -0.0 into 0.0, so both give the hash of the same coordinate.
+            // Adding 0.0 turns -0.0 into 0.0, so both give the hash of the same coordinate. Whole numbers differ only in
+            // their high bits, so each coordinate's high half is folded onto its low half before the multiply spreads it.
             unchecked
             {
-                return (((x + 0.0).GetHashCode() * 397) ^ (y + 0.0).GetHashCode()) * 397 ^ (z + 0.0).GetHashCode();
+                ulong h = 0;
+                foreach (double c in new[] { x, y, z })
+                {
+                    h ^= (ulong)BitConverter.DoubleToInt64Bits(c + 0.0);
+                    h = (h ^ (h >> 32)) * 0x9E3779B97F4A7C15;
+                }
+                return (int)(h >> 32);
             }
         }
     }

@@ -129,6 +129,16 @@ namespace Tests.IFCoutCommon
                 Assert.Single(points, xyz);
         }
 
+        [Fact]
+        public void PointsWhoseCoordinatesDifferGetTheirOwnCartesianPoints()
+        {
+            IFCExport export = new IFCExport();
+            export.AddPart(new Plant3DPartData(), null, false, new CELine { StartPt = P(200, 150, 500), EndPt = P(300, 500, 200) });
+            IfcFile file = new IfcFile(export);
+
+            Assert.Equal(new[] { new[] { 200.0, 150, 500 }, new[] { 300.0, 500, 200 } }, Polyline(file, file.Items("Curve3D").Single()));
+        }
+
         static Plant3DPartData Part(params string[] namesAndValues)
         {
             Plant3DPartData part = new Plant3DPartData { PnPClassName = "Pipe", Red = 255 };
