@@ -7,8 +7,8 @@ namespace IFCoutCommon
 {
     /// <summary>
     /// The start of the exporter: collects plant parts with their shapes and writes them to one IFC file through
-    /// IFCGenerator, always as the free edition (no licence can be had): properties and colour only for the first
-    /// tenth of the parts. IFCGenerator is internal, so the class deriving from it is nested here.
+    /// IFCGenerator, always as the free edition (no licence can be had): colour only for the first tenth of the parts,
+    /// properties for those and one part more. IFCGenerator is internal, so the class deriving from it is nested here.
     /// </summary>
     public class IFCExport
     {
