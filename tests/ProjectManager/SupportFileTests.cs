@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Xml;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.ProcessPower.Common;
 using Autodesk.ProcessPower.DataLinks;
 using Autodesk.ProcessPower.DataObjects;
 using Autodesk.ProcessPower.ProjectManager;
@@ -212,6 +214,29 @@ namespace Tests.ProjectManager
                     other.Close();
                 writer.Close();
             }
+        }
+
+        [Fact]
+        public void Lock_AWriteLockInAnotherProcessKeepsASecondWriterOutAndItsFileUntilItIsLetGo()
+        {
+            string file = Path.Combine(ProjectFixture.NewFolder(), "Misc.xml.plck");
+            FileLock reader = new FileLock(file, LockType.Read);
+            ProcessStartInfo info = new ProcessStartInfo("csharp", string.Format("-r:'{0}' -e 'var l = new " +
+                "Autodesk.ProcessPower.Common.FileLock(\"{1}\", Autodesk.ProcessPower.Common.LockType.Write); " +
+                "Console.WriteLine(l.Locked); Console.ReadLine();'", typeof(FileLock).Assembly.Location, file));
+            info.UseShellExecute = false;
+            info.RedirectStandardInput = info.RedirectStandardOutput = true;
+            using (Process other = Process.Start(info))
+            {
+                Assert.Equal("True", other.StandardOutput.ReadLine());
+                Assert.False(new FileLock(file, LockType.Write).Locked);
+                reader.DropFile();
+                Assert.True(File.Exists(file));
+                other.StandardInput.WriteLine();
+                other.WaitForExit();
+            }
+            using (FileLock writer = new FileLock(file, LockType.Write))
+                Assert.True(writer.Locked);
         }
 
         [Fact]

@@ -45,6 +45,8 @@ namespace Autodesk.ProcessPower.Common
         public void DropFile()
         {
             Release();
+            if (!Open(LockType.Write))
+                return;
             try
             {
                 File.Delete(m_fileName);
@@ -55,6 +57,7 @@ namespace Autodesk.ProcessPower.Common
             catch (UnauthorizedAccessException)
             {
             }
+            Release();
         }
 
         public void Dispose()
@@ -81,7 +84,10 @@ namespace Autodesk.ProcessPower.Common
             try
             {
                 if (lockType == LockType.Write)
+                {
                     m_stream = new FileStream(m_fileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+                    m_stream.Lock(0, 1);
+                }
                 else
                     m_stream = new FileStream(m_fileName, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
                 m_lockType = lockType;
@@ -89,6 +95,7 @@ namespace Autodesk.ProcessPower.Common
             }
             catch (IOException)
             {
+                Release();
             }
             catch (UnauthorizedAccessException)
             {
