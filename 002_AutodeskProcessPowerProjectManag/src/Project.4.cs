@@ -674,7 +674,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 var mDB = DataLinksManager.GetPnPDatabase();
                 var mTable = mDB.Tables[DRAWINGSTABLE];
-                var rows = mTable.Select(string.Format("{0}={1}", PnPDatabase.ToSQLIdentifier(DWGGUIDPROP), PnPDatabase.ToSQLLiteral(guid)));
+                var rows = mTable.Select(string.Format("{0}={1}", PnPDatabase.ToSQLIdentifier("PnPGuid"), PnPDatabase.ToSQLLiteral(guid)));
                 if (rows != null && rows.Length == 1)
                 {
                     return CreateProjectItem(rows[0]);

@@ -68,7 +68,7 @@ namespace Autodesk.ProcessPower.DataLinks
 				new PnPColumn(DwgNameColumn, typeof(string), 255), new PnPColumn(GuidColumn, typeof(string), 255),
 				new PnPColumn(ParentColumn, typeof(string), 255), new PnPColumn(TypeColumn, typeof(string), 32),
 				new PnPColumn("Title", typeof(string), 255), new PnPColumn("Path", typeof(string), 1024),
-				new PnPColumn("PnPSaveTimestampGuid", typeof(string), 40),
+				new PnPColumn("PnPSaveTimestampGuid", typeof(string), 40), new PnPColumn("PnPGuid", typeof(string), 255),
 				new PnPColumn("PnPRelativePath", typeof(string), 1024), new PnPColumn("PnPUnc", typeof(string), 1024));
 			MakeTable(Db, LinksTable,
 				new PnPColumn("RowId", typeof(int), -1), new PnPColumn("DwgId", typeof(int), -1), new PnPColumn("ObjectKey", typeof(long), -1));
@@ -131,7 +131,7 @@ namespace Autodesk.ProcessPower.DataLinks
 			PnPRow row = table.NewRow();
 			row[DwgNameColumn] = name;
 			row[TypeColumn] = type;
-			row[GuidColumn] = Guid.NewGuid().ToString("B").ToUpperInvariant();
+			row[GuidColumn] = row["PnPGuid"] = Guid.NewGuid().ToString("B").ToUpperInvariant();
 			row[ParentColumn] = string.IsNullOrEmpty(parentGuid) ? null : parentGuid;
 			table.Rows.Add(row);
 			return row.RowId;
@@ -150,7 +150,7 @@ namespace Autodesk.ProcessPower.DataLinks
 				row["Title"] = file == null ? null : Path.GetFileNameWithoutExtension(file);
 				row["Path"] = file;
 				row[TypeColumn] = DwgType;
-				row[GuidColumn] = db.FingerprintGuid;
+				row[GuidColumn] = row["PnPGuid"] = db.FingerprintGuid;
 				table.Rows.Add(row);
 				dwgId = row.RowId;
 				RaiseDrawing(DrawingAction.Added, dwgId);

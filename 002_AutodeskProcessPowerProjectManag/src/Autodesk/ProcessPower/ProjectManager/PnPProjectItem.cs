@@ -54,7 +54,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             row[Project.DWGNAMECOLUMN] = ToDb(Name);
             row[Project.DWGENTRYTYPE] = RowType;
             if (!String.IsNullOrEmpty(Guid))
-                row[Project.DWGGUIDPROP] = Guid;
+                row[Project.DWGGUIDPROP] = row["PnPGuid"] = Guid;
         }
 
         /// <summary>
