@@ -82,9 +82,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>The key of the named-objects dictionary that holds the definitions of a kind.</summary>
         public static string GetDictionaryKey(Type type)
         {
-            if (type == typeof(DwfDefinition)) return "ACAD_DWFDEFINITIONS";
-            if (type == typeof(PdfDefinition)) return "ACAD_PDFDEFINITIONS";
-            if (type == typeof(DgnDefinition)) return "ACAD_DGNDEFINITIONS";
+            if (type == typeof(DwfDefinition)) return "DWFDEFINITIONS";
+            if (type == typeof(PdfDefinition)) return "PDFDEFINITIONS";
+            if (type == typeof(DgnDefinition)) return "DGNDEFINITIONS";
             throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput, type.FullName);
         }
     }
@@ -98,11 +98,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public string ActiveFileName { get; set; }
         public bool IsEmbedded { get; set; }
 
-        /// <summary>The drawing's image dictionary (ACAD_IMAGE_DICT of the named objects), or Null.</summary>
+        /// <summary>The drawing's image dictionary (IMAGE_DICT of the named objects), or Null.</summary>
         public static ObjectId GetImageDictionary(Database db)
         {
             var nod = (DBDictionary)DBObject.Find(db.NamedObjectsDictionaryId);
-            return nod.Contains("ACAD_IMAGE_DICT") ? nod.GetAt("ACAD_IMAGE_DICT") : ObjectId.Null;
+            return nod.Contains("IMAGE_DICT") ? nod.GetAt("IMAGE_DICT") : ObjectId.Null;
         }
     }
 }

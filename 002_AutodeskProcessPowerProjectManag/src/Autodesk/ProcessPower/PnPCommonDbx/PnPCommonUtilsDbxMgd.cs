@@ -9,7 +9,7 @@ namespace Autodesk.ProcessPower.PnPCommonDbx
 {
     /// <summary>
     /// Drawing-level helpers of the project manager: tag uniqueness, the "tag being assigned"
-    /// mark, and the model references (Navisworks, point clouds) a drawing holds.
+    /// mark, and the model references (NW models, point clouds) a drawing holds.
     /// </summary>
     public class PnPCommonUtilsDbxMgd
     {
@@ -47,12 +47,12 @@ namespace Autodesk.ProcessPower.PnPCommonDbx
 
         public static StringCollection CollectRefrencedNWModels(Database db)
         {
-            return CollectReferences(db, "ACAD_BIM_DEFINITIONS");
+            return CollectReferences(db, "BIM_DEFINITIONS");
         }
 
         public static StringCollection CollectRefrencedPointCloudModels(Database db)
         {
-            return CollectReferences(db, "ACAD_POINTCLOUD_EX_DICT");
+            return CollectReferences(db, "POINTCLOUD_EX_DICT");
         }
 
         /// <summary>
