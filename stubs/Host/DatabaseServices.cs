@@ -149,6 +149,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         const string FileTag = "HOSTDWG1";
         DBDictionary m_nod;
         bool m_undoRecording = true;
+        internal bool Unsaved; // a committed change not yet saved
 
         public Database(bool buildDefaultDrawing, bool noDocument)
             : base(Marshal.AllocHGlobal(IntPtr.Size), true)
@@ -228,6 +229,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     m_blockTable.Write(w);
             }
             Filename = fileName;
+            Unsaved = false;
         }
     }
 
@@ -241,18 +243,22 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class Transaction : IDisposable
     {
+        readonly List<Database> m_written = new List<Database>();
+
         public virtual DBObject GetObject(ObjectId id, OpenMode mode)
         {
             DBObject obj = DBObject.Find(id);
             if (obj == null)
                 throw new Runtime.Exception(ErrorStatus.NullObjectPointer, "Object " + id + " is not in a drawing");
+            if (mode == OpenMode.ForWrite && obj.Database != null)
+                m_written.Add(obj.Database);
             return obj;
         }
 
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) { return GetObject(id, mode); }
 
         public virtual void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
-        public virtual void Commit() { }
+        public virtual void Commit() { foreach (Database db in m_written) db.Unsaved = true; }
         public void Dispose() { }
     }
 

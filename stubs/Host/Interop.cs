@@ -27,9 +27,9 @@ namespace Autodesk.AutoCAD.Interop
     public class AcadDocument
     {
         readonly Document m_document;
-        internal AcadDocument(Document document) { m_document = document; Saved = true; }
+        internal AcadDocument(Document document) { m_document = document; }
 
-        public bool Saved { get; private set; }
+        public bool Saved { get { return !m_document.Database.Unsaved; } }
 
         public void Save() { SaveAs(m_document.Name, null, null); }
 
@@ -37,7 +37,6 @@ namespace Autodesk.AutoCAD.Interop
         {
             m_document.Database.SaveAs(fullFileName, DwgVersion.Current);
             m_document.Name = fullFileName;
-            Saved = true;
         }
 
         public void Close(object saveChanges, object fileName)

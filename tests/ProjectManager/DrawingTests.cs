@@ -294,6 +294,12 @@ namespace Tests.ProjectManager
             Assert.Equal("_.qsave\n", doc.QueuedCommands.Single());
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
                 Assert.Equal(renamed, new PnPDrawingHintInfo(tr, doc.Database).FilePath);
+
+            // Removing the open, changed drawing clears its hint and saves it.
+            Assert.True(m_part.RemovePnPDrawingFile(guid));
+            using (Database db = Read(file))
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+                Assert.Null(new PnPDrawingHintInfo(tr, db).ProjectXML);
         }
 
         [Fact]
