@@ -379,7 +379,7 @@ namespace Autodesk.ProcessPower.DataObjects
 			List<PnPRelationship> rels = new List<PnPRelationship>();
 			PnPTable table = m_tables[PnPRelationship.TableName];
 			if (table != null)
-				foreach (PnPRow row in table.Select("RowId1=" + rowId + " OR RowId2=" + rowId))
+				foreach (PnPRow row in table.SelectWhere("RowId1=@p0 OR RowId2=@p0", null, rowId))
 					rels.Add(new PnPRelationship(row));
 			return rels.ToArray();
 		}
