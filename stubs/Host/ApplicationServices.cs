@@ -83,7 +83,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
             Database = db;
             Name = name;
             IsReadOnly = readOnly;
-            Editor = new Editor(this);
+            Editor = new Editor();
         }
 
         public string Name { get; internal set; }

@@ -219,7 +219,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void SaveAs(string fileName, DwgVersion version)
         {
             if (BeginSave != null)
-                BeginSave(this, new DatabaseIOEventArgs(fileName));
+                BeginSave(this, new DatabaseIOEventArgs());
             using (var w = new BinaryWriter(File.Create(fileName)))
             {
                 w.Write(FileTag);
@@ -237,8 +237,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class DatabaseIOEventArgs : EventArgs
     {
-        public DatabaseIOEventArgs(string fileName) { FileName = fileName; }
-        public string FileName { get; private set; }
     }
 
     public class Transaction : IDisposable

@@ -1,7 +1,6 @@
 // Stand-in for the CAD host's command line (Autodesk.AutoCAD.EditorInput): messages go to the console and
 // prompts read a line from it. Only the members the libraries call.
 using System;
-using Autodesk.AutoCAD.ApplicationServices;
 
 namespace Autodesk.AutoCAD.EditorInput
 {
@@ -22,9 +21,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public class Editor
     {
-        internal Editor(Document document) { Document = document; }
-
-        public Document Document { get; private set; }
+        internal Editor() { }
 
         public void WriteMessage(string message, params object[] parameter)
         {

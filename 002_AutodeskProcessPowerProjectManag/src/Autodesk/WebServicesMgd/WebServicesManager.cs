@@ -1,5 +1,3 @@
-using System;
-
 namespace Autodesk.WebServicesMgd
 {
     /// <summary>
@@ -7,25 +5,17 @@ namespace Autodesk.WebServicesMgd
     /// </summary>
     public enum ServerType
     {
-        Production = 0,
-        Staging = 1,
-        Development = 2
+        Production = 0
     }
 
     /// <summary>
-    /// The application's web-services settings: which server is used (from the environment
-    /// variable PnPWebServicesServer, Production by default).
+    /// The application's web-services settings: which server is used (Production).
     /// </summary>
     public class WebServicesManager
     {
         private static readonly WebServicesManager s_instance = new WebServicesManager();
 
-        private WebServicesManager()
-        {
-            ServerType server;
-            string setting = Environment.GetEnvironmentVariable("PnPWebServicesServer");
-            Server = !String.IsNullOrEmpty(setting) && Enum.TryParse(setting, true, out server) ? server : ServerType.Production;
-        }
+        private WebServicesManager() { }
 
         public static WebServicesManager Instance
         {
