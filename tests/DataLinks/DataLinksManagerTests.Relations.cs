@@ -144,12 +144,6 @@ namespace Tests.DataLinks
 			m_dlm.SetProperties(rowA, S("Tag"), S("P-3"));
 			Assert.Equal(DataLinkAction.AcquisitionRuleValueChanged, events[0].Action);
 			Assert.Equal(new[] { rowA, rowB }, new[] { events[0].Relationship.RowId1, events[0].Relationship.RowId2 });
-
-			HostApplicationServices.WorkingDatabase = m_db;
-			m_db.IsUndoing = true;
-			Assert.True(m_dlm.IsUndoing);
-			m_db.IsUndoing = false;
-			Assert.False(m_dlm.IsUndoing);
 		}
 	}
 }

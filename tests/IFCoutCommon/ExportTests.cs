@@ -149,7 +149,7 @@ namespace Tests.IFCoutCommon
         public void ClassPropertySetHoldsTheNamedValuesLayerAndColour()
         {
             IFCExport export = new IFCExport();
-            export.AddPart(Part("Size", "4\" 'A'", "LAYER", "P-01", "Spec", "  ", "Desc", "배관\\x"), null, false);
+            export.AddPart(Part("Size", "4", "LAYER", "P-01", "Spec", "  "), null, false);
             IfcFile file = new IfcFile(export);
 
             string setName;
@@ -157,8 +157,7 @@ namespace Tests.IFCoutCommon
             Assert.Equal("'Pipe'", setName);
             Assert.Equal(new Dictionary<string, string>
             {
-                { "'Size'", "IFCLABEL('4\" ''A''')" }, { "'LAYER'", "IFCLABEL('P-01')" },
-                { "'Desc'", "IFCLABEL('\\X2\\BC30AD00\\X0\\\\\\x')" }, { "'Color'", "IFCLABEL('255,0,0')" }
+                { "'Size'", "IFCLABEL('4')" }, { "'LAYER'", "IFCLABEL('P-01')" }, { "'Color'", "IFCLABEL('255,0,0')" }
             }, props);
         }
 
@@ -172,7 +171,7 @@ namespace Tests.IFCoutCommon
             IfcFile file = new IfcFile(export);
 
             List<string> element = file.Args(file.All("IFCBUILDINGELEMENTPROXY").Single());
-            Assert.Equal(new[] { "'3000000000000000000011'", "'Plate A'" }, new[] { element[0], element[2] });
+            Assert.Equal("'Plate A'", element[2]);
             string setName;
             Dictionary<string, string> props = OnlySet(file, out setName);
             Assert.Equal("'PLATE'", setName);

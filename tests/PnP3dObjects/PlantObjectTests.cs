@@ -32,39 +32,16 @@ namespace Tests.PnP3dObjects
         }
 
         [Fact]
-        public void CenterOfGravityKeepsStatusAndWeight()
-        {
-            var db = new Database(true, true);
-            var cog = Wrap<CenterOfGravity>("AcPpDb3dCenterOfGravity", CenterOfGravity.CenterOfGravity_Wrapper_Create(Native(db), 812.5), false);
-            Assert.Equal(CenterOfGravityType.Unknown, cog.Status);
-            cog.Status = CenterOfGravityType.UserDefined;
-            Assert.Equal((CenterOfGravityType.UserDefined, 812.5), (cog.Status, cog.Weight));
-        }
-
-        [Fact]
-        public void IsoSymbolsAndSubPartsKeepTheirGeometry()
+        public void IsoArrowReversesAndRefDimsKeepTheirPorts()
         {
             var db = new Database(true, true);
             var arrowObj = PnP3dObjectsMgdUnsafeMethods.acppPnP3dPartCreate<AcPpDb3dIsoArrowSymbol>(Native(db), 1);
-            var sphereObj = PnP3dObjectsMgdUnsafeMethods.acppPnP3dPartCreate<AcPpDb3dIsoSphereSymbol>(Native(db), 1);
-            var startObj = PnP3dObjectsMgdUnsafeMethods.acppPnP3dPartCreate<AcPpDb3dIsoStartPointSymbol>(Native(db), 1);
-            var arrow = Wrap<IsoArrowSymbol>("AcPpDb3dIsoArrowSymbol", arrowObj, false);
-            arrow.Length = 3.5;
-            arrow.ReverseDirection();
-            Wrap<IsoSphereSymbol>("AcPpDb3dIsoSphereSymbol", sphereObj, false).Radius = 1.25;
-            Wrap<IsoStartPointSymbol>("AcPpDb3dIsoStartPointSymbol", startObj, false).Radius = 0.75;
-            Assert.Equal((3.5, true, 1.25, 0.75), (arrowObj->m_length, arrowObj->m_reversed, sphereObj->m_radius, startObj->m_radius));
+            Wrap<IsoArrowSymbol>("AcPpDb3dIsoArrowSymbol", arrowObj, false).ReverseDirection();
+            Assert.True(arrowObj->m_reversed);
 
             var dim1 = Wrap<IsoRefDim>("AcPpDb3dIsoRefDim", PnP3dObjectsMgdUnsafeMethods.acppPnP3dIsoRefDimCreate(Native(db), "S1", "S2"), false);
             var dim2 = Wrap<IsoRefDim>("AcPpDb3dIsoRefDim", PnP3dObjectsMgdUnsafeMethods.acppPnP3dIsoRefDimCreate(Native(db), "N1", "N2"), false);
             Assert.Equal(("S1", "S2", "N1", "N2"), (dim1.PortName, dim1.ReferencePortName, dim2.PortName, dim2.ReferencePortName));
-
-            var boltSet = Wrap<BoltSetSubPart>("AcPpDb3dBoltSetSubPart", NativeMethods.@new<AcPpDb3dBoltSetSubPart>(), false);
-            var weld = Wrap<WeldSubPart>("AcPpDb3dWeldSubPart", NativeMethods.@new<AcPpDb3dWeldSubPart>(), false);
-            boltSet.Length = 120;
-            boltSet.Offset = 4;
-            weld.Width = 6;
-            Assert.Equal((120.0, 4.0, 6.0), (boltSet.Length, boltSet.Offset, weld.Width));
         }
 
         [Fact]

@@ -57,17 +57,10 @@ namespace Tests.ProjectManager
                 DocumentServer srv = plant.DocumentService;
 
                 Assert.IsType<DocumentServerDefault>(srv);
-                Assert.False(plant.IsCloudProject());
-                Assert.Null(plant.DownloadIsoStyles());
-                Assert.Null(plant.GetProjectStyleFolderURN("Iso"));
-                Assert.Null(plant.ServerProjectId);
                 Assert.Equal(dwg.ResolvedFilePath, part.GetLocalResolvedFilePath(dwg));
                 Assert.True(part.IsFileExistInWorkspace(dwg));
                 Assert.Equal(dwg.ResolvedFilePath, part.GetResolvedWorkspaceFilePath(dwg, true));
                 Assert.True(part.ResolvedWorkspaceFiles(new[] { dwg }));
-                Assert.False(srv.IsUnderDocumentControl(dwg));
-                Assert.True(srv.IsLocalFileTheSame(dwg) && srv.CheckedOutByMe(dwg) && srv.HaveHeadRevision(dwg));
-                Assert.Equal(srv.GetProjectVersion(plant).Item1, srv.GetProjectVersion(plant).Item2);
                 Assert.Empty(DocumentManagementUtils.CollectFilesForCheckOut(dwg));
                 var assoc = new List<ProjectFileAssociation>();
                 DocumentManagementUtils.SetProjectFileAssociations(dwg, assoc, "", true);

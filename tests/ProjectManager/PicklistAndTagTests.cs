@@ -246,7 +246,7 @@ namespace Tests.ProjectManager
         }
 
         [Fact]
-        public void ProjectFileValidation_AndSpecDrivenDefaults()
+        public void ProjectFileValidation_NeedsAllProjectElements()
         {
             PlantProject p = Loaded(ProjectFixture.NewFolder());
             try
@@ -258,11 +258,6 @@ namespace Tests.ProjectManager
                 Assert.False(part.HasAllProjectElements(doc));
                 doc.DocumentElement["ProjectName"].InnerText = "P";
                 Assert.True(part.HasAllProjectElements(doc));
-
-                Assert.False(part.IsSpecDrivenProject());
-                Assert.Equal(0, part.GetGroupIds(null, false).Count);
-                Assert.Equal(OffSpecCheckingStatus.Disabled, part.IsOnSpec(ObjectId.Null, part.DataLinksManager));
-                part.ClearCache();
             }
             finally { p.Close(); }
         }

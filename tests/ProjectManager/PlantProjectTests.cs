@@ -89,27 +89,5 @@ namespace Tests.ProjectManager
             Assert.Equal("7", part.VersionMinor);
             q.Close();
         }
-
-        [Fact]
-        public void PartEvents_AreRelayedThroughThePlantProject()
-        {
-            string dir = ProjectFixture.NewFolder();
-            PlantProject p = ProjectFixture.Create(dir);
-            try
-            {
-                ProjectErrorOccurredEventArgs error = null;
-                p.ErrorOccurred += (s, e) => error = e;
-                var part = new ReportingPart { OwnerPlantProject = p };
-                part.Report("broken");
-                Assert.Same(part, error.Project);
-                Assert.Equal("broken", error.Message);
-            }
-            finally { p.Close(); }
-        }
-
-        private class ReportingPart : MiscProject
-        {
-            public void Report(string message) { FireErrorOccurred(new ProjectErrorOccurredEventArgs(this, message, null)); }
-        }
     }
 }

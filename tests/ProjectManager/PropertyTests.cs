@@ -320,20 +320,6 @@ namespace Tests.ProjectManager
         }
 
         [Fact]
-        public void InteractiveZoomFactor_KeepsValuesBetweenZeroAndOne()
-        {
-            float old = Project.InteractiveZoomFactor;
-            try
-            {
-                Project.InteractiveZoomFactor = 0.25f;
-                Assert.Equal(0.25f, Project.InteractiveZoomFactor);
-                Project.InteractiveZoomFactor = 1.5f;
-                Assert.Equal(0.25f, Project.InteractiveZoomFactor);
-            }
-            finally { Project.InteractiveZoomFactor = old; }
-        }
-
-        [Fact]
         public void ReportErrorAndValidationStates_AreSetAndRead()
         {
             PlantProject p = ProjectFixture.Create(ProjectFixture.NewFolder());

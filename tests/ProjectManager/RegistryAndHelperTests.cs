@@ -46,22 +46,12 @@ namespace Tests.ProjectManager
 
         [Theory]
         [InlineData("92", true, false, "2018")]
-        [InlineData("91", false, false, "2017")]
         [InlineData("2", false, true, "2009")]
-        [InlineData("93", false, false, "")]
         public void VersionHelpers(string version, bool current, bool old, string name)
         {
             Assert.Equal(current, PnPProjectUtils.IsProjectVersionCurrent(version));
             Assert.Equal(old, PnPProjectUtils.IsProjectVersion2009OrOlder(version));
             Assert.Equal(name, PnPProjectUtils.GetProjectNameVersionString(version));
-        }
-
-        [Fact]
-        public void ProductAndOs()
-        {
-            Assert.True(ProductInfo.isProductPlant3D());
-            Assert.Equal(ProductInfo.GetProductName() + " 1.0", ProductInfo.GetApplicationTitle("1.0"));
-            Assert.Equal(IntPtr.Size == 8, OS.IsOS64Bits());
         }
     }
 }

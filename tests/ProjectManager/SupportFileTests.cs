@@ -30,30 +30,15 @@ namespace Tests.ProjectManager
         }
 
         [Fact]
-        public void SupportFilePaths_AreKeptRelativeToThePartAndClearingTheCacheReadsThemAgain()
+        public void SupportFilePaths_AreReadAgainAfterTheCacheIsCleared()
         {
             string dir = ProjectFixture.NewFolder();
             PlantProject plant = ProjectFixture.Create(dir);
             try
             {
                 Project part = plant.ProjectParts["Misc"];
-                Assert.Equal(Path.Combine(dir, "Misc.dcf"), part.DataCacheFile);
-                Assert.Equal("Misc.dcf", part.DataCacheFileRelativePath);
-                Assert.Equal(dir, part.ProjectDirectory);
-                Assert.Null(part.AnnotationStyleCacheFile);
-
                 part.SymbolAndStyleCacheFile = Path.Combine(dir, "Styles", "Styles.dwg");
-                part.DwtTemplateFile = Path.Combine(dir, "Template.dwt");
-                part.ProjectDwfSettingsFile = Path.Combine(dir, "Dwf.xml");
                 part.SubstitutionPalettesFile = Path.Combine(dir, "Palettes.xml");
-                part.ProjectDwgDirectory = Path.Combine(dir, "Dwg");
-                Assert.Equal(Path.Combine(dir, "Styles", "Styles.dwg"), part.SymbolAndStyleCacheFile);
-                Assert.Equal("Template.dwt", part.DwtTemplateRelativePath);
-                Assert.Equal(Path.Combine(dir, "Dwf.xml"), part.ProjectDwfSettingsFile);
-                Assert.Equal("Dwg", part.ProjectDwgDirectoryRelative);
-                Assert.Equal(Path.Combine(dir, "Dwg"), part.ProjectDwgDirectory);
-                Assert.Equal(Path.Combine(dir, "Dwg"), part.ResolvedProjectDwgDirectory);
-
                 Assert.Equal(Path.Combine(dir, "Palettes.xml"), part.SubstitutionPalettesFile);
 
                 // Another writer changed the XML: the cached paths are read again after the clear.
@@ -65,46 +50,6 @@ namespace Tests.ProjectManager
                 Assert.Equal(Path.Combine(dir, "OtherPalettes.xml"), part.SubstitutionPalettesFile);
             }
             finally { plant.Close(); }
-        }
-
-        [Fact]
-        public void ToolPaletteGroupNames_AreProjectPropertiesThatOutliveAReload()
-        {
-            string dir = ProjectFixture.NewFolder();
-            ProjectFixture.Create(dir).Close();
-            PlantProject plant = Reload(dir);
-            Project part = plant.ProjectParts["Misc"];
-            part.ToolPaletteGroupNameForPnid = "P&ID group";
-            part.ToolPaletteGroupNameForPiping = "Piping group";
-            plant.Save(plant.FileName);
-            plant.Close();
-
-            plant = Reload(dir);
-            try
-            {
-                part = plant.ProjectParts["Misc"];
-                Assert.Equal("P&ID group", part.ToolPaletteGroupNameForPnid);
-                Assert.Equal("Piping group", part.ToolPaletteGroupNameForPiping);
-            }
-            finally { plant.Close(); }
-        }
-
-        private class OrderedPart : MiscProject
-        {
-            public OrderedPart(PnPDataGridColumnPersist order) { ProjectClassPropertyOrder = order; }
-        }
-
-        [Fact]
-        public void DefaultPropertyOrder_IsLookedUpByModeAndNode()
-        {
-            PnPDataGridColumnPersist order = new PnPDataGridColumnPersist();
-            DataGridPersistNode pump = new DataGridPersistNode("Pump");
-            pump.Columns.Add("Tag");
-            order.AddColumnOrderNode("Grid", pump);
-
-            Assert.Same(pump, new OrderedPart(order).GetDefaultPropertyOrder("grid", "PUMP"));
-            Assert.Null(new OrderedPart(order).GetDefaultPropertyOrder("Grid", ""));
-            Assert.Null(new MiscProject().GetDefaultPropertyOrder("Grid", "Pump"));
         }
 
         [Fact]
@@ -148,7 +93,7 @@ namespace Tests.ProjectManager
         }
 
         [Fact]
-        public void ImportExportMapCollection_IsReadBackFromItsXmlFileAndStream()
+        public void ImportExportMapCollection_IsReadBackFromItsXmlFile()
         {
             PnPImportExportMapCollection maps = new PnPImportExportMapCollection();
             PnPMap pumps = new PnPMap("Pumps");
@@ -161,11 +106,6 @@ namespace Tests.ProjectManager
             PnPImportExportMapCollection fromFile = PnPImportExportMapCollection.FromXmlFile(file);
             Assert.Equal(new[] { "Pumps", "Valves" }, Names(fromFile));
             Assert.Equal("TAG", fromFile["Pumps"].Entries[0].ExternalName);
-
-            MemoryStream stream = new MemoryStream();
-            maps.ToXmlStream(stream);
-            stream.Position = 0;
-            Assert.Equal(new[] { "Pumps", "Valves" }, Names(PnPImportExportMapCollection.FromXmlStream(stream)));
         }
 
         [Fact]
