@@ -163,6 +163,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         bool m_undoRecording = true;
         long m_lastHandle;
         readonly Dictionary<long, ObjectId> m_handles = new Dictionary<long, ObjectId>();
+        internal bool Unsaved; // a committed change not yet saved
 
         public Database(bool buildDefaultDrawing, bool noDocument)
             : base(Marshal.AllocHGlobal(IntPtr.Size), true)
@@ -251,7 +252,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void SaveAs(string fileName, DwgVersion version)
         {
             if (BeginSave != null)
-                BeginSave(this, new DatabaseIOEventArgs(fileName));
+                BeginSave(this, new DatabaseIOEventArgs());
             using (var w = new BinaryWriter(File.Create(fileName)))
             {
                 w.Write(FileTag);
@@ -262,6 +263,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     m_blockTable.Write(w);
             }
             Filename = fileName;
+            Unsaved = false;
         }
     }
 
@@ -269,24 +271,26 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class DatabaseIOEventArgs : EventArgs
     {
-        public DatabaseIOEventArgs(string fileName) { FileName = fileName; }
-        public string FileName { get; private set; }
     }
 
     public class Transaction : IDisposable
     {
+        readonly List<Database> m_written = new List<Database>();
+
         public virtual DBObject GetObject(ObjectId id, OpenMode mode)
         {
             DBObject obj = DBObject.Find(id);
             if (obj == null)
                 throw new Runtime.Exception(ErrorStatus.NullObjectPointer, "Object " + id + " is not in a drawing");
+            if (mode == OpenMode.ForWrite && obj.Database != null)
+                m_written.Add(obj.Database);
             return obj;
         }
 
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) { return GetObject(id, mode); }
 
         public virtual void AddNewlyCreatedDBObject(DBObject obj, bool add) { }
-        public virtual void Commit() { }
+        public virtual void Commit() { foreach (Database db in m_written) db.Unsaved = true; }
         public void Dispose() { }
     }
 
