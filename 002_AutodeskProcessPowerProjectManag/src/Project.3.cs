@@ -1125,7 +1125,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 			PnPRow row = ProjectRow;
 			if (row != null)
 			{
-				m_projName = (string)row[PROJECTNAMECOLUMN];
+				m_projName = row.IsNull(PROJECTNAMECOLUMN) ? string.Empty : (string)row[PROJECTNAMECOLUMN];
 			}
 		}
 

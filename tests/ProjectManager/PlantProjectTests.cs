@@ -50,6 +50,13 @@ namespace Tests.ProjectManager
             Assert.Null(partial.ProjectParts["Misc"]);
 
             Assert.True(PlantProject.IsValidProjectFile(file));
+
+            // A project made without a name keeps none in its cache, and still loads.
+            string unnamed = ProjectFixture.NewFolder();
+            ProjectFixture.Create(unnamed, null).Close();
+            PlantProject noName = PlantProject.LoadProject(Path.Combine(unnamed, "Project.xml"), true, "", "");
+            Assert.Equal("", noName.ProjectParts["Misc"].ProjectName);
+            noName.Close();
             Assert.Equal(Tuple.Create(PnPProjectUtils.PRJ_VERSION_CURRENT, PnPProjectUtils.PRJ_MINOR_VERSION_CURRENT),
                          PlantProject.GetProjectVersion(file));
         }
