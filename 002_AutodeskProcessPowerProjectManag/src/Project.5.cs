@@ -1028,9 +1028,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
 
             string drfilename = Path.GetFileName(name);
-            // This dereferences projectDrawing, so the drawing must be in the project after the
-            // update.
-            if (String.Compare(projectDrawing.Name, drfilename, StringComparison.OrdinalIgnoreCase) != 0)
+            // A drawing no longer found in the project after the update has no entry to rename.
+            if (projectDrawing != null && String.Compare(projectDrawing.Name, drfilename, StringComparison.OrdinalIgnoreCase) != 0)
             {
                 string projfilename = Path.GetDirectoryName(m_strProjectXML);
                 projectDrawing.Name = drfilename;

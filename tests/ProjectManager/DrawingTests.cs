@@ -225,6 +225,15 @@ namespace Tests.ProjectManager
             Assert.True(m_part.IsDrawingOutOfSync(file, null));
             using (Database db = Read(file))
                 Assert.True(m_part.IsDrawingOutOfSync(file, db));
+
+            // An enlisted drawing that the host gave a new fingerprint is still updated; no project drawing carries it.
+            using (Database db = Read(file))
+            {
+                m_part.DataLinksManager.EnlistDrawing(db);
+                db.FingerprintGuid = Guid.NewGuid().ToString("B").ToUpperInvariant();
+                m_part.UpdatePnPDrawing(db, file, ref conflicts);
+                Assert.Null(m_part.GetDwgFile(db.FingerprintGuid));
+            }
         }
 
         static void Xref(Database db, string path)
