@@ -50,13 +50,12 @@ namespace Autodesk.ProcessPower.ProjectManager
                         string xrefFile = Path.Combine(Path.GetDirectoryName(db.Filename), blockTableRecord.PathName);
                         string sFullPath = Path.GetFullPath(xrefFile);
 
-                        // A missing, unresolvable or already visited xref ends the scan of this
-                        // block table as legal. Blocks after it in this drawing are not examined,
-                        // so the order of the block table decides what gets checked.
+                        // A missing, unresolvable or already visited xref counts as legal, and the
+                        // scan goes on with the next block of this drawing.
                         if (String.IsNullOrEmpty(sFullPath) || !File.Exists(sFullPath) || xrefPath.Contains(sFullPath.ToLower()))
                         {
                             xrefsAreLegal = true;
-                            break;
+                            continue;
                         }
 
                         // Paths are stored lower-cased so the visited test ignores case, matching
@@ -75,7 +74,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                             catch (Autodesk.AutoCAD.Runtime.Exception)
                             {
                                 xrefsAreLegal = true;
-                                break;
+                                continue;
                             }
 
                             bool bNoPnPAttributes = false;

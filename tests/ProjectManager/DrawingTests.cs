@@ -260,6 +260,8 @@ namespace Tests.ProjectManager
             Assert.True(m_part.AllXrefsAreLegal(NewDrawing(Path.Combine(m_dir, "P.dwg"), db => Xref(db, "Plain.dwg")), false));
             Assert.False(m_part.AllXrefsAreLegal(NewDrawing(Path.Combine(m_dir, "X.dwg"), db => Xref(db, pid)), true));
             Assert.False(m_part.AllXrefsAreLegal(sheet, false));
+            // A missing xref before it does not end the check.
+            Assert.False(m_part.AllXrefsAreLegal(NewDrawing(Path.Combine(m_dir, "M.dwg"), db => { Xref(db, "Missing.dwg"); Xref(db, "Foreign.dwg"); }), false));
             Assert.True(m_part.AllXrefsAreLegal(sheet, true));
             bool exists = false, illegal = false;
             Assert.Equal("", m_part.AddPnPDrawingFile(sheet, null, null, true, ref exists, ref illegal));
