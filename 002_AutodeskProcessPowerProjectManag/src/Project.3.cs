@@ -512,6 +512,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
             catch (Exception)
             {
+                // A drawing that could not be read is not kept.
+                SymbolAndStyleDwg = null;
             }
         }	
 		#endregion

@@ -357,6 +357,10 @@ namespace Tests.ProjectManager
 
             File.SetLastWriteTimeUtc(file, DateTime.UtcNow.AddMinutes(1));
             Assert.NotSame(first, m_part.SymbolAndStyleDwg);
+
+            // A file that does not read as a drawing gives no drawing.
+            File.WriteAllText(file, "not a drawing");
+            Assert.Null(m_part.SymbolAndStyleDwg);
         }
         [Fact]
         public void RowsWithBlankTags_AreTaggedAndOwnTagsKeptWhenTheDrawingIsAddedAgain()
