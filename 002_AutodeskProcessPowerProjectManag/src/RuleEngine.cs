@@ -319,17 +319,17 @@ namespace Autodesk.ProcessPower.ProjectManager
                     trigger.Target == targetType.Value)
                 {
                     Boolean executeRule = false;
-                    // The helper is disposed before ExecuteRule runs, so only its IsRuleSet result
-                    // is used here; the guard is not held during execution.
+                    // The guard is held while the rule runs, so a run it raises again on the
+                    // same row is blocked.
                     using (RuleStackHelper help = new RuleStackHelper(this, new RuleRowIdEntry(rule.Name, row.RowId)))
                     {
                         executeRule = help.IsRuleSet;
-                    }
 
-                    if (executeRule)
-                    {
-                        ExecuteRule(rule, row, null);
-                        bResult = true;
+                        if (executeRule)
+                        {
+                            ExecuteRule(rule, row, null);
+                            bResult = true;
+                        }
                     }
                 }
             }
@@ -682,18 +682,20 @@ namespace Autodesk.ProcessPower.ProjectManager
                     {
                         if (tableTarget.IsKindOf(rule.Classname) && tableSource.IsKindOf(trigger.TableName))
                         {
-                            // The guard is held while executing, but IsRuleSet is not checked, so
-                            // this path runs the rule even if it is already running.
+                            // The guard is held while executing, and a rule already running on
+                            // the row is not run again.
                             using (RuleStackHelper help = new RuleStackHelper(this, new RuleRowIdEntry(rule.Name, rowTarget.RowId)))
                             {
-                                ExecuteRule(rule, rowTarget, null);
+                                if (help.IsRuleSet)
+                                    ExecuteRule(rule, rowTarget, null);
                             }
                         }
                         else if (tableSource.IsKindOf(rule.Classname) && tableTarget.IsKindOf(trigger.TableName))
                         {
                             using (RuleStackHelper help = new RuleStackHelper(this, new RuleRowIdEntry(rule.Name, rowSource.RowId)))
                             {
-                                ExecuteRule(rule, rowSource, null);
+                                if (help.IsRuleSet)
+                                    ExecuteRule(rule, rowSource, null);
                             }
                         }
                     }

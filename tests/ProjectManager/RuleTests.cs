@@ -26,6 +26,22 @@ namespace Tests.ProjectManager
         }
     }
 
+    /// <summary>An acquisition rule of the caller's own type whose run raises its own trigger again; it stops itself after five runs.</summary>
+    public class ReenteringRule : PnPPropertyAcquisitionRule
+    {
+        public static int Runs;
+        public static Action<PnPProjectExecutionContext> Again;
+
+        public ReenteringRule() { }
+        public ReenteringRule(string name, string className, string columnName) : base(name, className, columnName) { Operator = new PnPLiteral("x"); }
+
+        public override void Execute(PnPProjectExecutionContext context)
+        {
+            if (++Runs < 5)
+                Again(context);
+        }
+    }
+
     [Collection("PlantApplication")]
     public class RuleTests : IDisposable
     {
@@ -149,6 +165,35 @@ namespace Tests.ProjectManager
             m_dlm.SetProperties(source, S("Service"), S("Steam"));
             Assert.Equal("Steam", Value(source, "Service"));
             Assert.Equal(expected, Value(target, "Service"));
+        }
+
+        [Fact]
+        public void ARuleThatRaisesItsOwnTriggerAgain_RunsOnceForItsRow()
+        {
+            // A control valve's rule that relates the valve again.
+            PnPDatabase db = m_dlm.GetPnPDatabase();
+            PnPTable valve = new PnPTable("ControlValve", db.Tables["Asset"], false);
+            valve.Columns.Add(new PnPColumn("BodyType", typeof(string), 256));
+            db.Tables.Add(valve);
+            int line = NewRow("Line");
+            m_part.Rules.Add(new ReenteringRule("Valve.Service", "ControlValve", "Service"));
+            m_part.Triggers.Add(new PnPTrigger("Valve.Service", "ControlValve", PnPTriggerAction.None, PnPTargetObject.Self));
+            ReenteringRule.Again = c => m_dlm.Relate(c.Row.RowId, line);
+            ReenteringRule.Runs = 0;
+            NewRow("ControlValve", "BodyType", "ControlValve");
+            Assert.Equal(1, ReenteringRule.Runs);
+
+            // An acquisition rule that writes its value through the links manager.
+            m_part.DisableRules();
+            int pump = NewRow("Pump");
+            m_dlm.Relate(line, pump);
+            m_part.EnableRules();
+            m_part.Rules.Add(new ReenteringRule("Pump.Service", "Pump", "Service"));
+            m_part.Triggers.Add(new PnPTrigger("Pump.Service", "Line", PnPTriggerAction.None, PnPTargetObject.Related));
+            ReenteringRule.Again = c => m_dlm.SetProperties(c.Row.RowId, S("Service"), S("Water"));
+            ReenteringRule.Runs = 0;
+            m_dlm.SetProperties(line, S("Service"), S("Water"));
+            Assert.Equal(1, ReenteringRule.Runs);
         }
 
         [Fact]
