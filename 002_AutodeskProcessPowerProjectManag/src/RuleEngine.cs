@@ -687,7 +687,9 @@ namespace Autodesk.ProcessPower.ProjectManager
                             using (RuleStackHelper help = new RuleStackHelper(this, new RuleRowIdEntry(rule.Name, rowTarget.RowId)))
                             {
                                 if (help.IsRuleSet)
+                                {
                                     ExecuteRule(rule, rowTarget, null);
+                                }
                             }
                         }
                         else if (tableSource.IsKindOf(rule.Classname) && tableTarget.IsKindOf(trigger.TableName))
@@ -695,7 +697,9 @@ namespace Autodesk.ProcessPower.ProjectManager
                             using (RuleStackHelper help = new RuleStackHelper(this, new RuleRowIdEntry(rule.Name, rowSource.RowId)))
                             {
                                 if (help.IsRuleSet)
+                                {
                                     ExecuteRule(rule, rowSource, null);
+                                }
                             }
                         }
                     }
