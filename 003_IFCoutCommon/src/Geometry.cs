@@ -3,8 +3,8 @@ using System;
 namespace IFCoutCommon
 {
     /// <summary>
-    /// A point in model space (millimetres). Equal coordinates give equal hash codes, and the hash mixes all bits of
-    /// each coordinate, so different points rarely share one; the generator shares one IfcCartesianPoint per hash code.
+    /// A point in model space (millimetres). Equal coordinates give equal points and equal hash codes, and the hash
+    /// mixes all bits of each coordinate; the generator shares one IfcCartesianPoint per point.
     /// </summary>
     public class PointXYZ
     {
@@ -24,6 +24,11 @@ namespace IFCoutCommon
         public double DistanceTo(PointXYZ pt)
         {
             return Math.Sqrt((pt.x - x) * (pt.x - x) + (pt.y - y) * (pt.y - y) + (pt.z - z) * (pt.z - z));
+        }
+        public override bool Equals(object obj)
+        {
+            PointXYZ pt = obj as PointXYZ;
+            return pt != null && pt.x == x && pt.y == y && pt.z == z;
         }
         public override int GetHashCode()
         {

@@ -59,7 +59,7 @@ namespace IFCoutCommon
                 IfcLocalPlacement placement = new IfcLocalPlacement(new IfcAxis2Placement3D(new IfcCartesianPoint(_db, 0, 0, 0)));
                 _building = new IfcBuilding(_db, "Building", placement);
                 new IfcRelAggregates(_project, _building);
-                pointsDict = new Dictionary<int, IfcCartesianPoint>();
+                pointsDict = new Dictionary<PointXYZ, IfcCartesianPoint>();
                 List<IfcProduct> elements = new List<IfcProduct>();
                 foreach (Tuple<Plant3DPartData, string, bool, object[]> part in parts)
                 {

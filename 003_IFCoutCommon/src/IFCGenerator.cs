@@ -13,7 +13,7 @@ namespace IFCoutCommon
         protected List<List<PointXYZ>> AllPoints;
         protected List<int> AllPointsIndexes;
         protected List<IfcCartesianPoint> cartpts;
-        protected Dictionary<int, IfcCartesianPoint> pointsDict;
+        protected Dictionary<PointXYZ, IfcCartesianPoint> pointsDict;
         private IfcUtils_ADVS _IfcUtils_ADVS = null;
         private IfcUtils _IfcUtils = null;
         private int _imode = 0;
@@ -282,18 +282,15 @@ namespace IFCoutCommon
             }
         }
         /// <summary>
-        /// Points are shared through pointsDict, keyed on the point's hash code, so equal
-        /// coordinates reuse one IfcCartesianPoint. Two different points with the same hash would
-        /// also share one entry. pointsDict must be created before the first call.
+        /// Points are shared through pointsDict, keyed on the point, so equal coordinates reuse
+        /// one IfcCartesianPoint. pointsDict must be created before the first call.
         /// </summary>
         protected void GetPointFromList(ref IfcCartesianPoint cpt, PointXYZ pt0)
         {
-            int hashCode = pt0.GetHashCode();
-
-            if (!pointsDict.TryGetValue(hashCode, out cpt))
+            if (!pointsDict.TryGetValue(pt0, out cpt))
             {
                 cpt = new IfcCartesianPoint(_db, pt0.x, pt0.y, pt0.z);
-                pointsDict.Add(hashCode, cpt);
+                pointsDict.Add(pt0, cpt);
             }
         }
         protected IfcSolidModel DoSingleTorus(IFCTorus cy)

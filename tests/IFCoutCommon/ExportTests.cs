@@ -133,10 +133,14 @@ namespace Tests.IFCoutCommon
         public void PointsWhoseCoordinatesDifferGetTheirOwnCartesianPoints()
         {
             IFCExport export = new IFCExport();
-            export.AddPart(new Plant3DPartData(), null, false, new CELine { StartPt = P(200, 150, 500), EndPt = P(300, 500, 200) });
+            export.AddPart(new Plant3DPartData(), null, false, new CELine { StartPt = P(200, 150, 500), EndPt = P(300, 500, 200) },
+                new CELine { StartPt = P(60, 479, 0), EndPt = P(70, 173, 0) });
             IfcFile file = new IfcFile(export);
 
-            Assert.Equal(new[] { new[] { 200.0, 150, 500 }, new[] { 300.0, 500, 200 } }, Polyline(file, file.Items("Curve3D").Single()));
+            List<string> curves = file.Items("Curve3D");
+            Assert.Equal(new[] { new[] { 200.0, 150, 500 }, new[] { 300.0, 500, 200 } }, Polyline(file, curves[0]));
+            // These two points have the same hash code.
+            Assert.Equal(new[] { new[] { 60.0, 479, 0 }, new[] { 70.0, 173, 0 } }, Polyline(file, curves[1]));
         }
 
         static Plant3DPartData Part(params string[] namesAndValues)
