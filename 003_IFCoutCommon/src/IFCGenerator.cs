@@ -382,12 +382,14 @@ namespace IFCoutCommon
                     lstpts.Add(cpt);
                 }
                 List<Int32> kntmults = new List<Int32>();
-                // Knots are reduced to distinct values, and each value's multiplicity is counted
-                // with a 0.001 tolerance. Example: knots 0,0,0,1,1,1 give unique values {0,1} with
+                // Knots are reduced to distinct values, a knot within 0.001 of one already kept
+                // counting as that one, and each value's multiplicity is counted with the same
+                // tolerance. Example: knots 0,0,0,1,1,1 give unique values {0,1} with
                 // multiplicities {3,3}.
                 HashSet<Double> knotsUnique = new HashSet<double>();
                 foreach (var val in nc.uKnots)
-                    knotsUnique.Add(val);
+                    if (!knotsUnique.Any(k => Math.Abs(k - val) < 0.001))
+                        knotsUnique.Add(val);
                 c = 0;
                 // The multiplicities follow the enumeration order of the HashSet, and the same set
                 // is passed as the knot list, so both lists are built from one order.
@@ -444,12 +446,12 @@ namespace IFCoutCommon
                 // with CalculatedRadius.
                 IfcTrimmingSelect info1 = new IfcTrimmingSelect(pt1);
                 IfcTrimmingSelect info2 = new IfcTrimmingSelect(pt2);
-                IfcTrimmedCurve tc = new IfcTrimmedCurve(ifcCir, info1, info2, bSense, IfcTrimmingPreference.PARAMETER);
+                IfcTrimmedCurve tc = new IfcTrimmedCurve(ifcCir, info1, info2, bSense, IfcTrimmingPreference.CARTESIAN);
                 // If the trimmed curve does not report sense agreement, it is built again with the
                 // opposite sense.
                 if (!tc.SenseAgreement)
                 {
-                    tc = new IfcTrimmedCurve(ifcCir, info1, info2, !bSense, IfcTrimmingPreference.PARAMETER);
+                    tc = new IfcTrimmedCurve(ifcCir, info1, info2, !bSense, IfcTrimmingPreference.CARTESIAN);
                 }
                 shaprep = ShapeRepresentationType.BoundingBox;
                 AddShape(tc, "Curve3D");
@@ -626,10 +628,10 @@ namespace IFCoutCommon
                 bool bSense = false;
                 IfcTrimmingSelect info1 = new IfcTrimmingSelect(pt1);
                 IfcTrimmingSelect info2 = new IfcTrimmingSelect(pt2);
-                tc = new IfcTrimmedCurve(cir, info1, info2, bSense, IfcTrimmingPreference.PARAMETER);
+                tc = new IfcTrimmedCurve(cir, info1, info2, bSense, IfcTrimmingPreference.CARTESIAN);
                 if (!tc.SenseAgreement)
                 {
-                    tc = new IfcTrimmedCurve(cir, info1, info2, !bSense, IfcTrimmingPreference.PARAMETER);
+                    tc = new IfcTrimmedCurve(cir, info1, info2, !bSense, IfcTrimmingPreference.CARTESIAN);
                 }
             }
         }

@@ -14,7 +14,7 @@ namespace GeometryGym.Ifc
     public enum ShapeRepresentationType { SolidModel, BoundingBox }
     public enum IfcProfileTypeEnum { AREA }
     public enum IfcKnotType { UNSPECIFIED }
-    public enum IfcTrimmingPreference { PARAMETER }
+    public enum IfcTrimmingPreference { CARTESIAN }
 
     /// <summary>One IFC file: every entity registers itself here when it is made and is written in that order.</summary>
     public class DatabaseIfc
