@@ -229,8 +229,9 @@ namespace Autodesk.ProcessPower.ProjectManager
 					}
 				}
 			}
-			catch (System.Exception)
+			catch (System.Exception e)
 			{
+				FireErrorOccurred(new ProjectErrorOccurredEventArgs(this, e.Message, e));
 			}
 		}
 
@@ -284,7 +285,8 @@ namespace Autodesk.ProcessPower.ProjectManager
 					DocFile docFile = srv.AddFile(docfolder, System.IO.Path.GetFileName(fsyspath), fsyspath, String.Empty);
 				}
 			}
-			catch (System.Exception) {
+			catch (System.Exception e) {
+				FireErrorOccurred(new ProjectErrorOccurredEventArgs(this, e.Message, e));
 			}
 		}
 
@@ -343,7 +345,8 @@ namespace Autodesk.ProcessPower.ProjectManager
 					}
 				}
 			}
-			catch (System.Exception) {
+			catch (System.Exception e) {
+				FireErrorOccurred(new ProjectErrorOccurredEventArgs(this, e.Message, e));
 			}
 		}
 
@@ -809,8 +812,9 @@ namespace Autodesk.ProcessPower.ProjectManager
 					}
 				}
 			}
-			catch (System.Exception)
+			catch (System.Exception e)
 			{
+				FireErrorOccurred(new ProjectErrorOccurredEventArgs(this, e.Message, e));
 			};
 			return props;
 		}

@@ -454,8 +454,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 
         /// <summary>
         /// A null or empty type selects every row of the drawings table. Any exception yields an
-        /// empty or partial list without an error event, so callers cannot tell failure from "no
-        /// items".
+        /// empty or partial list and is reported through the error event.
         /// </summary>
         public List<PnPProjectItem> GetProjectItemsByType(string type)
         {
@@ -483,8 +482,10 @@ namespace Autodesk.ProcessPower.ProjectManager
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception exp)
             {
+                ProjectErrorOccurredEventArgs eventArgs = new ProjectErrorOccurredEventArgs(this, exp.Message, exp);
+                FireErrorOccurred(eventArgs);
             }
 
             return projectItems;
