@@ -572,14 +572,13 @@ namespace Autodesk.ProcessPower.ProjectManager
                     // nothing behind for the general-property check further down.
                     cat = String.Empty;
                     prop = String.Empty;
-                    // Only a match at the very start of the column name counts, because the
-                    // underscore is looked for right after the category name's length. For
-                    // "Process_Pressure" and category "Process", the property comes out as
-                    // "Pressure".
+                    // Only a match at the very start of the column name counts, with the
+                    // underscore right after the category name. For "Process_Pressure" and
+                    // category "Process", the property comes out as "Pressure".
                     int pos = colname.IndexOf(dc.Name, StringComparison.InvariantCultureIgnoreCase);
                     // A column name equal to the category name, or shorter, has no property part,
                     // so it is skipped and the next category is tried.
-                    if ((pos >= 0) && (dc.Name.Length < colname.Length))
+                    if ((pos == 0) && (dc.Name.Length < colname.Length))
                     {
                         if ('_' == colname[dc.Name.Length])
                         {

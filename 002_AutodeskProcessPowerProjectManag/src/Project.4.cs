@@ -567,7 +567,9 @@ namespace Autodesk.ProcessPower.ProjectManager
                     if (setting != null && setting.HasAttribute("annotationOffsetDistance"))
                     {
                         var attr = setting.Attributes["annotationOffsetDistance"];
-                        float.TryParse(attr.Value, out distance);
+                        float parsed;
+                        if (float.TryParse(attr.Value, out parsed))
+                            distance = parsed;
                     }
                 }
                 return distance;
@@ -1081,6 +1083,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                         db = new Database(false, true);
                         db.ReadDwgFile(drawingFilePath, System.IO.FileShare.Read, true, null);
                         finalizedList = CollectNonDwgXrefsForDatabase(drawingFilePath, db);
+                        db.Dispose();
                     }
                     catch (Exception)
                     {

@@ -362,7 +362,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                     // "Site" gives category "Site" and property "Area". The first category that
                     // matches wins, so the order of GetProjectCategoryMetadata decides between
                     // overlapping category names.
-                    if (foundIndex >= 0 && (c.Name.Length < tablename.Length) && (tablename[c.Name.Length] == '_'))
+                    if (foundIndex == 0 && (c.Name.Length < tablename.Length) && (tablename[c.Name.Length] == '_'))
                     {
                         // Found entire part of the matching category name, skip one '_'
                         cat = c.Name;

@@ -62,7 +62,9 @@ namespace Autodesk.ProcessPower.ProjectManager
             // must be brought up to date first.
             assertLatestXmlState();
 
-            string query = "PnPDrawingFiles/File/DrawingHistory[@status='" + status + "']";
+            // A status holding an apostrophe is quoted with double quotes instead.
+            string quote = status != null && status.Contains("'") ? "\"" : "'";
+            string query = "PnPDrawingFiles/File/DrawingHistory[@status=" + quote + status + quote + "]";
             XmlNodeList nodeList = DocumentElement.SelectNodes(query);
 
             return (nodeList.Count > 0);
