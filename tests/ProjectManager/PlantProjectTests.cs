@@ -51,14 +51,15 @@ namespace Tests.ProjectManager
 
             Assert.True(PlantProject.IsValidProjectFile(file));
 
+            Assert.Equal(Tuple.Create(PnPProjectUtils.PRJ_VERSION_CURRENT, PnPProjectUtils.PRJ_MINOR_VERSION_CURRENT),
+                         PlantProject.GetProjectVersion(file));
+
             // A project made without a name keeps none in its cache, and still loads.
             string unnamed = ProjectFixture.NewFolder();
             ProjectFixture.Create(unnamed, null).Close();
             PlantProject noName = PlantProject.LoadProject(Path.Combine(unnamed, "Project.xml"), true, "", "");
             Assert.Equal("", noName.ProjectParts["Misc"].ProjectName);
             noName.Close();
-            Assert.Equal(Tuple.Create(PnPProjectUtils.PRJ_VERSION_CURRENT, PnPProjectUtils.PRJ_MINOR_VERSION_CURRENT),
-                         PlantProject.GetProjectVersion(file));
         }
 
         [Fact]
