@@ -50,7 +50,6 @@ namespace Tests.ProjectManager
             Assert.Null(partial.ProjectParts["Misc"]);
 
             Assert.True(PlantProject.IsValidProjectFile(file));
-
             Assert.Equal(Tuple.Create(PnPProjectUtils.PRJ_VERSION_CURRENT, PnPProjectUtils.PRJ_MINOR_VERSION_CURRENT),
                          PlantProject.GetProjectVersion(file));
 
