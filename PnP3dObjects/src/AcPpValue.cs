@@ -17,7 +17,7 @@ internal partial struct AcPpValue
     [SpecialName]
     public static unsafe void op_Assign(AcPpValue* destination, AcPpValue* source)
     {
-        AcPpValue_Wrapper_CopyAssign_fnby_float64(destination, source);
+        AcPpValue_Wrapper_CopyAssign(destination, source);
     }
 
     /// <summary>
