@@ -175,7 +175,7 @@ namespace Autodesk.ProcessPower.PnP3dObjects
 		{
 			// The List enumerator is a struct, so it is boxed here; modifying the list during
 			// enumeration makes the enumerator throw.
-			return (IEnumerator)(object)m_listPnP3dObjs.GetEnumerator();
+			return m_listPnP3dObjs.GetEnumerator();
 		}
 		/// <summary>
 		/// Returns the number of objects in the list
