@@ -347,15 +347,15 @@ namespace Autodesk.ProcessPower.PnP3dObjects
             {
                 // Linear search in array order; the first port whose name matches wins, so with
                 // duplicate names later ports cannot be reached by name.
-                int count = 0;
-                while (count < m_arrPnP3dObjs.Length)
+                int index = 0;
+                while (index < m_arrPnP3dObjs.Length)
                 {
-                    Port port = ((Port)m_arrPnP3dObjs[count]);
+                    Port port = ((Port)m_arrPnP3dObjs[index]);
                     // Passing false makes the comparison case-sensitive and culture-sensitive, so
                     // "P1" and "p1" are different names.
                     if ((String.Compare(port.Name, name, false) == 0))
                         return port;
-                    count++;
+                    index++;
                 }
                 
                 // port not found
