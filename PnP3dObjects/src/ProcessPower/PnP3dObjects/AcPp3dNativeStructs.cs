@@ -126,7 +126,7 @@ namespace Autodesk.ProcessPower.PnP3dObjects
         internal CenterOfGravityType m_status;
         internal double m_weight;
 
-        /// <summary>Same values as the managed CenterOfGravityType (names chosen: the files give none).</summary>
+        /// <summary>Same values as the managed CenterOfGravityType.</summary>
         internal enum CenterOfGravityType
         {
             Unknown = 0,

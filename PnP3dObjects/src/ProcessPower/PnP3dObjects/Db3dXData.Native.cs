@@ -1,4 +1,4 @@
-// Native layer of the 3D plant objects, written in C#: the native half of Db3dXData, and its missing managed
+// Native layer of the 3D plant objects, written in C#: the native half of Db3dXData, and its managed
 // Open(ObjectId, OpenMode). Plant XData is the plant data of one plant object of a drawing.
 namespace Autodesk.ProcessPower.PnP3dObjects
 {

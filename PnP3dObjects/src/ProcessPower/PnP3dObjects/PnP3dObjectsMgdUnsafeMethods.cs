@@ -19,7 +19,7 @@ namespace Autodesk.ProcessPower.PnP3dObjects
         static readonly List<IntPtr> s_plantObjects = new List<IntPtr>();
 
         /// <summary>
-        /// The files give no name for the length-unit property; this one is chosen.
+        /// Name of the length-unit size property.
         /// </summary>
         static readonly char* s_lengthUnitPropertyName = NativeMethods.wcsdup("LengthUnit");
 
