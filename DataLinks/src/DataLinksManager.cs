@@ -630,10 +630,10 @@ namespace Autodesk.ProcessPower.DataLinks
 		{
 			return mgd_HasProperty(CheckDisposed(), oid, iPropertyName);
 		}
-		unsafe public String GetObjectClassname(int oid)
+		unsafe public String GetObjectClassname(int rowid)
 		{
 			String iClassName = null;
-			DLException.ThrowError(mgd_GetObjectClassname(CheckDisposed(), oid, ref iClassName));
+			DLException.ThrowError(mgd_GetObjectClassname(CheckDisposed(), rowid, ref iClassName));
 			return iClassName;
 		}
 		unsafe public String GetObjectClassname(PpObjectId oid)
@@ -703,9 +703,9 @@ namespace Autodesk.ProcessPower.DataLinks
 			mgd_ReloadLinkMap(CheckDisposed());
 		}
 
-		unsafe public void Relate(int rid1, int rid)
+		unsafe public void Relate(int rid1, int rid2)
 		{
-			DLException.ThrowError(mgd_Relate(CheckDisposed(), rid1, rid));
+			DLException.ThrowError(mgd_Relate(CheckDisposed(), rid1, rid2));
 		}
 		unsafe public void Relate(PpObjectId oid1, PpObjectId oid2)
 		{
