@@ -171,7 +171,7 @@ namespace Autodesk.ProcessPower.DataLinks
 
 			get
 			{
-				return mgd_GetAutomanageFlag(CheckDisposed()) ? true : false;
+				return mgd_GetAutomanageFlag(CheckDisposed());
 			}
 			set
 			{
@@ -183,7 +183,7 @@ namespace Autodesk.ProcessPower.DataLinks
 		{
 			get
 			{
-				return mgd_GetEnableCaching(CheckDisposed()) ? true : false;
+				return mgd_GetEnableCaching(CheckDisposed());
 			}
 			set
 			{
@@ -299,8 +299,7 @@ namespace Autodesk.ProcessPower.DataLinks
         {
             // The returned array is always allocated here. externalRowIds and tableIds are passed
             // through by ref for the native call to fill.
-            PnPRowIdArray dependants = null;
-            dependants = new PnPRowIdArray();
+            PnPRowIdArray dependants = new PnPRowIdArray();
 
             DLException.ThrowError(mgd_CollectDrawingRowIds(CheckDisposed(),
                                                       dwgids,
@@ -312,12 +311,12 @@ namespace Autodesk.ProcessPower.DataLinks
 		public void EnlistDrawing(Database db, bool bReadWrite)
 		{
 			// A null file name selects the enlist overload that takes no file.
-			EnlistDrawing(db, (String)null, bReadWrite);
+			EnlistDrawing(db, null, bReadWrite);
 		}
 		public void EnlistDrawing(Database db)
 		{
 			// Enlists read-only, with no file name.
-			EnlistDrawing(db, (String)null, false);
+			EnlistDrawing(db, null, false);
 		}
 		unsafe public void UnenlistDrawing(Database db)
 		{
