@@ -665,8 +665,8 @@ namespace Autodesk.ProcessPower.DataLinks
 			PnPRow row = State(m).Db.GetRow(rowId);
 			if (row == null)
 				return DLStatus.InvalidRowId;
-			StringCollection n;
-			DataLinksState.GetValues(row, names, bCurrentVersion, out n, out values);
+			StringCollection namesRead;
+			DataLinksState.GetValues(row, names, bCurrentVersion, out namesRead, out values);
 			return DLStatus.Ok;
 		}
 
