@@ -223,19 +223,19 @@ namespace Autodesk.ProcessPower.ProjectManager
                 // rather than skipping it.
                 if (definedClass == null)
                 {
-                    bIsRuleMostSpecificForClass = new bool?(false);
+                    bIsRuleMostSpecificForClass = false;
                     break;
                 }
 
                 if (String.CompareOrdinal(acqRule.Classname, className) == 0)
                 {
-                    bIsRuleMostSpecificForClass = new bool?(true);
+                    bIsRuleMostSpecificForClass = true;
                     break;
                 }
 
                 if (definedClass.IsKindOf(acqRule.Classname) && targetClass.IsKindOf(className))
                 {
-                    bIsRuleMostSpecificForClass = new bool?(false);
+                    bIsRuleMostSpecificForClass = false;
                     break;
                 }
             }
@@ -430,7 +430,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                                 {
                                     // Reading the guid acts as a probe; a relationship whose guid
                                     // access throws is skipped.
-                                    System.ValueType gidCheck = compRel.RelationshipGuid;
+                                    Guid gidCheck = compRel.RelationshipGuid;
                                 }
                                 catch (System.Exception)
                                 {
@@ -540,20 +540,20 @@ namespace Autodesk.ProcessPower.ProjectManager
 
             if (rowid != -1)
             {
-                bool b = RuleManager.DataLinksManager.HasLinksInDwg(rowid, dwgId);
-                if (!b)
+                bool bLinked = RuleManager.DataLinksManager.HasLinksInDwg(rowid, dwgId);
+                if (!bLinked)
                 {
                     try
                     {
-                        // A failing group check leaves b false, so the rule does not run.
-                        b = Utils.DoesGroupBelongToDwg(rowid, dwgId, RuleManager.DataLinksManager);
+                        // A failing group check leaves bLinked false, so the rule does not run.
+                        bLinked = Utils.DoesGroupBelongToDwg(rowid, dwgId, RuleManager.DataLinksManager);
                     }
                     catch
                     {
                     }
                 }
 
-                if (b)
+                if (bLinked)
                 {
                     PnPDatabase cache = RuleManager.CacheDatabase;
                     row = tgtrow;
@@ -724,9 +724,9 @@ namespace Autodesk.ProcessPower.ProjectManager
                 return;
 
             PnPTable tbl = row.Table;
-            PnPClassRule r2 = (PnPClassRule)rule;
+            PnPClassRule classRule = (PnPClassRule)rule;
 
-            if (tbl.IsKindOf(r2.Classname) || (r2.Name.Contains("_Normally") && String.Compare(tbl.Name, "ControlValve", true) == 0))
+            if (tbl.IsKindOf(classRule.Classname) || (classRule.Name.Contains("_Normally") && String.Compare(tbl.Name, "ControlValve", true) == 0))
             {
                 // The shared context is fully reset before each run, so a nested ExecuteRule
                 // overwrites the fields of the outer run.
@@ -735,9 +735,9 @@ namespace Autodesk.ProcessPower.ProjectManager
                 ClassRuleExecutionContext.Table = row.Table;
                 ClassRuleExecutionContext.Row = row;
                 ClassRuleExecutionContext.SourceRow = srcrow;
-                ClassRuleExecutionContext.Rule = r2;
+                ClassRuleExecutionContext.Rule = classRule;
 
-                r2.Execute(ClassRuleExecutionContext);
+                classRule.Execute(ClassRuleExecutionContext);
             }
         }
 
@@ -746,7 +746,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         /// registered even when its class is absent from the cache, and classes may repeat if
         /// several triggers name the same rule.
         /// </summary>
-        public void BuildAcquitistionPropertyHierarchy()
+        public void BuildAcquisitionPropertyHierarchy()
         {
             acqPropHierarchy.Clear();
 

@@ -101,7 +101,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                 Triggers.Clear();
                 Triggers.AddRange(sorted);
             }
-            m_engine.BuildAcquitistionPropertyHierarchy();
+            m_engine.BuildAcquisitionPropertyHierarchy();
         }
 
         private static int ClassDepth(PnPDatabase db, string className)
