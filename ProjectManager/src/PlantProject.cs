@@ -443,7 +443,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 
         public static bool IsValidProjectFile(string strFileName, out string strVersion, string username, string password)
         {
-            bool bAllValid = false;
+            bool bAnyInvalid = false;
 
             // This is a full load with no login, so cache validation runs but sign-in never does.
             // The project is always closed before returning.
@@ -457,13 +457,13 @@ namespace Autodesk.ProcessPower.ProjectManager
                 {
                     if (!prj.IsValidProjectFile())
                     {
-                        bAllValid = true;
+                        bAnyInvalid = true;
                         break;
                     }
                 }
             }
             plantProject.Close();            
-            return !bAllValid;
+            return !bAnyInvalid;
         }
 
         /// <summary>
