@@ -200,8 +200,8 @@ namespace Autodesk.ProcessPower.ProjectManager
                 if (!String.IsNullOrEmpty(root))
                 {
                     //add external reference files for association
-                    List<Tuple<string, string>> excluded = prj.SelectExternalReferencedFiles(pf);
-                    foreach (Tuple<string, string> u in excluded)
+                    List<Tuple<string, string>> xrefs = prj.SelectExternalReferencedFiles(pf);
+                    foreach (Tuple<string, string> u in xrefs)
                     {
                         string dwgpath = GetDocFilePathForLocalPath(prj, u.Item1);
                         if (!String.IsNullOrEmpty(dwgpath))
@@ -235,7 +235,6 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 DocumentServer dserver = prj.OwnerPlantProject.DocumentService;
                 String prjname = dserver.RootFolderName;
-                string dwgpath;
 
                 String prjfldr = prj.OwnerPlantProject.ProjectFolderPath;
                 // The trailing separator makes MakeRelativeUri treat the project folder as a
@@ -259,8 +258,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                 path = Path.Combine(desdir, path);
                 path = Path.GetFullPath(path);
                 path = path.Substring(desdir.Length);
-                dwgpath = String.Format("{0}{1}", prjname, path.Replace("\\", "/"));
-                return dwgpath;
+                return String.Format("{0}{1}", prjname, path.Replace("\\", "/"));
             }
             catch {}
             return null;
@@ -357,10 +355,10 @@ namespace Autodesk.ProcessPower.ProjectManager
         /// </summary>
         public static int CollectRelatedRevisionsNeedDownload(PnPProjectFile pitem, List<ProjectFileAssociation> associatedFiles, List<PnPProjectFile> pfiles, List<DocVersion> docVersions)
         {
-            int num = 0;
+            int count = 0;
             List<Tuple<PnPProjectFile, DocVersion>> tups = ExtractRelatedVersions(pitem, associatedFiles);
             if (tups.Count == 0)
-                return num;
+                return count;
 
             DocumentServer dserver = pitem.OwnerProject.OwnerPlantProject.DocumentService;
             foreach (Tuple<PnPProjectFile, DocVersion> tp in tups)
@@ -369,12 +367,12 @@ namespace Autodesk.ProcessPower.ProjectManager
                 DocVersion docver       = tp.Item2;
                 if (null == relpf || !dserver.IsLocalFileTheSameVersion(docver, relpf.ResolvedFilePath))
                 {
-                    num++;
+                    count++;
                     pfiles.Add(relpf);
                     docVersions.Add(docver);
                 }
             }
-            return num;
+            return count;
         }
 
         /// <summary>
