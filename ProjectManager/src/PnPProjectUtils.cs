@@ -716,8 +716,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                     }
                     catch
                     {
-                        db = null;
-                        return db;
+                        return null;
                     }
                     isOpen = true;
                     return db;
