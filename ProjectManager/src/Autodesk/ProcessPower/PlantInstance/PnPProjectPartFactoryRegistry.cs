@@ -18,7 +18,7 @@ namespace Autodesk.ProcessPower.PlantInstance
             = new Dictionary<string, PnPProjectPartFactory>();
 
         // Loads from the register file and enlists the project part factory
-        static private bool LoadFromTagRegistryFile(string partName)
+        static private bool LoadFromPartRegistryFile(string partName)
         {
             // Read the ProjectPartRegistry.xml file
             // ProjectPartRegistry.xml should never be in localized directories,
@@ -130,7 +130,7 @@ namespace Autodesk.ProcessPower.PlantInstance
 
             // The lookup by strName relies on the enlisted name matching it exactly; otherwise the
             // indexer throws KeyNotFoundException.
-            if (LoadFromTagRegistryFile(strName))
+            if (LoadFromPartRegistryFile(strName))
                 return m_reg[strName];
 
             return null;
@@ -146,7 +146,7 @@ namespace Autodesk.ProcessPower.PlantInstance
 
             // Checked again because the load enlists under the name from the file, which may
             // differ from strName.
-            if (LoadFromTagRegistryFile(strName))
+            if (LoadFromPartRegistryFile(strName))
                 if (m_reg.ContainsKey(strName))
                     return true;
 
