@@ -1,7 +1,7 @@
 namespace Autodesk.ProcessPower.ProjectManager
 {
     /// <summary>
-    /// The project manager's message and display strings (written anew; English).
+    /// The project manager's message and display strings (English).
     /// </summary>
     internal static class LocalResources
     {
