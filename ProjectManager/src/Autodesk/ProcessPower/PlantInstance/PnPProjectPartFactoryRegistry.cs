@@ -37,14 +37,14 @@ namespace Autodesk.ProcessPower.PlantInstance
                 return false;
             }
 
-            PnPProjectPartRegistry regRetainer
+            PnPProjectPartRegistry registry
                 = PnPProjectPartRegistry.FromXmlFile(FileName);
 
             // Parts not listed in the file return false without any message.
-            if (regRetainer.Contains(partName))
+            if (registry.Contains(partName))
             {
                 ConstructorInfo ci = null;
-                PnPProjectPartType ppt = regRetainer[partName];
+                PnPProjectPartType ppt = registry[partName];
                 string partname        = ppt.Name;
                 string assemblyname    = ppt.AssemblyFile;
                 Type type              = null;
