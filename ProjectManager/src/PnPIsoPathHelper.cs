@@ -3,7 +3,6 @@ using Autodesk.ProcessPower.PlantProjectDatabase;
 using Autodesk.ProcessPower.PnPDataLinks;
 using Autodesk.ProcessPower.ProjectManager.Base;
 using System.Collections.Generic;
-using System.IO;
 using Autodesk.ProcessPower.PlantInstance;
 
 namespace Autodesk.ProcessPower.ProjectManager
