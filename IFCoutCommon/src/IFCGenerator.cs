@@ -19,7 +19,7 @@ namespace IFCoutCommon
         private int _imode = 0;
         private string _sFile = "";
         protected ShapeRepresentationType shaprep = ShapeRepresentationType.SolidModel;
-        protected double PI = 3.1415926535897931;
+        protected double PI = Math.PI;
         protected Plant3DPartData _currentPart = new Plant3DPartData();
         protected bool _IsFree = false;
         protected DatabaseIfc _db;
@@ -100,7 +100,7 @@ namespace IFCoutCommon
                 // Names and values are paired by position; a name with no value at its index, or
                 // whose value is blank or whitespace, is skipped, while the index still advances
                 // so later pairs stay aligned.
-                if ((int)_currentPart.PropValues.Count > nc && _currentPart.PropValues[nc].Trim().Length > 0)
+                if (_currentPart.PropValues.Count > nc && _currentPart.PropValues[nc].Trim().Length > 0)
                 {
                     String str = _currentPart.PropValues[nc];
                     // Values longer than 150 characters are cut to their first 149 characters, not
