@@ -65,8 +65,7 @@ namespace IFCoutCommon
         }
         protected int GetNumPoints()
         {
-            int iP = 15;
-            return iP;
+            return 15;
         }
         public void SetNumOFEntities(int num)
         {
@@ -351,9 +350,7 @@ namespace IFCoutCommon
             IfcPolyline pol2 = new IfcPolyline(cartpts);
             IfcArbitraryClosedProfileDef ifccp = new IfcArbitraryClosedProfileDef("pol2",pol2);
             ifccp.ProfileType = IfcProfileTypeEnum.AREA;
-            IfcRevolvedAreaSolid ifcextsolid = new IfcRevolvedAreaSolid(ifccp, ax3d, ifcax1, angle);
-
-            return ifcextsolid;
+            return new IfcRevolvedAreaSolid(ifccp, ax3d, ifcax1, angle);
         }
 
         protected void ExportHalfCylinder(IFCHalfCylinder cy)
@@ -518,9 +515,7 @@ namespace IFCoutCommon
                     prof.Add(cy.pt4);
                     prof.Add(new PointXYZ());
                 }
-                IfcRevolvedAreaSolid res = GetRevolvedSolid(cy.AxisOfSymmetry, cy.ReferenceAxis, prof, cy.conebase);
-
-                return res;
+                return GetRevolvedSolid(cy.AxisOfSymmetry, cy.ReferenceAxis, prof, cy.conebase);
             }
             else
                 return null;
@@ -551,8 +546,7 @@ namespace IFCoutCommon
                 GetPointFromList(ref pts0, new PointXYZ(cy.Center.x, cy.Center.y, cy.Center.z));
                 IfcAxis2Placement3D ax3d = new IfcAxis2Placement3D(pts0);
                 IfcAxis1Placement ifcax1 = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
-                IfcRevolvedAreaSolid ifcextsolid = new IfcRevolvedAreaSolid(ifccp, ax3d, ifcax1, PI * 2);
-                return ifcextsolid;
+                return new IfcRevolvedAreaSolid(ifccp, ax3d, ifcax1, PI * 2);
             }
             catch
             {
@@ -731,9 +725,7 @@ namespace IFCoutCommon
             ifccp.Position = axPlace2;
 
             // create final solid
-            IfcRevolvedAreaSolid ifcextsolid = new IfcRevolvedAreaSolid(ifccp, ax3d2, ifcax1, ddAngle);
-
-            return ifcextsolid;
+            return new IfcRevolvedAreaSolid(ifccp, ax3d2, ifcax1, ddAngle);
         }
 
         /// <summary>
@@ -873,12 +865,11 @@ namespace IFCoutCommon
 
                         foreach (var obj0 in obj.PropValues)
                         {
-                            string sd = obj0;
                             // The element name is overwritten by each XDATA value, so the last
                             // value read becomes the name. Each value is also used as its own
                             // property name.
-                            ps.Name = sd;
-                            ifcList.Add(new IfcPropertySingleValue(_db, obj0, sd));
+                            ps.Name = obj0;
+                            ifcList.Add(new IfcPropertySingleValue(_db, obj0, obj0));
                         }
                         IfcPropertySet props = new IfcPropertySet(sappName, ifcList);
                         _prop = new IfcRelDefinesByProperties(ps, props);
