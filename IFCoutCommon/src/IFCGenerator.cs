@@ -370,7 +370,7 @@ namespace IFCoutCommon
             int c = 0;
             foreach (IFCNurbCurve nc in ns.nurbCurves)
             {
-                int DeGreeOFCurve = nc.degree;
+                int degree = nc.degree;
                 List<IfcCartesianPoint> lstpts = new List<IfcCartesianPoint>();
                 foreach(PointXYZ pt in nc.ControlPoints)
                 {
@@ -412,7 +412,7 @@ namespace IFCoutCommon
                 IfcVertexPoint vpe = new IfcVertexPoint(endpt);
                 IfcKnotType knttp = IfcKnotType.UNSPECIFIED;
                 
-                IfcBSplineCurveWithKnots ifcbline = new IfcBSplineCurveWithKnots(DeGreeOFCurve, lstpts, kntmults, knotsUnique, knttp);
+                IfcBSplineCurveWithKnots ifcbline = new IfcBSplineCurveWithKnots(degree, lstpts, kntmults, knotsUnique, knttp);
 
                 shaprep = ShapeRepresentationType.BoundingBox;
                 AddShape(ifcbline, "Curve3D");
@@ -858,18 +858,18 @@ namespace IFCoutCommon
                 _prop = new IfcRelDefinesByProperties(ps, properties);
                 if (_currentPart.XDATAListCol.Count > 0)
                 {
-                    foreach (XDATAList obj in _currentPart.XDATAListCol)
+                    foreach (XDATAList xdata in _currentPart.XDATAListCol)
                     {
                         var ifcList = new List<IfcProperty>();
-                        string sappName = obj.AppName;
+                        string sappName = xdata.AppName;
 
-                        foreach (var obj0 in obj.PropValues)
+                        foreach (var value in xdata.PropValues)
                         {
                             // The element name is overwritten by each XDATA value, so the last
                             // value read becomes the name. Each value is also used as its own
                             // property name.
-                            ps.Name = obj0;
-                            ifcList.Add(new IfcPropertySingleValue(_db, obj0, obj0));
+                            ps.Name = value;
+                            ifcList.Add(new IfcPropertySingleValue(_db, value, value));
                         }
                         IfcPropertySet props = new IfcPropertySet(sappName, ifcList);
                         _prop = new IfcRelDefinesByProperties(ps, props);
