@@ -75,7 +75,7 @@ namespace IFCoutCommon
         {
             _IsFree = b;
         }
-        protected void SetProperties(IfcElement ps)
+        protected void SetProperties(IfcElement element)
         {
             if (_IsFree)
             {
@@ -122,7 +122,7 @@ namespace IFCoutCommon
                     // Colour is written as the decimal text "R,G,B", for example 255,0,0.
                     props.AddProperty(new IfcPropertySingleValue(_db, "Color", _currentPart.Red.ToString() + "," + _currentPart.Green.ToString() + "," + _currentPart.Blue.ToString()));
                     // Only the last created relation is kept in _prop; each call replaces it.
-                    _prop = new IfcRelDefinesByProperties(ps, props);
+                    _prop = new IfcRelDefinesByProperties(element, props);
                     _prop.Name = name;
                 }
             }
@@ -134,7 +134,7 @@ namespace IFCoutCommon
         /// Tagged variant: copies the part's own GUID onto the element and, for some tags, takes
         /// the element name from a named property.
         /// </summary>
-        protected void SetProperties(IfcElement ps, String tag)
+        protected void SetProperties(IfcElement element, String tag)
         {
             if (_IsFree)
             {
@@ -152,7 +152,7 @@ namespace IFCoutCommon
                 // throw; the catch below then drops the whole property set for this element.
                 if (_currentPart.PnPGuid.Trim().Length > 0)
                 {
-                    ps.Guid = new Guid(_currentPart.PnPGuid);
+                    element.Guid = new Guid(_currentPart.PnPGuid);
                 }
                 IfcPropertySet properties = new IfcPropertySet(_db, tag);
                 properties.AddProperty(new IfcPropertySingleValue(_db, "PnPClassName", _currentPart.PnPClassName));
@@ -177,7 +177,7 @@ namespace IFCoutCommon
                         {
                             if(s.ToUpper().Equals("BLOCK NAME"))
                             {
-                                ps.Name = str;
+                                element.Name = str;
                             }
                         }
 
@@ -185,7 +185,7 @@ namespace IFCoutCommon
                         {
                             if (s.ToUpper().Equals("NAME"))
                             {
-                                ps.Name = str;
+                                element.Name = str;
                             }
                         }
                         // For plates the "BOM: NAME" value is left out of the set, while for beams
@@ -201,14 +201,14 @@ namespace IFCoutCommon
                         {
                             if (s.ToUpper().Equals("BOM: NAME"))
                             {
-                                ps.Name = str;
+                                element.Name = str;
                             }
                         }
                         if (tag.ToUpper().Equals("BOLT"))
                         {
                             if (s.ToUpper().Equals("NAME"))
                             {
-                                ps.Name = str;
+                                element.Name = str;
                             }
                         }
                         // Property names starting with "WSA_" or "WSA " are written with
@@ -235,7 +235,7 @@ namespace IFCoutCommon
                 // in the set.
                 properties.AddProperty(new IfcPropertySingleValue(_db, "LAYER", _currentPart.Find("LAYER")));
                 properties.AddProperty(new IfcPropertySingleValue(_db, "Color", _currentPart.Red.ToString() + "," + _currentPart.Green.ToString() + "," + _currentPart.Blue.ToString()));
-                _prop = new IfcRelDefinesByProperties(ps, properties);
+                _prop = new IfcRelDefinesByProperties(element, properties);
                 return;
             }
             catch
@@ -838,7 +838,7 @@ namespace IFCoutCommon
         /// Sets layer and colour, then builds one extra set per XDATA application; _prop ends up
         /// holding the last relation created.
         /// </summary>
-        protected void SetPropertiesAcad(IfcElement ps, String tag)
+        protected void SetPropertiesAcad(IfcElement element, String tag)
         {
             if (_IsFree)
             {
@@ -855,7 +855,7 @@ namespace IFCoutCommon
                 IfcPropertySet properties = new IfcPropertySet(_db, tag);
                 properties.AddProperty(new IfcPropertySingleValue(_db, "LAYER", _currentPart.Find("LAYER")));
                 properties.AddProperty(new IfcPropertySingleValue(_db, "Color", _currentPart.Red.ToString() + "," + _currentPart.Green.ToString() + "," + _currentPart.Blue.ToString()));
-                _prop = new IfcRelDefinesByProperties(ps, properties);
+                _prop = new IfcRelDefinesByProperties(element, properties);
                 if (_currentPart.XDATAListCol.Count > 0)
                 {
                     foreach (XDATAList xdata in _currentPart.XDATAListCol)
@@ -868,11 +868,11 @@ namespace IFCoutCommon
                             // The element name is overwritten by each XDATA value, so the last
                             // value read becomes the name. Each value is also used as its own
                             // property name.
-                            ps.Name = value;
+                            element.Name = value;
                             ifcList.Add(new IfcPropertySingleValue(_db, value, value));
                         }
                         IfcPropertySet props = new IfcPropertySet(sappName, ifcList);
-                        _prop = new IfcRelDefinesByProperties(ps, props);
+                        _prop = new IfcRelDefinesByProperties(element, props);
                     }
                 }
             }
