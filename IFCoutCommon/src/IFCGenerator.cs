@@ -292,11 +292,11 @@ namespace IFCoutCommon
                 pointsDict.Add(pt0, cpt);
             }
         }
-        protected IfcSolidModel DoSingleTorus(IFCTorus cy)
+        protected IfcSolidModel DoSingleTorus(IFCTorus torus)
         {
             try
             {
-                IfcRevolvedAreaSolid solid = CreateTorus(cy);
+                IfcRevolvedAreaSolid solid = CreateTorus(torus);
                 if (solid != null) return solid;
             }
             catch
@@ -305,11 +305,11 @@ namespace IFCoutCommon
             }
             return null;
         }
-        protected IfcSolidModel DoSingleCone(IFCCone cy)
+        protected IfcSolidModel DoSingleCone(IFCCone cone)
         {
             try
             {
-                IfcRevolvedAreaSolid solid = CreateCone(cy);
+                IfcRevolvedAreaSolid solid = CreateCone(cone);
                 if (solid != null) return solid;
             }
             catch
@@ -479,23 +479,23 @@ namespace IFCoutCommon
                 AddShape(ifcLine, "Curve3D");
             }
         }
-        protected IfcRevolvedAreaSolid CreateCone(IFCCone cy)
+        protected IfcRevolvedAreaSolid CreateCone(IFCCone cone)
         {
-            PointXYZ pt1c = cy.BaseCenter;
+            PointXYZ pt1c = cone.BaseCenter;
             // Cones whose length is 1 or less in absolute value are not built and null is
             // returned.
-            if (Math.Abs(cy.Length) > 1)
+            if (Math.Abs(cone.Length) > 1)
             {
-                double dlen = cy.apexLength;
-                double dangle = Math.Tan(cy.HalfAngle);
-                double dradius = cy.Radius;
+                double dlen = cone.apexLength;
+                double dangle = Math.Tan(cone.HalfAngle);
+                double dradius = cone.Radius;
 
-                double tdiff = Math.Abs(cy.totlaleng - cy.apexLength);
+                double tdiff = Math.Abs(cone.totlaleng - cone.apexLength);
                 bool bSpecial = false;
                 // If totlaleng is above 1, pt3 is added to the profile, giving five points instead
                 // of four. Both versions start and end at the default PointXYZ, which closes the
                 // outline.
-                if (cy.totlaleng > 1)
+                if (cone.totlaleng > 1)
                 {
                     bSpecial = true;
                 }
@@ -503,47 +503,47 @@ namespace IFCoutCommon
                 if (!bSpecial)
                 {
                     prof.Add(new PointXYZ());
-                    prof.Add(cy.pt1);
-                    prof.Add(cy.pt4);
+                    prof.Add(cone.pt1);
+                    prof.Add(cone.pt4);
                     prof.Add(new PointXYZ());
                 }
                 else
                 {
                     prof.Add(new PointXYZ());
-                    prof.Add(cy.pt1);
-                    prof.Add(cy.pt3);
-                    prof.Add(cy.pt4);
+                    prof.Add(cone.pt1);
+                    prof.Add(cone.pt3);
+                    prof.Add(cone.pt4);
                     prof.Add(new PointXYZ());
                 }
-                return GetRevolvedSolid(cy.AxisOfSymmetry, cy.ReferenceAxis, prof, cy.conebase);
+                return GetRevolvedSolid(cone.AxisOfSymmetry, cone.ReferenceAxis, prof, cone.conebase);
             }
             else
                 return null;
         }
 
-        protected IfcRevolvedAreaSolid CreateSphere(IFCSphere cy)
+        protected IfcRevolvedAreaSolid CreateSphere(IFCSphere sphere)
         {
             try
             {
                 List<IfcCartesianPoint> lpts = new List<IfcCartesianPoint>();
                 // Without sample points there is no profile, so null is returned before any points
                 // are created.
-                if (cy.SamplePoints.Count == 0)
+                if (sphere.SamplePoints.Count == 0)
                     return null;
-                foreach(PointXYZ pt in cy.SamplePoints)
+                foreach(PointXYZ pt in sphere.SamplePoints)
                 {
                     IfcCartesianPoint cpt = null;
                     GetPointFromList(ref cpt, new PointXYZ(pt.x, pt.y, pt.z));
                     lpts.Add(cpt);
                 }
                 IfcCartesianPoint cptcl = null;
-                GetPointFromList(ref cptcl, new PointXYZ(cy.SamplePoints[0].x, cy.SamplePoints[0].y, cy.SamplePoints[0].z));
+                GetPointFromList(ref cptcl, new PointXYZ(sphere.SamplePoints[0].x, sphere.SamplePoints[0].y, sphere.SamplePoints[0].z));
                 // The first sample point is added again at the end so the polyline is closed.
                 lpts.Add(cptcl);
                 IfcPolyline pline = new IfcPolyline(lpts);
                 IfcArbitraryClosedProfileDef ifccp = new IfcArbitraryClosedProfileDef("pol2", pline);
                 IfcCartesianPoint pts0 = null;
-                GetPointFromList(ref pts0, new PointXYZ(cy.Center.x, cy.Center.y, cy.Center.z));
+                GetPointFromList(ref pts0, new PointXYZ(sphere.Center.x, sphere.Center.y, sphere.Center.z));
                 IfcAxis2Placement3D ax3d = new IfcAxis2Placement3D(pts0);
                 IfcAxis1Placement ifcax1 = new IfcAxis1Placement(new IfcDirection(_db, 1, 0, 0));
                 return new IfcRevolvedAreaSolid(ifccp, ax3d, ifcax1, PI * 2);
@@ -553,11 +553,11 @@ namespace IFCoutCommon
                 return null;
             }
         }
-        protected IfcSolidModel DoSingleSphere(IFCSphere cy)
+        protected IfcSolidModel DoSingleSphere(IFCSphere sphere)
         {
             try
             {
-                IfcRevolvedAreaSolid solid = CreateSphere(cy);
+                IfcRevolvedAreaSolid solid = CreateSphere(sphere);
                 if (solid != null) return solid;
             }
             catch
@@ -576,9 +576,9 @@ namespace IFCoutCommon
             else
                 return null;
         }
-        protected void SetLine(ref IfcPolyline pl,CECurve cy)
+        protected void SetLine(ref IfcPolyline pl,CECurve curve)
         {
-            CELine cel = cy as CELine;
+            CELine cel = curve as CELine;
             if (cel != null)
             {
                 IfcCartesianPoint pt0 = null;
@@ -589,9 +589,9 @@ namespace IFCoutCommon
             }
         }
 
-        protected void SetCircle(ref IfcCircle c1, CECurve cy)
+        protected void SetCircle(ref IfcCircle c1, CECurve curve)
         {
-            CECircle cec = cy as CECircle;
+            CECircle cec = curve as CECircle;
             if (cec !=null)
             {
                 VectorXYZ vx = new VectorXYZ(cec.Normal.x, cec.Normal.y, cec.Normal.z);
@@ -603,9 +603,9 @@ namespace IFCoutCommon
             }
         }
 
-        protected void SetArc(ref IfcTrimmedCurve tc, CECurve cy)
+        protected void SetArc(ref IfcTrimmedCurve tc, CECurve curve)
         {
-            CEArc ceArc = cy as CEArc;
+            CEArc ceArc = curve as CEArc;
             if (ceArc != null) {
                 IfcCartesianPoint ptc = null;
                 GetPointFromList(ref ptc, new PointXYZ(ceArc.Pt1.x, ceArc.Pt1.y, ceArc.Pt1.z));
@@ -630,9 +630,9 @@ namespace IFCoutCommon
             }
         }
 
-        protected void SetEllipse(ref IfcEllipse c1, CECurve cy)
+        protected void SetEllipse(ref IfcEllipse c1, CECurve curve)
         {
-            CEEllipse cec = cy as CEEllipse;
+            CEEllipse cec = curve as CEEllipse;
             if (cec != null)
             {
                 VectorXYZ vx = new VectorXYZ(cec.MajorAxis.x, cec.MajorAxis.y, cec.MajorAxis.z);
@@ -673,13 +673,13 @@ namespace IFCoutCommon
             return null;
         }
 
-        protected IfcRevolvedAreaSolid CreateTorus(IFCTorus cy)
+        protected IfcRevolvedAreaSolid CreateTorus(IFCTorus torus)
         {
-            double majorradius = cy.MajorRadius;
-            double minorradius = cy.MinorRadius;
-            PointXYZ pt1 = cy.Center;
-            VectorXYZ vec1 = cy.ReferenceAxis;
-            VectorXYZ vec2 = cy.AxisOfSymmetry;
+            double majorradius = torus.MajorRadius;
+            double minorradius = torus.MinorRadius;
+            PointXYZ pt1 = torus.Center;
+            VectorXYZ vec1 = torus.ReferenceAxis;
+            VectorXYZ vec2 = torus.AxisOfSymmetry;
 
             // Create center point for reference points
             IfcCartesianPoint cartcen = null;
@@ -693,7 +693,7 @@ namespace IFCoutCommon
             cir.Position = ax3d;
 
             // Get Angle & Checking value
-            double ddAngle = 0 - cy.Angle;    // 실제 시계방향이 마이너스 각도 
+            double ddAngle = 0 - torus.Angle;    // 실제 시계방향이 마이너스 각도 
 
             // 각도가 1.5보다 크고 1.58보다 작으면 직각으로 설정하여 그래프 겹치지 않도록 조절.
             if ((ddAngle > 1.5) && (ddAngle < 1.58))
@@ -703,7 +703,7 @@ namespace IFCoutCommon
 
             double displace = majorradius;
             // A full torus ignores the angle and revolves the full 2π.
-            if (cy.FullTorus)
+            if (torus.FullTorus)
             {
                 ddAngle = 2 * Math.PI;
             }
