@@ -123,7 +123,7 @@ namespace IFCoutCommon
                 else if (shape is IFCHalfCylinder)
                     ExportHalfCylinder((IFCHalfCylinder)shape);
                 else if (shape is IFCExternalSurface)
-                    ExportExtenalSurface((IFCExternalSurface)shape);
+                    ExportExternalSurface((IFCExternalSurface)shape);
             }
         }
     }

@@ -357,7 +357,7 @@ namespace IFCoutCommon
         {
 
         }
-        protected void ExportExtenalSurface(IFCExternalSurface extsur)
+        protected void ExportExternalSurface(IFCExternalSurface extsur)
         {
 
         }
@@ -418,7 +418,7 @@ namespace IFCoutCommon
                 AddShape(ifcbline, "Curve3D");
             }
 
-            foreach(CEArc ra in ns.arcleCurves)
+            foreach(CEArc ra in ns.arcCurves)
             {
                 IfcCartesianPoint pt0 = null;
                 GetPointFromList(ref pt0, new PointXYZ(ra.Pt1.x, ra.Pt1.y, ra.Pt1.z)); 
@@ -490,12 +490,12 @@ namespace IFCoutCommon
                 double dangle = Math.Tan(cone.HalfAngle);
                 double dradius = cone.Radius;
 
-                double tdiff = Math.Abs(cone.totlaleng - cone.apexLength);
+                double tdiff = Math.Abs(cone.totalLength - cone.apexLength);
                 bool bSpecial = false;
-                // If totlaleng is above 1, pt3 is added to the profile, giving five points instead
+                // If totalLength is above 1, pt3 is added to the profile, giving five points instead
                 // of four. Both versions start and end at the default PointXYZ, which closes the
                 // outline.
-                if (cone.totlaleng > 1)
+                if (cone.totalLength > 1)
                 {
                     bSpecial = true;
                 }

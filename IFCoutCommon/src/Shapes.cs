@@ -34,7 +34,7 @@ namespace IFCoutCommon
             get { return Radius / Math.Tan(HalfAngle); }
         }
         /// <summary>Total length along the axis.</summary>
-        public double totlaleng
+        public double totalLength
         {
             get { return Math.Abs(Length); }
         }
@@ -51,7 +51,7 @@ namespace IFCoutCommon
         /// <summary>Top rim (on the axis for a full cone).</summary>
         public PointXYZ pt3
         {
-            get { return new PointXYZ(Length, Radius - totlaleng * Math.Tan(HalfAngle), 0); }
+            get { return new PointXYZ(Length, Radius - totalLength * Math.Tan(HalfAngle), 0); }
         }
         /// <summary>Top centre, on the axis.</summary>
         public PointXYZ pt4
@@ -107,7 +107,7 @@ namespace IFCoutCommon
     public class IFCNurbSurface
     {
         public List<IFCNurbCurve> nurbCurves = new List<IFCNurbCurve>();
-        public List<CEArc> arcleCurves = new List<CEArc>();
+        public List<CEArc> arcCurves = new List<CEArc>();
         public List<CECircle> circleCurves = new List<CECircle>();
         public List<CELine> lineCurves = new List<CELine>();
     }

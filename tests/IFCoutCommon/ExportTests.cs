@@ -72,7 +72,7 @@ namespace Tests.IFCoutCommon
         {
             IFCNurbSurface surface = new IFCNurbSurface();
             surface.nurbCurves.Add(new IFCNurbCurve { degree = 2, ControlPoints = { P(0, 0, 0), P(5, 10, 0), P(10, 0, 0) }, uKnots = { 0, 0, 0, 1, 1, 1 } });
-            surface.arcleCurves.Add(new CEArc { Pt1 = P(0, 0, 0), Pt2 = P(0, 5, 0), Pt3 = P(-5, 0, 0), Normal = V(0, 0, 1) });
+            surface.arcCurves.Add(new CEArc { Pt1 = P(0, 0, 0), Pt2 = P(0, 5, 0), Pt3 = P(-5, 0, 0), Normal = V(0, 0, 1) });
             surface.circleCurves.Add(new CECircle { Center = P(0, 0, 9), Normal = V(0, 0, 1), Radius = 7 });
             surface.lineCurves.Add(new CELine { StartPt = P(0, 0, 0), EndPt = P(30, 40, 0) });
             IFCExport export = new IFCExport();
