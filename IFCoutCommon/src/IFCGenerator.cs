@@ -244,7 +244,7 @@ namespace IFCoutCommon
         }
         internal IfcUtils_ADVS IfcUtils_ADVS
         {
-            get { return _IfcUtils_ADVS == null ? null : _IfcUtils_ADVS; }
+            get { return _IfcUtils_ADVS; }
             set
             {
                 if (_IfcUtils_ADVS != value)
@@ -255,7 +255,7 @@ namespace IFCoutCommon
         }
         internal IfcUtils IfcUtils
         {
-            get { return _IfcUtils == null ? null : _IfcUtils; }
+            get { return _IfcUtils; }
             set
             {
                 if (_IfcUtils != value)
