@@ -1,6 +1,6 @@
 // Namespaces that files of the project manager import but whose types they do not use: each needs
 // one declared type to exist. (Autodesk.ProcessPower.ApplicationServices is left out on purpose: it
-// would hide the ApplicationServices alias of Project.4.cs.)
+// would hide the ApplicationServices alias of Project.SettingsAndItems.cs.)
 namespace Autodesk.ProcessPower.PnPProject { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.PlantProjectDatabase { internal static class NamespaceMarker { } }
 namespace Autodesk.ProcessPower.PnPDataLinks { internal static class NamespaceMarker { } }
