@@ -458,9 +458,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                                         if (toRelease)
                                             rowsToRelease.AddLast(rowID);
 
-                                        object obj = tcRow[columnName];
-
-                                        string tagValue = obj.ToString();
+                                        string tagValue = tcRow[columnName].ToString();
 
                                         // The candidate tag is looked up in the registry. If it
                                         // resolves to a different row, this row holds a duplicate.
@@ -933,7 +931,6 @@ namespace Autodesk.ProcessPower.ProjectManager
         public bool AddProjectDrawingAutogenMetadata(AutogenProperty aprop)
         {
             assertLatestXmlState();
-            List<AutogenProperty> list = new List<AutogenProperty>();
 
           if (!Isloaded())
           {

@@ -568,7 +568,6 @@ namespace Autodesk.ProcessPower.ProjectManager
                 {
                     //There shall be only 1 part associated wth the relationship
                     //read the uri from the target uri property on pack:/ relationship part
-                    Uri uri = pr.TargetUri;
                     // Target URIs are resolved against the package root "/" so a relative target
                     // becomes an absolute part URI that GetPart accepts.
                     partUri = PackUriHelper.ResolvePartUri(new Uri("/", UriKind.Relative), pr.TargetUri);
@@ -593,7 +592,6 @@ namespace Autodesk.ProcessPower.ProjectManager
                 {
                     //There shall be only 1 part associated wth the relationship
                     //read the uri from the target uri property on pack:/ relationship part
-                    Uri uri = pr.TargetUri;
                     partUri = PackUriHelper.ResolvePartUri(new Uri("/", UriKind.Relative), pr.TargetUri);
                     part = pkg.GetPart(partUri);
                     // Same lookup as GetPnPDatabaseFromDcfx, but yields a links manager built on

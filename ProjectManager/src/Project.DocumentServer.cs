@@ -697,8 +697,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 			get
 			{
 				// Resolves conflicts in the local workspace by always downloading the server copy.
-				var cr = new PnPSyncDirectFilteredConflictResolver(PnPSyncDirection.Direct, PnPSyncConflictResolution.Download);
-				return cr;
+				return new PnPSyncDirectFilteredConflictResolver(PnPSyncDirection.Direct, PnPSyncConflictResolution.Download);
 			}
 		}
 

@@ -977,9 +977,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                 //
                 if (s_AddOrRemoveDwgEvent != null)
                 {
-                    string sParentName = String.Empty;
-                    string sPart = OwnerPlantProject.ProjectPartName(this);
-                    sParentName = sPart;
+                    string sParentName = OwnerPlantProject.ProjectPartName(this);
                     // The added event fires only when this project is a named part of the plant
                     // project.
                     if (!String.IsNullOrEmpty(sParentName))

@@ -406,9 +406,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                     // bForceNewGuid true writes a fresh fingerprint guid into the drawing, so it
                     // cannot collide with the record just removed.
                     string guid = AddDrawingToProject(null, db, pdwg.AbsoluteFileName, pdwg.Name, pdwg.OwnerProject.PartName, false, ref conflicts, true); // need a new guid
-                    PnPProjectFile updatedPdwg = GetDwgFile(guid);
-
-                    return updatedPdwg;
+                    return GetDwgFile(guid);
                 }
             }
             catch (Exception)
@@ -536,12 +534,10 @@ namespace Autodesk.ProcessPower.ProjectManager
 
             if (s_AddOrRemoveDwgEvent != null && OwnerPlantProject != null)
             {
-                string strImportType = string.Empty;
                 string sOwnerPartName = OwnerPlantProject.ProjectPartName(this);
-                strImportType = sOwnerPartName;
 
-                if (!string.IsNullOrEmpty(strImportType))
-                    s_AddOrRemoveDwgEvent(this, new AddOrRemoveDrawingEventArgs(drawinguid, strImportType, false));
+                if (!string.IsNullOrEmpty(sOwnerPartName))
+                    s_AddOrRemoveDwgEvent(this, new AddOrRemoveDrawingEventArgs(drawinguid, sOwnerPartName, false));
             }
 
             string sDwgFilePath = pdwg.ResolvedFilePath;
@@ -904,7 +900,6 @@ namespace Autodesk.ProcessPower.ProjectManager
                 {
                     string dwgGuid = db.FingerprintGuid;
 
-                    Autodesk.AutoCAD.DatabaseServices.TransactionManager tranManager = db.TransactionManager;
                     //NOTE: Must use start foreground transaction
                     using (Transaction tran = db.TransactionManager.StartTransaction())
                     {

@@ -458,7 +458,6 @@ namespace Autodesk.ProcessPower.ProjectManager
             //check if project is initialized
             CheckInitialized();
             PnPDatabase database = m_dataLinkManager.GetPnPDatabase();
-            List<FileNameFormat> list = new List<FileNameFormat>();
 
             if (!database.Tables.Contains(TB_FNF))
                 return;
@@ -478,7 +477,6 @@ namespace Autodesk.ProcessPower.ProjectManager
             //check if project is initialized
             CheckInitialized();
             PnPDatabase database = m_dataLinkManager.GetPnPDatabase();
-            List<FileNameFormat> list = new List<FileNameFormat>();
 
             if (!database.Tables.Contains(TB_FNF))
                 return;
@@ -510,7 +508,6 @@ namespace Autodesk.ProcessPower.ProjectManager
             //check if project is initialized
             CheckInitialized();
             PnPDatabase database = m_dataLinkManager.GetPnPDatabase();
-            List<FileNameFormat> list = new List<FileNameFormat>();
 
             if (!database.Tables.Contains(TB_FNF))
                 return null;

@@ -531,7 +531,7 @@ namespace Autodesk.ProcessPower.ProjectManager
 			get
 			{
 				assertLatestXmlState();
-				return (XmlDocument)this;
+				return this;
 			}
 		}
 
@@ -635,9 +635,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         public bool InitializeNewContent(string name)
 		{
 			m_strProjectXML = name;
-			bool bRet = LoadContent(false);
-
-			return bRet;
+			return LoadContent(false);
 		}
 
         /// <summary>

@@ -936,9 +936,8 @@ namespace Autodesk.ProcessPower.ProjectManager
 
             string xp = string.Format("/{0}/", nDocRoot.Name);
 
-            string xpProjectsName = xp + ("ProjectName");
-            xpProjectsName = xp + ("PnPDrawingFiles");
-            XmlNode nNode = this.SelectSingleNode(xpProjectsName);
+            string xpDrawingFiles = xp + ("PnPDrawingFiles");
+            XmlNode nNode = this.SelectSingleNode(xpDrawingFiles);
             if (nNode != null)
             {
                 nNode.ParentNode.RemoveChild(nNode);
