@@ -327,18 +327,18 @@ namespace Autodesk.ProcessPower.ProjectManager
                     {
                         DataLinksManager.RemoveDrawing(curRow.RowId);
 
-                        string remove = string.Empty;
+                        string dwgName = string.Empty;
                         
                         // Determine the Drawing's Name
                         if (!curRow.IsNull(DWGNAMECOLUMN))
                         {
-                            remove = (string)curRow[DWGNAMECOLUMN];
+                            dwgName = (string)curRow[DWGNAMECOLUMN];
                         }
 
                         PnPProjectAuditionEventArgs ae = new PnPProjectAuditionEventArgs();
                         
                         ae.ObjectType = PnPAuditObjectType.eProjectDrawing;
-                        ae.Name = string.Format("{0} ({1})", remove, dwgGuid);
+                        ae.Name = string.Format("{0} ({1})", dwgName, dwgGuid);
                         ae.DrawingStatus = DrawingAuditStatus.eDrawingNotFoundInProjectXml;
                         
                         FireAuditEvent(ae);
@@ -406,13 +406,13 @@ namespace Autodesk.ProcessPower.ProjectManager
                 
                 // After the loop this holds the last registry name, and only that registry is used
                 // in the duplicate-tag pass below. When there are no registries it stays empty.
-                string mvtrName = string.Empty;
+                string tagRegName = string.Empty;
                 
                 foreach (string name in tagRegNames)
                 {
                     m_auditTagRegistry = name;
 
-                    mvtrName = name;
+                    tagRegName = name;
 
                     DataLinksManager.AuditTagRegistry(name);
                 }
@@ -432,7 +432,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                         PnPRowIdArray rowsToRelease = new PnPRowIdArray();
 
                         List<KeyValuePair<string, string>> tagEnlisted =
-                            DataLinksManager.GetTagEnlistedColumns(mvtrName);
+                            DataLinksManager.GetTagEnlistedColumns(tagRegName);
 
                         foreach (KeyValuePair<string, string> tablecolumn in tagEnlisted)
                         {
@@ -462,12 +462,12 @@ namespace Autodesk.ProcessPower.ProjectManager
 
                                         // The candidate tag is looked up in the registry. If it
                                         // resolves to a different row, this row holds a duplicate.
-                                        string tagValue2 = DataLinksManager.GetCandidateTag(mvtrName,
+                                        string candidateTag = DataLinksManager.GetCandidateTag(tagRegName,
                                             tEnlisted.Name, columnName, tcRow.RowId, tagValue);
 
-                                        int row = DataLinksManager.FindRowByTag(mvtrName, tagValue2);
+                                        int tagRowId = DataLinksManager.FindRowByTag(tagRegName, candidateTag);
                                         
-                                        if (row > 0 && row != rowID)
+                                        if (tagRowId > 0 && tagRowId != rowID)
                                         {
                                             // The duplicate is kept but marked with a trailing
                                             // "?". For example, "P-101" becomes "P-101?", so that
@@ -671,26 +671,26 @@ namespace Autodesk.ProcessPower.ProjectManager
         }
 
         /// <summary>
-        /// The handler is stored in s_auditEventHandler and shared by every subscriber.
+        /// The handler is stored in m_auditEventHandler and shared by every subscriber.
         /// FireAuditEvent invokes that same handler.
         /// </summary>
         public event PnPProjectAuditionEventHandler AuditEvents
         {
             add
             {
-                s_auditEventHandler += value;
+                m_auditEventHandler += value;
             }
             remove
             {
-                s_auditEventHandler -= value;
+                m_auditEventHandler -= value;
             }
         }
 
         protected void FireAuditEvent(PnPProjectAuditionEventArgs args)
         {
-            if (s_auditEventHandler != null)
+            if (m_auditEventHandler != null)
             {
-                s_auditEventHandler(this, args);
+                m_auditEventHandler(this, args);
             }
         }
 
@@ -789,14 +789,14 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 prop.DisplayName = prop.Key;
             }
-            Int32 num;
-            if (Int32.TryParse(PnPProjectUtils.GetXmlAttributeValue(node, "lastUsedValue"), out num))
+            Int32 parsed;
+            if (Int32.TryParse(PnPProjectUtils.GetXmlAttributeValue(node, "lastUsedValue"), out parsed))
             {
-                prop.LastUsed = num;
+                prop.LastUsed = parsed;
             }
-            if (Int32.TryParse(PnPProjectUtils.GetXmlAttributeValue(node, "increment"), out num))
+            if (Int32.TryParse(PnPProjectUtils.GetXmlAttributeValue(node, "increment"), out parsed))
             {
-                prop.Increment = num;
+                prop.Increment = parsed;
             }
 
             // Now get the guid from the parent

@@ -506,22 +506,22 @@ namespace Autodesk.ProcessPower.ProjectManager
         /// </summary>
         internal void SetAutogenDisplayName(string key, AutogenProperty autogen)
         {
-            AppStringTableReader.StringTableType? property_multiTableType = null, property_valTableType = null;
+            AppStringTableReader.StringTableType? displayNameTableType = null, descriptionTableType = null;
             if (key == null)
             {
                 //spec definition's autogen
-                property_multiTableType = AppStringTableReader.StringTableType.SPEC_DEFINITION_TEXT;
-                property_valTableType = AppStringTableReader.StringTableType.SPEC_DEFINITION_DESCRIPTIONS;
+                displayNameTableType = AppStringTableReader.StringTableType.SPEC_DEFINITION_TEXT;
+                descriptionTableType = AppStringTableReader.StringTableType.SPEC_DEFINITION_DESCRIPTIONS;
             }
             else if (String.Compare(key, PROJECTDWGGUID, StringComparison.OrdinalIgnoreCase) == 0)
             {
-                property_multiTableType = AppStringTableReader.StringTableType.PROJECT_AUTOGEN_TEXT;
-                property_valTableType = AppStringTableReader.StringTableType.PROJECT_AUTOGEN_DESCRIPTIONS;
+                displayNameTableType = AppStringTableReader.StringTableType.PROJECT_AUTOGEN_TEXT;
+                descriptionTableType = AppStringTableReader.StringTableType.PROJECT_AUTOGEN_DESCRIPTIONS;
             }
             else
             {
-                property_multiTableType = AppStringTableReader.StringTableType.DRAWING_AUTOGEN_TEXT;
-                property_valTableType = AppStringTableReader.StringTableType.DRAWING_AUTOGEN_DESCRIPTIONS;
+                displayNameTableType = AppStringTableReader.StringTableType.DRAWING_AUTOGEN_TEXT;
+                descriptionTableType = AppStringTableReader.StringTableType.DRAWING_AUTOGEN_DESCRIPTIONS;
             }
 
             AppStringTableReader strReader;
@@ -529,21 +529,21 @@ namespace Autodesk.ProcessPower.ProjectManager
 
             if (strReader != null)
             {
-                if (property_multiTableType.HasValue)
+                if (displayNameTableType.HasValue)
                 {
                     string localized = null;
                     // The display name and description are replaced only when a non-empty
                     // localized string is found; otherwise the existing values stay.
-                    if (strReader.FindLocalizedString(property_multiTableType.Value, autogen.Key, ref localized))
+                    if (strReader.FindLocalizedString(displayNameTableType.Value, autogen.Key, ref localized))
                     {
                         if (!string.IsNullOrEmpty(localized))
                             autogen.DisplayName = localized;
                     }
                 }
-                if (property_valTableType.HasValue)
+                if (descriptionTableType.HasValue)
                 {
                     string localized = null;
-                    if (strReader.FindLocalizedString(property_valTableType.Value, autogen.Key, ref localized))
+                    if (strReader.FindLocalizedString(descriptionTableType.Value, autogen.Key, ref localized))
                     {
                         if (!string.IsNullOrEmpty(localized))
                             autogen.Description = localized;

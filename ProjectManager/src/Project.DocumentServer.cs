@@ -156,10 +156,10 @@ namespace Autodesk.ProcessPower.ProjectManager
 		{
 			// An existing folder is reused, so repeated uploads do not create duplicates. Only the
 			// first match is used.
-			DocFolder[] ffs = srv.FindFolders(parent, name, true);
-			if (ffs != null && ffs.Length > 0)
+			DocFolder[] folders = srv.FindFolders(parent, name, true);
+			if (folders != null && folders.Length > 0)
 			{
-				return ffs[0];
+				return folders[0];
 			}
 			else
 			{

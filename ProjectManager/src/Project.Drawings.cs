@@ -184,13 +184,13 @@ namespace Autodesk.ProcessPower.ProjectManager
         /// Returns true only if the Guid constructor accepts the string. Null, empty or badly
         /// formatted strings return false.
         /// </summary>
-        private bool IsGuid(string bStr)
+        private bool IsGuid(string str)
         {
             bool bRet = true;
 
             try
             {
-                Guid aGuid = new Guid(bStr);
+                Guid aGuid = new Guid(str);
             }
             catch
             {
@@ -1030,12 +1030,12 @@ namespace Autodesk.ProcessPower.ProjectManager
             // A drawing no longer found in the project after the update has no entry to rename.
             if (projectDrawing != null && String.Compare(projectDrawing.Name, drfilename, StringComparison.OrdinalIgnoreCase) != 0)
             {
-                string projfilename = Path.GetDirectoryName(m_strProjectXML);
+                string projdir = Path.GetDirectoryName(m_strProjectXML);
                 projectDrawing.Name = drfilename;
                 projectDrawing.AbsoluteFileName = name;
                 // The relative path is taken from the folder holding the project XML. Example: a
                 // project file in "C:\Proj" and a drawing at "C:\Proj\PID\A.dwg" give "PID\A.dwg".
-                projectDrawing.RelativeFileName = FileHelper.RelativePathTo(projfilename, name);
+                projectDrawing.RelativeFileName = FileHelper.RelativePathTo(projdir, name);
                 projectDrawing.UniversalFileName = ShareCollection.PathToUnc(name);
                 UpdateProjectDrawing(projectDrawing,false);
             }

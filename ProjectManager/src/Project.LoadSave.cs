@@ -1030,17 +1030,17 @@ namespace Autodesk.ProcessPower.ProjectManager
 							PnPRow row = ProjectRow;
 							if (row != null)
 							{
-								object obj = row[PROJECTNAMECOLUMN];
+								object stored = row[PROJECTNAMECOLUMN];
 								if (m_projName != null)
 								{
-									if (Convert.IsDBNull(obj) || (string)obj != m_projName)
+									if (Convert.IsDBNull(stored) || (string)stored != m_projName)
 											row[PROJECTNAMECOLUMN] = m_projName;
 								}
 
-								obj = row[PROJECTDESCRIPTIONCOLUMN];
+								stored = row[PROJECTDESCRIPTIONCOLUMN];
 								if (m_projDescription != null)
 								{
-									if (Convert.IsDBNull(obj) || (string)obj != m_projDescription)
+									if (Convert.IsDBNull(stored) || (string)stored != m_projDescription)
 										row[PROJECTDESCRIPTIONCOLUMN] = m_projDescription;
 								}
 							}
@@ -1072,8 +1072,8 @@ namespace Autodesk.ProcessPower.ProjectManager
 			catch (Exception e)
 			{
 				RestoreAndCleanBackUp(srcDestPair);
-                ProjectErrorOccurredEventArgs ars = new ProjectErrorOccurredEventArgs(this, e.Message, e);
-                FireErrorOccurred(ars);
+                ProjectErrorOccurredEventArgs args = new ProjectErrorOccurredEventArgs(this, e.Message, e);
+                FireErrorOccurred(args);
 				return false;
 			}
 			CleanBackupFiles(srcDestPair);

@@ -517,9 +517,9 @@ namespace Autodesk.ProcessPower.ProjectManager
                 PnPTable drTable = db.Tables[DRAWINGSTABLE];
                 foreach (PnPColumn dc in drTable.Columns)
                 {
-                    string x_cat = drTable.GetColumnAttribute(dc.Name, "DrawingCategory");
-                    string x_prop = drTable.GetColumnAttribute(dc.Name, "DrawingProperty");
-                    if ((String.Compare(cat, x_cat, true) == 0) && (String.Compare(prop, x_prop, true) == 0))
+                    string catAtt = drTable.GetColumnAttribute(dc.Name, "DrawingCategory");
+                    string propAtt = drTable.GetColumnAttribute(dc.Name, "DrawingProperty");
+                    if ((String.Compare(cat, catAtt, true) == 0) && (String.Compare(prop, propAtt, true) == 0))
                     {
                         colname = dc.Name;
                         if (null != m_dwgPropertyMapping)

@@ -434,10 +434,10 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 return null;
             }
-            PnPDataGridColumnPersist tmpPick = this.ProjectClassPropertyOrder;
-            if (tmpPick != null)
+            PnPDataGridColumnPersist columnOrder = this.ProjectClassPropertyOrder;
+            if (columnOrder != null)
             {
-                return tmpPick.GetColumnOrderNode(modeId, node);
+                return columnOrder.GetColumnOrderNode(modeId, node);
             }
             return null;
         }
@@ -1046,8 +1046,8 @@ namespace Autodesk.ProcessPower.ProjectManager
         /// </summary>
         public bool ProjectCategoryExists(string catname)
         {
-            List<ProjectCategory> _categoryMeta = this.GetProjectCategoryMetadata();
-            foreach (ProjectCategory cat in _categoryMeta)
+            List<ProjectCategory> categories = this.GetProjectCategoryMetadata();
+            foreach (ProjectCategory cat in categories)
             {
                 // Category names compare case-insensitively.
                 if (String.Compare(cat.Name, catname, true) == 0)

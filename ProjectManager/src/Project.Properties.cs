@@ -68,8 +68,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
             catch (Exception ex)
             {
-                ProjectErrorOccurredEventArgs ex1 = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
-                FireErrorOccurred(ex1);
+                ProjectErrorOccurredEventArgs args = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
+                FireErrorOccurred(args);
             }
             return false;
         }
@@ -145,13 +145,13 @@ namespace Autodesk.ProcessPower.ProjectManager
                 return string.Empty;
             }
 
-            string catName = FindColumnNameByProjectPropertyName(prop.Category, prop.Name);
+            string colName = FindColumnNameByProjectPropertyName(prop.Category, prop.Name);
             try
             {
                 // A DBNull cell and any read failure both come back as an empty string, so callers
                 // cannot tell a blank value from a missing property.
-                if (!projectrow.IsNull(catName))
-                    return projectrow[catName].ToString();
+                if (!projectrow.IsNull(colName))
+                    return projectrow[colName].ToString();
             }
             catch
             {
@@ -209,24 +209,24 @@ namespace Autodesk.ProcessPower.ProjectManager
                 return false;
             }
 
-            string propName = FindColumnNameByProjectPropertyName(prop.Category, prop.Name);
+            string colName = FindColumnNameByProjectPropertyName(prop.Category, prop.Name);
             try
             {
-                object oldval = projectrow[propName];
+                object oldval = projectrow[colName];
                 // A null value clears the cell to DBNull; an empty string is stored as an empty
                 // string. The cell is written only when the value actually differs, so an
                 // unchanged value does not mark the row as modified.
                 if (value == null)
                 {
                     if (!Convert.IsDBNull(oldval))
-                        projectrow[propName] = DBNull.Value;
+                        projectrow[colName] = DBNull.Value;
                 }
                 else
                 {
                     // This is an ordinal, case-sensitive comparison, so a change in letter case
                     // alone is still written.
                     if (String.Compare(value, Convert.ToString(oldval)) != 0)
-                        projectrow[propName] = value;
+                        projectrow[colName] = value;
                 }
 
                 return true;
@@ -584,8 +584,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
             catch (Exception ex)
             {
-                ProjectErrorOccurredEventArgs ex1 = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
-                FireErrorOccurred(ex1);
+                ProjectErrorOccurredEventArgs args = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
+                FireErrorOccurred(args);
             }
             return false;
         }
@@ -649,13 +649,13 @@ namespace Autodesk.ProcessPower.ProjectManager
                 CheckInitialized();
 
                 //first make up the drawing xml file path+name
-                String dwgaguid = string.Empty;
+                String dwgguid = string.Empty;
 
                 //check if sDrawing is already a guid string
                 if (IsGuid(sDrawing))
                 {
                     //direct assign
-                    dwgaguid = sDrawing;
+                    dwgguid = sDrawing;
                 }
                 else
                 {
@@ -665,13 +665,13 @@ namespace Autodesk.ProcessPower.ProjectManager
                     {
                         return retValue;
                     }
-                    dwgaguid = pdwg.Guid;
+                    dwgguid = pdwg.Guid;
                 }
 
                 DataLinksManager mgr = DataLinksManager;
 
                 //find the associated dwg id
-                int dwgid = mgr.GetDrawingId(dwgaguid);
+                int dwgid = mgr.GetDrawingId(dwgguid);
 
                 //open a table view for the project metadata
                 PnPDatabase db = mgr.GetPnPDatabase();
@@ -709,8 +709,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
             catch (Exception ex)
             {
-                ProjectErrorOccurredEventArgs errEr = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
-                FireErrorOccurred(errEr);
+                ProjectErrorOccurredEventArgs args = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
+                FireErrorOccurred(args);
             }
             return retValue;
         }
@@ -776,20 +776,20 @@ namespace Autodesk.ProcessPower.ProjectManager
                 PnPTable tb = db.Tables[DRAWINGSTABLE];
 
                 //verify if the property exists
-                string catName = FindColumnNameByDrawingPropertyName(sCategoryName, sPropertyName);
+                string colName = FindColumnNameByDrawingPropertyName(sCategoryName, sPropertyName);
                 // A property with no matching column reports false and leaves the value empty, the
                 // same as a drawing with no row.
-                if (!tb.Columns.Contains(catName)) return false;
+                if (!tb.Columns.Contains(colName)) return false;
 
                 //retrieve the value
                 StringCollection keyvalues = new StringCollection();
-                keyvalues.Add(catName);
+                keyvalues.Add(colName);
                 // The lookup passes only the requested column in the key-value list, so just that
                 // column is fetched for the drawing's row.
                 PnPRow row = tb.Rows.Find(dwgid, keyvalues);
                 if (row == null)
                     return false;
-                sPropertyValue = row.IsNull(catName) ? string.Empty : (string)row[catName];
+                sPropertyValue = row.IsNull(colName) ? string.Empty : (string)row[colName];
                 return true;
             }
             catch (Exception)
@@ -952,8 +952,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
             catch (Exception ex)
             {
-                ProjectErrorOccurredEventArgs ex1 = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
-                FireErrorOccurred(ex1);
+                ProjectErrorOccurredEventArgs args = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
+                FireErrorOccurred(args);
             }
 
             return strcoll;
@@ -1029,8 +1029,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
             catch (Exception ex)
             {
-                ProjectErrorOccurredEventArgs ex1 = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
-                FireErrorOccurred(ex1);
+                ProjectErrorOccurredEventArgs args = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
+                FireErrorOccurred(args);
             }
             return strcoll;
         }
@@ -1089,8 +1089,8 @@ namespace Autodesk.ProcessPower.ProjectManager
             }
             catch (Exception ex)
             {
-                ProjectErrorOccurredEventArgs ex1 = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
-                FireErrorOccurred(ex1);
+                ProjectErrorOccurredEventArgs args = new ProjectErrorOccurredEventArgs(this, ex.Message, ex);
+                FireErrorOccurred(args);
             }
 
             return false;
@@ -1240,7 +1240,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             assertLatestXmlState();
 
             //return the value
-            StringCollection unnamed = new StringCollection();
+            StringCollection names = new StringCollection();
             if (Isloaded())
             {
                 XmlNode root = SelectSingleNode("/Project/ReportQueryFiles"); //NOXLATE
@@ -1252,11 +1252,11 @@ namespace Autodesk.ProcessPower.ProjectManager
                         XmlAttributeCollection collection = child.Attributes;
                         // Every child of ReportQueryFiles is expected to carry a "name" attribute.
                         // A child without one causes a null access here.
-                        unnamed.Add(collection.GetNamedItem("name").Value); //NOXLATE
+                        names.Add(collection.GetNamedItem("name").Value); //NOXLATE
                     }
                 }
             }
-            return unnamed;
+            return names;
         }
         /// <summary>
         /// Title	  : GetReportFileName
@@ -1289,8 +1289,8 @@ namespace Autodesk.ProcessPower.ProjectManager
                 // The report path is first resolved against the project file's directory. When
                 // that file does not exist, it is resolved again against the AutoCAD install
                 // directory, and that second result is returned even if it does not exist either.
-                string prjfile = Path.GetDirectoryName(m_strProjectXML);
-                string fileName = FileHelper.ResolveFileName(prjfile, reportNode);
+                string prjdir = Path.GetDirectoryName(m_strProjectXML);
+                string fileName = FileHelper.ResolveFileName(prjdir, reportNode);
 
                 // PathName must be valid, else fallback 
                 if (!File.Exists(fileName))
@@ -1389,10 +1389,10 @@ namespace Autodesk.ProcessPower.ProjectManager
             reportNode.Attributes.Append(attr);
 
             //set absolute or relative path
-            string prjfile = Path.GetDirectoryName(m_strProjectXML);
+            string prjdir = Path.GetDirectoryName(m_strProjectXML);
             // SetPathInXmlnode writes the file path attribute or attributes relative to the
             // project file directory before isSystem is appended.
-            FileHelper.SetPathInXmlnode(this, prjfile, ref reportNode, pathName);
+            FileHelper.SetPathInXmlnode(this, prjdir, ref reportNode, pathName);
 
             attr = CreateAttribute("isSystem"); //NOXLATE
             attr.Value = bSystem ? "true" : "false"; //NOXLATE

@@ -498,15 +498,15 @@ namespace Autodesk.ProcessPower.ProjectManager
                 {
                     return WorkHistoryPromptType.eUnknown;
                 }
-                var xnWorkHistoryPromptType = (XmlElement)DocumentElement.SelectSingleNode("GeneralSettings");
+                var xnGeneralSettings = (XmlElement)DocumentElement.SelectSingleNode("GeneralSettings");
 
-                if (xnWorkHistoryPromptType == null)
+                if (xnGeneralSettings == null)
                 {
                     return WorkHistoryPromptType.eUnknown;
                 }
-                if (xnWorkHistoryPromptType.HasAttribute("workHistory"))
+                if (xnGeneralSettings.HasAttribute("workHistory"))
                 {
-                    var value = xnWorkHistoryPromptType.Attributes.GetNamedItem("workHistory").Value;
+                    var value = xnGeneralSettings.Attributes.GetNamedItem("workHistory").Value;
                     return GetWorkHistoryPromptTypeEnumFromString(value);
                 }
                 return WorkHistoryPromptType.eUnknown;
@@ -517,13 +517,13 @@ namespace Autodesk.ProcessPower.ProjectManager
                 assertLatestXmlState();
                 if (Isloaded() && ValidateWorkHistoryPromptType(value))
                 {
-                    var xnWorkHistoryPromptType = (XmlElement)DocumentElement.SelectSingleNode("GeneralSettings");
-                    if (xnWorkHistoryPromptType == null)
+                    var xnGeneralSettings = (XmlElement)DocumentElement.SelectSingleNode("GeneralSettings");
+                    if (xnGeneralSettings == null)
                     {
-                        xnWorkHistoryPromptType = CreateElement("GeneralSettings");
-                        DocumentElement.AppendChild(xnWorkHistoryPromptType);
+                        xnGeneralSettings = CreateElement("GeneralSettings");
+                        DocumentElement.AppendChild(xnGeneralSettings);
                     }
-                    xnWorkHistoryPromptType.SetAttribute("workHistory", GetWorkHistoryPromptTypeStringFromEnum(value));
+                    xnGeneralSettings.SetAttribute("workHistory", GetWorkHistoryPromptTypeStringFromEnum(value));
                 }
             }
         }

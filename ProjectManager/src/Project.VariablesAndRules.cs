@@ -147,15 +147,15 @@ namespace Autodesk.ProcessPower.ProjectManager
 		{
 			// Starts false, so an empty ProjectElements list reports the file as incomplete; the
 			// loop stops at the first element not found anywhere in the document.
-			bool bithasprojelements = false;
+			bool bHasProjElements = false;
 
 			foreach (string element in ProjectElements)
 			{
-				bithasprojelements = (doc.DocumentElement.SelectSingleNode("//" + element) != null);
-				if (!bithasprojelements)
+				bHasProjElements = (doc.DocumentElement.SelectSingleNode("//" + element) != null);
+				if (!bHasProjElements)
 					break;
 			}
-			return bithasprojelements;
+			return bHasProjElements;
 		}
 
 		public bool IsValidProjectFile()
@@ -354,13 +354,13 @@ namespace Autodesk.ProcessPower.ProjectManager
 			filter.Append(string.Format("{0} in (", PROJECTVARIABLESNAMECOLUMN));
 			// A comma goes before every name except the first. Keys A and B give the name column,
 			// then in (, the literal for A, a comma, the literal for B, and ).
-			bool bFirst = false;
+			bool bNotFirst = false;
 			foreach (string name in vals.Keys)
 			{
-				if (bFirst)
+				if (bNotFirst)
 					filter.Append(",");
 				filter.Append(PnPDatabase.ToSQLLiteral(name));
-				bFirst = true;
+				bNotFirst = true;
 			}
 			filter.Append(")");
 

@@ -633,7 +633,7 @@ namespace Autodesk.ProcessPower.ProjectManager
         #region Project Audit Events
         int m_auditRowCount = 0;
 
-        private PnPProjectAuditionEventHandler s_auditEventHandler;
+        private PnPProjectAuditionEventHandler m_auditEventHandler;
 
         private string m_auditDrawingName = string.Empty;
 
@@ -1129,7 +1129,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 if (!db.RelationshipTypes.Contains(rel.Name))
                 {
-                    PnPRelationshipType prl2 = new PnPRelationshipType(rel.Name);
+                    PnPRelationshipType newRel = new PnPRelationshipType(rel.Name);
                     foreach (PnPRoleType roleType in rel.RoleTypes)
                     {
                         string tabname = roleType.RelatedTable;
@@ -1139,16 +1139,16 @@ namespace Autodesk.ProcessPower.ProjectManager
                             tabname = PnPDatabase.PnPBase;
 
                         PnPRoleType rt = new PnPRoleType(roleType.Name, tabname, roleType.Cardinality);
-                        prl2.RoleTypes.Add(rt);
+                        newRel.RoleTypes.Add(rt);
                     }
 
                     foreach (PnPRelationshipProperty rps in rel.Properties)
                     {
                         PnPRelationshipProperty prp = new PnPRelationshipProperty(rps.Name, rps.PropertyType, rps.Length);
-                        prl2.Properties.Add(prp);
+                        newRel.Properties.Add(prp);
                     }
 
-                    db.RelationshipTypes.Add(prl2);
+                    db.RelationshipTypes.Add(newRel);
                 }
             }
         }
