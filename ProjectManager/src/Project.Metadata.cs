@@ -22,7 +22,7 @@ namespace Autodesk.ProcessPower.ProjectManager
                 PnPTable table = new PnPTable(PROJECTCATEGORIESTABLE, pt, false);
 
                 PnPRow dr;
-                PnPColumn pc = new PnPColumn(CATEGORYNAME, typeof(string), 255);
+                PnPColumn pc = new PnPColumn(CATEGORYNAME, typeof(string), MaxCategoryNameLength);
                 table.Columns.Add(pc);
                 PnPColumn dpc = new PnPColumn(DISPLAYNAME, typeof(string), 255);
                 table.Columns.Add(dpc);
@@ -85,7 +85,7 @@ namespace Autodesk.ProcessPower.ProjectManager
             {
                 PnPTable table = new PnPTable(DRAWINGCATEGORIESTABLE, pt, false);
 
-                PnPColumn pc = new PnPColumn(CATEGORYNAME, typeof(string), 255);
+                PnPColumn pc = new PnPColumn(CATEGORYNAME, typeof(string), MaxCategoryNameLength);
                 table.Columns.Add(pc);
                 PnPColumn dpc = new PnPColumn(DISPLAYNAME, typeof(string), 255);
                 table.Columns.Add(dpc);
